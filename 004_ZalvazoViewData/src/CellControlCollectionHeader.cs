@@ -1,0 +1,52 @@
+using System.Drawing;
+using System.Windows.Forms;
+using Zalvazo.Common.UI;
+
+
+namespace Zalvazo.ViewData
+{
+  public class CellControlCollectionHeader : CellBase
+  {
+    public override bool HitTest ( Rectangle rectangle, IHitTestCells hitTestCells )
+    {
+      return hitTestCells.HitTestRectangle ( rectangle, this, rectangle, (int) CellRegion.All, Cursors.Arrow );
+    }
+
+    protected override void PaintHot ( Graphics graphics, Rectangle rectangle, bool hot, bool hotButton )
+    {
+      Rectangle clientRect = rectangle;
+
+      graphics.FillRectangle(CellBackground, rectangle);
+
+      rectangle.Y = rectangle.Top + 2 - 1;
+      rectangle.X += 2;
+      rectangle.Height = EditHeight;
+      rectangle.Width -= 4;
+
+      var name = TemplateName;
+
+      DrawString ( graphics, rectangle, name );
+
+      if (Highlighted)
+      {
+        HighlightRectangle(graphics, clientRect);
+      }
+    }
+
+    protected override Brush CellBackground
+    {
+      get
+      {
+        return SaiPaint.UIColors.CellGroup;
+      }
+    }
+
+    public Brush BackgroundBrush
+    {
+      get
+      {
+        return CellBackground;
+      }
+    }
+  }
+}
