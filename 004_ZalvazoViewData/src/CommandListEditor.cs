@@ -94,7 +94,7 @@ namespace Zalvazo.ViewData
             }
 
             commandlist = Seeds.Instance.CurSeed.CommandList;
-            if (m_commandList != null)
+            if (commandlist != null)
             {
                 // Then add commands from the Device Manager Seed Command List, which will not include any
                 // command already added.

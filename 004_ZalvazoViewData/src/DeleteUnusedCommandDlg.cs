@@ -44,8 +44,8 @@ namespace Zalvazo.ViewData
             strs.Add("Key Presses");
             strs.Add("Macros");
             strs.Add("Advanced Commands");
-            strs.Add("Temporal Commands");
             strs.Add("Cycle Commands");
+            strs.Add("Temporal Commands");
 
             foreach (var txt in strs)
             {
