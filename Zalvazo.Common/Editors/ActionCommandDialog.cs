@@ -8,9 +8,9 @@ using SaiNode.Schema.SD;
 namespace SaiEdit
 {
 	/// <summary>
-	/// Modal editor of an advanced command: its name and its list of blocks. A key pressed in the key box is added
-	/// with the chosen playback type; Remove drops the selected block. The edit is made on a copy and written into
-	/// the command (the same object) only on OK.
+	/// Modal editor of an advanced command: its name and its list of blocks. Keys pressed together in the key box
+	/// make one new key block with the chosen playback type; Remove drops the selected block. The edit is made on a
+	/// copy and written into the command (the same object) only on OK.
 	/// </summary>
 	public class ActionCommandDialog : Form
 	{
@@ -90,8 +90,7 @@ namespace SaiEdit
 			m_blocks.Items.Clear();
 			foreach (ActionBlock block in Blocks(m_work))
 			{
-				string what = block.BlockType == ActionBlock.EnumBlockType.KeyBlock ? ActionCommandEditor.KeyName(block) : block.BlockType.ToString();
-				m_blocks.Items.Add(what + " (" + block.PlaybackType + ")");
+				m_blocks.Items.Add(block.BlockType + " " + block.Keys + " (" + block.PlaybackType + ")");
 			}
 		}
 
@@ -117,8 +116,19 @@ namespace SaiEdit
 			{
 				return;
 			}
+			List<ActionBlock> blocks = Blocks(m_work);
+			if (m_held.Count > 0 && blocks.Count > 0)
+			{
+				blocks[blocks.Count - 1].Keys += ActionCommandEditor.KeyJoint + e.KeyCode.ToString();
+			}
+			else
+			{
+				ActionBlock block = ActionBlock.CreateNode(m_work);
+				block.BlockType = ActionBlock.EnumBlockType.KeyBlock;
+				block.PlaybackType = (ActionBlock.EnumPlaybackType) m_playback.SelectedItem;
+				block.Keys = e.KeyCode.ToString();
+			}
 			m_held.Add(e.KeyCode);
-			ActionCommandEditor.AddKeyBlock(m_work, e.KeyCode, (ActionBlock.EnumPlaybackType) m_playback.SelectedItem);
 			FillBlocks();
 		}
 

@@ -9,13 +9,15 @@ using SaiNode.Schema.SD;
 namespace SaiEdit
 {
 	/// <summary>
-	/// In-place editor of a key-press or macro command: the keys pressed while it has the focus become the command's
-	/// key blocks. A key press is one chord (pressing again after letting go replaces it); a macro (a command that holds
-	/// any block other than a held key) gets each new key appended. OK and X end the edit.
+	/// In-place editor of a key-press or macro command, whose one block holds the keys: the keys pressed while the
+	/// editor has the focus become that block's keys. A key press is one chord (pressing again after letting go
+	/// replaces it); a macro (a new one starts with a Joy block played D) gets each new key appended in turn.
+	/// OK and X end the edit.
 	/// </summary>
 	public class ActionCommandEditor : Control
 	{
 		private CommandAction m_command;
+		private ActionBlock m_block;
 		private bool m_dirty;
 		private bool m_macro;
 		private int m_cellHeight;
@@ -53,7 +55,8 @@ namespace SaiEdit
 			set
 			{
 				m_command = value;
-				m_macro = value != null && IsMacro(value);
+				m_block = value == null ? null : value.FindChild(ActionBlock.StaticTag) as ActionBlock;
+				m_macro = IsMacro(m_block);
 				m_dirty = false;
 				m_held.Clear();
 				Invalidate();
@@ -95,12 +98,15 @@ namespace SaiEdit
 			{
 				return;
 			}
-			if (!m_macro && m_held.Count == 0)
+			if (m_block == null)
 			{
-				RemoveKeyBlocks(m_command);
+				m_block = ActionBlock.CreateNode(m_command);
+				m_block.PlaybackType = ActionBlock.EnumPlaybackType.KeyUp;
 			}
+			// Recorded keys make it a key block; a macro keeps its playback type, which tells it from a key press.
+			m_block.BlockType = ActionBlock.EnumBlockType.KeyBlock;
+			m_block.Keys = (m_macro || m_held.Count > 0) && m_block.Keys.Length > 0 ? m_block.Keys + KeyJoint + key : key.ToString();
 			m_held.Add(key);
-			AddKeyBlock(m_command, key, m_macro ? ActionBlock.EnumPlaybackType.D : ActionBlock.EnumPlaybackType.KeyUp);
 			m_dirty = true;
 			Invalidate();
 		}
@@ -168,6 +174,9 @@ namespace SaiEdit
 		}
 
 		#region Command data
+		/// <summary>The keys of a block are written as Keys names joined by this.</summary>
+		internal const char KeyJoint = '+';
+
 		/// <summary>
 		/// Draws the command's keys as key caps along the first row (height) of the rectangle: joined by "+" for a key
 		/// press, by "," for a macro.
@@ -181,77 +190,42 @@ namespace SaiEdit
 			}
 			height = Math.Min(height, rectangle.Height);
 			Font font = SystemFonts.DefaultFont;
-			string joint = IsMacro(command) ? "," : "+";
 			int capHeight = Math.Max(height - 4, font.Height);
 			int x = rectangle.X + 2;
 			int y = rectangle.Y + (height - capHeight) / 2;
 			foreach (Base child in command)
 			{
 				ActionBlock block = child as ActionBlock;
-				if (block == null || block.BlockType != ActionBlock.EnumBlockType.KeyBlock || x >= rectangle.Right)
+				if (block == null || block.Keys.Length == 0)
 				{
 					continue;
 				}
-				if (x > rectangle.X + 2)
+				string joint = IsMacro(block) ? "," : "+";
+				foreach (string key in block.Keys.Split(KeyJoint))
 				{
-					int jointWidth = TextRenderer.MeasureText(joint, font).Width;
-					TextRenderer.DrawText(graphics, joint, font, new Rectangle(x, y, jointWidth, capHeight), SystemColors.ControlText, TextFormatFlags.VerticalCenter);
-					x += jointWidth;
-				}
-				string text = KeyName(block);
-				Rectangle cap = new Rectangle(x, y, TextRenderer.MeasureText(text, font).Width + 2, capHeight - 1);
-				graphics.FillRectangle(SystemBrushes.Control, cap);
-				graphics.DrawRectangle(SystemPens.ControlDark, cap);
-				TextRenderer.DrawText(graphics, text, font, cap, SystemColors.ControlText, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-				x = cap.Right + 2;
-			}
-		}
-
-		/// <summary>
-		/// A macro is any command that holds a block other than a held-down key (a new macro starts with a marker block).
-		/// </summary>
-		private static bool IsMacro(CommandAction command)
-		{
-			foreach (Base child in command)
-			{
-				ActionBlock block = child as ActionBlock;
-				if (block != null && (block.BlockType != ActionBlock.EnumBlockType.KeyBlock || block.PlaybackType != ActionBlock.EnumPlaybackType.KeyUp))
-				{
-					return true;
+					if (x >= rectangle.Right)
+					{
+						return;
+					}
+					if (x > rectangle.X + 2)
+					{
+						int jointWidth = TextRenderer.MeasureText(joint, font).Width;
+						TextRenderer.DrawText(graphics, joint, font, new Rectangle(x, y, jointWidth, capHeight), SystemColors.ControlText, TextFormatFlags.VerticalCenter);
+						x += jointWidth;
+					}
+					Rectangle cap = new Rectangle(x, y, TextRenderer.MeasureText(key, font).Width + 2, capHeight - 1);
+					graphics.FillRectangle(SystemBrushes.Control, cap);
+					graphics.DrawRectangle(SystemPens.ControlDark, cap);
+					TextRenderer.DrawText(graphics, key, font, cap, SystemColors.ControlText, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+					x = cap.Right + 2;
 				}
 			}
-			return false;
 		}
 
-		private static void RemoveKeyBlocks(CommandAction command)
+		/// <summary>Keys played in turn rather than held together: a Joy block, or keys played D.</summary>
+		internal static bool IsMacro(ActionBlock block)
 		{
-			List<Base> keys = new List<Base>();
-			foreach (Base child in command)
-			{
-				ActionBlock block = child as ActionBlock;
-				if (block != null && block.BlockType == ActionBlock.EnumBlockType.KeyBlock)
-				{
-					keys.Add(block);
-				}
-			}
-			keys.ForEach(delegate(Base block) { block.Parent = null; });
-		}
-
-		/// <summary>
-		/// A key of a key press is held while the control is (KeyUp: released with it); a macro key is typed in turn.
-		/// </summary>
-		internal static ActionBlock AddKeyBlock(CommandAction command, Keys key, ActionBlock.EnumPlaybackType playback)
-		{
-			ActionBlock block = ActionBlock.CreateNode(command);
-			block.BlockType = ActionBlock.EnumBlockType.KeyBlock;
-			block.PlaybackType = playback;
-			block.Key = key;
-			return block;
-		}
-
-		internal static string KeyName(ActionBlock block)
-		{
-			return block.Key.ToString();
+			return block != null && (block.BlockType != ActionBlock.EnumBlockType.KeyBlock || block.PlaybackType != ActionBlock.EnumPlaybackType.KeyUp);
 		}
 		#endregion
 	}
