@@ -41,7 +41,6 @@ namespace SaiEdit
 		{
 			button.Text = text;
 			button.Width = width;
-			button.Dock = DockStyle.Right;
 			// The keys must keep going to the editor, not to its buttons.
 			button.TabStop = false;
 			button.Click += delegate { Finish(ok); };
@@ -78,7 +77,7 @@ namespace SaiEdit
 		public int CellHeight
 		{
 			get { return m_cellHeight; }
-			set { m_cellHeight = value; }
+			set { m_cellHeight = value; PerformLayout(); }
 		}
 		#endregion
 
@@ -158,6 +157,15 @@ namespace SaiEdit
 			{
 				ControlPaint.DrawFocusRectangle(e.Graphics, rectangle);
 			}
+		}
+
+		protected override void OnLayout(LayoutEventArgs e)
+		{
+			base.OnLayout(e);
+			// OK and X sit at the right end of the first row.
+			int height = m_cellHeight > 0 ? Math.Min(m_cellHeight, Height) : Height;
+			m_cancel.Bounds = new Rectangle(Width - m_cancel.Width, 0, m_cancel.Width, height);
+			m_ok.Bounds = new Rectangle(m_cancel.Left - m_ok.Width, 0, m_ok.Width, height);
 		}
 
 		protected override void OnGotFocus(EventArgs e)
