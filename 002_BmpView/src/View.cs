@@ -351,7 +351,7 @@ namespace BmpView
 					{
 						switch( button.Tag )
 						{
-							case Id.StaticTag:
+							case BmpView.Id.StaticTag:
 								_id = button as Id;
 								break;
 							case ActivePos.StaticTag:
@@ -366,7 +366,7 @@ namespace BmpView
 							case Pressed.StaticTag:
 								_pressed = button as Pressed;
 								break;
-							case Anchor.StaticTag:
+							case BmpView.Anchor.StaticTag:
 								_anchor = button as Anchor;
 								break;
 						}
