@@ -600,6 +600,7 @@ namespace BmpView
 		private void Event_ShiftStateDeleted( ShiftStateDeletedArgs e )
 		{
 			m_cellDataControl.CurrentDisplayedShift = null;
+			UpdateShiftListCombo();
 		}
 
 		private void Event_ShiftStateAdded( ShiftStateAddedArgs e )
