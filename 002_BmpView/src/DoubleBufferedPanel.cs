@@ -10,7 +10,9 @@ namespace BmpView
 	{
 		public DoubleBufferedPanel()
 		{
-			DoubleBuffered = true;
+			// Mono's back buffer drops an unscaled image copy as large as itself (the whole picture),
+			// so there the panel paints directly.
+			DoubleBuffered = Type.GetType("Mono.Runtime") == null;
 		}
 	}
 }
