@@ -51,7 +51,7 @@ namespace Zalvazo.ProfileEditorControl
 		}
 
 		/// <summary>Opens a profile file; false (and nothing changes) if it is not one.</summary>
-		public bool Load(string path)
+		public bool Open(string path)
 		{
 			GenericSchemaReader reader = new GenericSchemaReader(SDSchema.Instance);
 			Profile profile = reader.Open(path) ? reader.Root as Profile : null;

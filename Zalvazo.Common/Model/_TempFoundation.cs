@@ -5,7 +5,7 @@ using SD = SaiNode.Schema.SD;
 
 namespace Zalvazo
 {
-	public static class Folders { public static string Seeds { get { return AppDomain.CurrentDomain.BaseDirectory + "Seeds/"; } } }
+	public static class Folders { public static string Seeds { get { return System.IO.Path.Combine(Environment.GetEnvironmentVariable("ZALVAZO_ROOT") ?? AppDomain.CurrentDomain.BaseDirectory, "Seeds"); } } }
 }
 namespace Zalvazo.Devices
 {
@@ -17,7 +17,7 @@ namespace Zalvazo.Devices
 namespace Zalvazo.Interfaces
 {
 	public delegate void Handler<T>(T args);
-	public class Notifier<T> { private Handler<T> m_h; public void Register(Handler<T> h) { m_h += h; } public void Broadcast(T a) { if (m_h != null) m_h(a); } }
+	public class Notifier<T> { private Handler<T> m_h; public void Register(Handler<T> h) { m_h += h; } public void Unregister(Handler<T> h) { m_h -= h; } public void Broadcast(T a) { if (m_h != null) m_h(a); } }
 }
 namespace Zalvazo.ProfileEvents
 {
@@ -41,6 +41,6 @@ namespace Zalvazo.CustomArgs
 	public class SeedChangedArgs { public SeedChangedArgs(Zalvazo.DeviceSeeds.Seed s) { Seed = s; } public Zalvazo.DeviceSeeds.Seed Seed { get; private set; } }
 	public class NewProfileDataArgs { public NewProfileDataArgs(SD.Profile p, SD.Controller c) { } }
 	public class ControlDataChangeArgs { public ControlDataChangeArgs(object d) { } }
-	public class ShiftStateAddedArgs { }
+	public class ShiftStateAddedArgs { public ShiftStateAddedArgs(SD.Shift s) { } }
 	public class ShiftStateDeletedArgs { }
 }
