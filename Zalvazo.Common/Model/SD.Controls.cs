@@ -122,16 +122,20 @@ namespace SaiNode.Schema.SD
 		public ControlProgrammable() : base(StaticTag) { }
 		protected ControlProgrammable(string tag) : base(tag) { }
 
+		// One name per value in the file, whichever alias set it.
+		private static readonly string[] s_roleNames = { "Unprogrammed", "Fallback", "Programmed", "Directional", "MouseX", "MouseY", "Mouse", "Axis" };
+		private static readonly string[] s_envelopeNames = { "Unprogrammed", "Fallback", "Sensitivity" };
+
 		public PersistRole.EnumRoleType RoleType
 		{
 			get { return GetEnum("role", PersistRole.EnumRoleType.Unprogrammed); }
-			set { Set("role", value); }
+			set { SetValue("role", s_roleNames[(int)value]); }
 		}
 
 		public PersistEnvelopes.EnumEnvelopeType EnvelopeType
 		{
 			get { return GetEnum("envelope", PersistEnvelopes.EnumEnvelopeType.Unprogrammed); }
-			set { Set("envelope", value); }
+			set { SetValue("envelope", s_envelopeNames[(int)value]); }
 		}
 
 		/// <summary>The control whose programming applies: this one, or the end of its fallback chain.</summary>
