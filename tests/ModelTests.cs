@@ -70,7 +70,7 @@ namespace Zalvazo.Tests
 			}
 			finally
 			{
-				File.Delete(path);
+				System.IO.File.Delete(path);
 			}
 			Assert.Equal(path, doc.Doc.Title.Path);
 			Assert.Equal(saved, GenericSchemaWriter.ToXml(doc.CurrentProfile).ToString());
