@@ -253,8 +253,3 @@ namespace SaiNode
 		}
 	}
 }
-
-// InplaceEdit.cs imports this namespace and uses nothing from it.
-namespace SaiNode.Utils
-{
-}
