@@ -85,7 +85,7 @@ namespace Zalvazo.Branding.ProFlightCombat
 
         public byte[] Serialize(byte[] data, int slot)
         {
-            if (slot > MaximumSlots)
+            if (slot >= MaximumSlots)
                 throw new ArgumentException("Maximum number of slots is: " + MaximumSlots);
 
             var curveData = new byte[0];
@@ -130,7 +130,7 @@ namespace Zalvazo.Branding.ProFlightCombat
 
         public void Deserialize(byte[] data, int slot, int index)
         {
-            if (slot > MaximumSlots)
+            if (slot >= MaximumSlots)
                 throw new ArgumentException("Maximum number of slots is: " + MaximumSlots);
 
             // Reads back the layout written by Serialize, shifted by index. With index 10 and slot
