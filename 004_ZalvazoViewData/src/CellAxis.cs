@@ -1542,12 +1542,6 @@ namespace Zalvazo.ViewData
 
 		#region Variables
 
-		private enum Direction
-		{
-			Up = 0,
-			Down
-		};
-		
 		private Schema.Band					m_lastBand					= null;
 		private Schema.Band					m_lastHitTestBand			= null;
 

@@ -1,11 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Zalvazo.Common.UI;
 using Zalvazo.Devices;
 using Zalvazo.ProfileControl;
 using SaiNode.Schema.SD;
-using SaiPaint = Zalvazo.Common.UI.SaiPaint;
 
 namespace Zalvazo.ViewData
 {

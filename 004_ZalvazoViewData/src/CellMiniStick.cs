@@ -7,12 +7,8 @@ using SaiEdit;
 using System.Windows.Forms;
 using SaiEdit.Utils;
 using Zalvazo.Menu;
-using Easymacro;
 using SaiNode;
-using Zalvazo.Profile;
-using DirectInput;
 using SaiNode.Schema;
-using Zalvazo.DX;
 
 namespace Zalvazo.ViewData
 {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using SaiEdit;
 using SaiNode;
+using Zalvazo.Menu;
 
 namespace Zalvazo.ViewData
 {

@@ -226,8 +226,8 @@ namespace Zalvazo.ViewData
                 x += -10;
                 y += 0;
 
-                bool unprogrammed = (PersistRole.EnumRoleType.Axis == m_hat.RoleType);
-                bool axis = (PersistRole.EnumRoleType.Unprogrammed == m_hat.RoleType);
+                bool unprogrammed = (PersistRole.EnumRoleType.Unprogrammed == m_hat.RoleType);
+                bool axis = (PersistRole.EnumRoleType.RoleFallback == m_hat.RoleType);
                 bool buttons = (PersistRole.EnumRoleType.Buttons == m_hat.RoleType);
 
                 ColouredMenuStrip contextMenu = new ColouredMenuStrip();

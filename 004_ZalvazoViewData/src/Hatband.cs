@@ -1,11 +1,9 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Zalvazo.Common.UI;
 using Zalvazo.Menu;
 using Zalvazo.ProfileControl;
 using SaiNode.Schema.SD;
-using SaiPaint = Zalvazo.Common.UI.SaiPaint;
 
 namespace Zalvazo.ViewData
 {

@@ -8,7 +8,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using SaiNode.Schema.SD;
 using Zalvazo.Devices;
-using SaiMap;
 
 namespace Zalvazo.ViewData
 {

@@ -1,6 +1,6 @@
 using System;
-using BraveRia.Schema.SD;
-using SDC = BraveRia.Schema.SD;
+using SaiNode.Schema.SD;
+using SDC = SaiNode.Schema.SD;
 
 namespace Zalvazo.ViewData
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
-using Zalvazo.Common.UI;
 
 namespace Zalvazo.ViewData
 {

@@ -726,12 +726,12 @@ namespace Zalvazo.ViewData
                 return;
             }
 
-            if (null == DataGrid.Columns[columnIndex].ShiftState)
+            if (0 >= DataGrid.Columns.Count)
             {
                 return;
             }
 
-            if (0 >= DataGrid.Columns.Count)
+            if (null == DataGrid.Columns[columnIndex].ShiftState)
             {
                 return;
             }

@@ -15,12 +15,8 @@ using SaiNode.Schema.SD;
 using Zalvazo.Devices;
 using Pr0fileEditorForms;
 using SaiEdit.Edit;
-using SaiMap;
 using SaiEdit.Edit.Forms;
 using SaiPaint;
-using SaiActiveGlobals;
-using SaiCommon;
-using SaiActive.Properties;
 using SaiInplaceEdit;
 
 namespace Zalvazo.ViewData
