@@ -9,7 +9,6 @@ using SaiInplaceEdit;
 using SaiEdit.Utils;
 using SaiPaint;
 using Zalvazo.Menu;
-using event_controller;
 using Zalvazo.ProfileControl;
 
 
@@ -764,6 +763,19 @@ namespace Zalvazo.ViewData
 				rectangle.X				+= width;
 				rectangle.Width			-= width + 2;
 				DirectionalSensitivitySlider.Draw(graphics, rectangle, 1, 60, (int) direction.Sensitivity, hot, CellBackground);
+			}
+		}
+
+		private void PaintMouseAxisSensitivitySlider(Graphics graphics, Rectangle rectangle, Schema.ControlProgrammable assignmentControl, bool hot)
+		{
+			Schema.SensitivityNode mouse = assignmentControl.FindChild(Schema.PersistRole.EnumRoleType.MouseX == assignmentControl.RoleType ? Schema.MouseX.StaticTag : Schema.MouseY.StaticTag) as Schema.SensitivityNode;
+			if(mouse != null)
+			{
+				DrawString(graphics, rectangle, Pr0fileEditorForms.Localize.Sensitivity);
+				int width				= TextRenderer.MeasureText(Pr0fileEditorForms.Localize.Sensitivity, SystemFonts.DefaultFont).Width;
+				rectangle.X				+= width;
+				rectangle.Width			-= width + 2;
+				AxisSensitivitySlider.Draw(graphics, rectangle, 1, 30, (int) mouse.Sensitivity, hot, CellBackground);
 			}
 		}
 

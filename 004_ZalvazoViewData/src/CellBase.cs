@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Reflection;
 using System.Windows.Forms;
-using Zalvazo.Common;
 using Zalvazo.Interfaces;
 using Zalvazo.Menu;
 using Zalvazo.ProfileControl;
@@ -86,7 +85,10 @@ public class CellBase : ICell
 				All = 0,
 				MenuButton,
 				Name,
-				CommandData
+				CommandData,
+				// the whole cell, as CellButton and Hat name it
+				None = All,
+				CommandDescription = All
 		};
 
 		#region Icons

@@ -1,6 +1,5 @@
 using SaiNode;
 using SaiNode.Schema.SD;
-using SaiNode.Schema.SN;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SaiEdit;
-using SaiEdit.CommandData;
 using Zalvazo.Menu;
 using SaiNode;
 using SaiNode.Schema.SD;

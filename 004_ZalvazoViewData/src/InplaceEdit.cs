@@ -8,7 +8,6 @@ using SaiEdit;
 using SaiNode;
 using SaiEdit.Utils;
 using Zalvazo.ProfileControl;
-using SaiNode.Utils;
 
 namespace Zalvazo.ViewData
 {

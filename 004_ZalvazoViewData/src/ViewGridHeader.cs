@@ -14,8 +14,6 @@ using System.Security.Permissions;
 using SaiNode.Schema.SD;
 using Zalvazo.Devices;
 using Pr0fileEditorForms;
-using SaiEdit.Edit;
-using SaiEdit.Edit.Forms;
 using SaiPaint;
 using SaiInplaceEdit;
 
