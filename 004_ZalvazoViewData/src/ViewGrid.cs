@@ -406,7 +406,7 @@ namespace Zalvazo.ViewData
                         PInvoke.ScrollApi.ScrollApiClass.AvailableSpaceAccountingForScrollbars(Handle, clientRectangleSizeScrolled, bodySize);
                     UpdateHorizontalScrollbar(availableSpaceAccountingForScrollbars.Width, bodySize.Width);
                 }
-                else if (m_mouseclickHitRecord.HitResult == DragHitRecord.WhatHit.HEADER)
+                else if (m_mouseclickHitRecord.HitResult == DragHitRecord.WhatHit.HEADER && ColumnDraggingEnabled)
                 {
                     // Dropping the new-shift column, or a drag with no column, changes nothing.
                     Column dragButtonColumn = m_mouseclickHitRecord.Col;

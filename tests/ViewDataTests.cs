@@ -1,0 +1,444 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PInvoke.ScrollApi;
+using Pr0fileEditorForms;
+using SaiNode.Schema.SD;
+using Xunit;
+using Zalvazo.CustomArgs;
+using Zalvazo.DeviceSeeds;
+using Zalvazo.Menu;
+using Zalvazo.ProfileControl;
+using Zalvazo.ProfileEditorControl;
+using Zalvazo.ProfileEvents;
+using Zalvazo.ViewData;
+
+namespace Zalvazo.Tests
+{
+	/// <summary>
+	/// The command grid in a form under Xvfb, on the sample profile: the pointer is put on the
+	/// screen and pressed through the grid's own hit testing (IDragColumns), as a user would.
+	/// </summary>
+	public class ViewDataTests
+	{
+		private const uint Trigger = 589825, FireA = 589826, Pinkie = 589829, Throttle = 65586, Rudder = 65589, Hat = 65593, MousePointer = 131073, StickX = 65587;
+
+		/// <summary>
+		/// A grid as a multi-shift editor has it: every shift plus the new-shift column, loaded by
+		/// ViewGrid's LoadColumns, with DataView's responders on the profile events.
+		/// </summary>
+		private class TestView : DataView
+		{
+			public void LoadAllShifts(ProfileDocument doc)
+			{
+				this.Grid.AddNewShiftColumn();
+				this.Profile = doc.CurrentProfile;
+				this.Controller = doc.CurrentController;
+				this.LoadColumns(this.Profile, this.Controller);
+			}
+
+			public void Key(Keys key)
+			{
+				Message m = new Message();
+				this.ProcessCmdKey(ref m, key);
+			}
+
+			public void Wheel(int delta)
+			{
+				Message m = Message.Create(this.Handle, 0x020A, (IntPtr)(delta << 16), IntPtr.Zero);
+				this.WndProc(ref m);
+			}
+
+			public Bitmap Snapshot()
+			{
+				Bitmap bitmap = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
+				using (Graphics graphics = Graphics.FromImage(bitmap))
+				{
+					this.OnPaint(new PaintEventArgs(graphics, this.ClientRectangle));
+				}
+				return bitmap;
+			}
+		}
+
+		private static string TestBin
+		{
+			get { return Path.GetDirectoryName(new Uri(typeof(ViewDataTests).Assembly.CodeBase).LocalPath); }
+		}
+
+		private static ProfileDocument OpenSample()
+		{
+			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", TestBin);
+			Seeds.Instance.LoadSeeds();
+			Seeds.Instance.CurIndex = 0;
+			ProfileDocument doc = ProfileDoc.Instance.Profile;
+			Assert.True(doc.Open(Path.Combine(TestBin, "Profiles", "Sample.xml")));
+			return doc;
+		}
+
+		private static Shift ShiftNamed(string name)
+		{
+			return ProfileParts.Instance.ShiftList.Shifts.First(s => s.Name == name);
+		}
+
+		/// <summary>A one-shift DataView filling a form, as the product view shows it.</summary>
+		private static TestView ShowShift(ProfileDocument doc, string shift, int height = 400)
+		{
+			TestView view = new TestView();
+			Form form = new Form();
+			form.ClientSize = new Size(520, height);
+			form.Controls.Add(view);
+			form.Show();
+			view.InitData(doc.CurrentProfile, doc.CurrentController);
+			view.CurrentDisplayedShift = (null == shift) ? null : ShiftNamed(shift);
+			view.ResizeTo(form.ClientSize);
+			Application.DoEvents();
+			return view;
+		}
+
+		private static int Row(ViewGrid view, uint hid)
+		{
+			return view.Grid.Columns[0].Cells.TakeWhile(c => !c.ContainsHid(hid)).Count();
+		}
+
+		/// <summary>The client point dy below the top of the control's row, dx into its column.</summary>
+		private static Point At(ViewGrid view, uint hid, int dx, int dy, int column = 0)
+		{
+			int top = view.Grid.MaxHeaderCellHeight + 1 - ScrollApiClass.VScrollPos(view.Handle);
+			for (int row = 0; row < Row(view, hid); row++)
+			{
+				top += view.Grid.MaxRowHeight(row);
+			}
+			int left = view.Grid.Columns.Take(column).Sum(c => c.Width + 1);
+			return new Point(left + ((dx < 0) ? view.Grid.Columns[column].Width + dx : dx), top + dy);
+		}
+
+		/// <summary>The menu button sits at the top right of every cell and group header.</summary>
+		private static Point MenuButton(ViewGrid view, uint hid, int dy = 8)
+		{
+			return At(view, hid, -10, dy);
+		}
+
+		private static void Point(ViewGrid view, Point client)
+		{
+			Cursor.Position = view.PointToScreen(client);
+			view.SetCursor();
+		}
+
+		private static void Press(ViewGrid view, Point client, MouseButtons button = MouseButtons.Left)
+		{
+			Point(view, client);
+			view.StartDragColumns(new MouseEventArgs(button, 1, client.X, client.Y, 0));
+			view.EndDragColumns(true);
+			Application.DoEvents();
+		}
+
+		/// <summary>The cell menus are not kept by anyone; Mono's ToolStripManager lists every strip.</summary>
+		private static ColouredMenuStrip ShownMenu()
+		{
+			List<WeakReference> strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			return strips.Select(w => w.Target).OfType<ColouredMenuStrip>().Last(m => m.Visible);
+		}
+
+		private static ColouredMenuStrip Menu(ViewGrid view, Point client)
+		{
+			Press(view, client);
+			return ShownMenu();
+		}
+
+		private static ToolStripMenuItem Item(ToolStrip menu, string text)
+		{
+			return menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text.StartsWith(text));
+		}
+
+		private static void Choose(ToolStrip menu, string text)
+		{
+			Item(menu, text).PerformClick();
+			menu.Hide();
+			Application.DoEvents();
+		}
+
+		/// <summary>Answers the modal dialog of type T once it shows; returns whether it did.</summary>
+		private static Func<bool> AnswerDialog<T>(DialogResult result) where T : Form
+		{
+			bool shown = false;
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+				if (null != dialog)
+				{
+					shown = true;
+					dialog.DialogResult = result;
+					timer.Stop();
+				}
+			};
+			timer.Start();
+			return delegate { timer.Dispose(); return shown; };
+		}
+
+		[Fact]
+		public void ShowsAColumnPerShiftAndARowPerControlUnderAHeaderStrip()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = new TestView();
+			using (Form form = new Form())
+			{
+				form.ClientSize = new Size(700, 500);
+				form.Controls.Add(view);
+				form.Show();
+				view.LoadAllShifts(doc);
+				Application.DoEvents();
+
+				Assert.Equal(new[] { "Normal", "Pinkie" }, view.Grid.Columns.Select(c => ((HeaderCell)c.Header).Shift.Name));
+				Assert.NotNull(view.Grid.NewShiftColumn.Header as NewHeaderCell);
+				Assert.Equal(new[] { "CellButton", "CellButton", "CellButton", "CellButton", "CellButton", "CellButton", "CellAxis", "CellAxis",
+					"Hat", "CellButton", "CellButton", "CellButton", "CellMiniStick", "CellMousePointer" },
+					view.Grid.Columns[1].Cells.Select(c => c.GetType().Name));
+				Hat hat = (Hat)view.Grid.Columns[0].Cells[Row(view, Hat)];
+				Assert.Equal(9, hat.ChildCells.Count);
+				Assert.Equal(3, ((CellGroup)view.Grid.Columns[0].Cells[Row(view, StickX)]).ChildCells.Count);
+				Assert.Equal(view.Grid.MaxHeaderCellHeight + 1, view.Controls.OfType<ViewGridHeader>().Single().Height);
+
+				// The first row is painted below the header: its text is darker than the cell.
+				using (Bitmap bitmap = view.Snapshot())
+				{
+					Point text = At(view, Trigger, 0, 4);
+					Assert.Contains(Enumerable.Range(text.X, 60).Select(x => bitmap.GetPixel(x, text.Y + 6)), c => c.GetBrightness() < 0.5f);
+				}
+			}
+		}
+
+		[Fact]
+		public void GridBuildsAColumnForEveryControlOrOneHidAndOrdersItsCellsByControlIndex()
+		{
+			OpenSample();
+			ProfileParts parts = ProfileParts.Instance;
+			Shift normal = ShiftNamed("Normal");
+			Grid grid = new Grid();
+			grid.AddColumn(0, normal, parts.Profile, parts.CommandList, parts.ControlList, parts.ShiftList, new Notifications());
+			grid.AddColumn(Hat, normal, parts.Profile, parts.CommandList, parts.ControlList, parts.ShiftList, new Notifications());
+
+			Assert.Equal(14, grid.Columns[0].CellCount);
+			Assert.Equal(Hat, grid.Columns[1].Cells.Single().Hid);
+			// A control's index finds its cell, and a grouped control its own child cell.
+			foreach (uint hid in new[] { Trigger, Throttle, Hat, StickX })
+			{
+				Assert.Equal(hid, grid.Columns[0].OrderedCells[parts.ControlList.FindControl(hid).Index].Hid);
+			}
+			Assert.IsType<Hat>(grid.Columns[1].OrderedCells[parts.ControlList.FindControl(Hat).Index]);
+		}
+
+		[Fact]
+		public void ScrollsByBarWheelAndKeysAndSelectsAControlByIndexOrHid()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = ShowShift(doc, "Normal", 300);
+			using (Form form = view.FindForm())
+			{
+				int row = Grid.CellHeight + 1;
+				view.Wheel(-120);
+				Assert.Equal(row, ScrollApiClass.VScrollPos(view.Handle));
+				view.Key(Keys.Up);
+				Assert.Equal(0, ScrollApiClass.VScrollPos(view.Handle));
+				view.Key(Keys.End);
+				int end = ScrollApiClass.VScrollPos(view.Handle);
+				Assert.True(end > 10 * row);
+				view.Key(Keys.Home);
+				Assert.Equal(0, ScrollApiClass.VScrollPos(view.Handle));
+
+				// The bar is the grid's own child; a click on its arrow goes through OnScroll.
+				VScrollBar bar = view.Controls.OfType<VScrollBar>().Single();
+				Assert.True(bar.Visible);
+				typeof(ScrollBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(bar, new object[] { new ScrollEventArgs(ScrollEventType.SmallIncrement, 0, 1) });
+				Assert.Equal(row, ScrollApiClass.VScrollPos(view.Handle));
+
+				// The mini-stick's X axis, by its index, selects the mini-stick row near the bottom.
+				view.SelectControl(ProfileParts.Instance.ControlList.FindControl(StickX).Index, 0);
+				view.HighlightControl();
+				Assert.True(view.SelectedCell.ContainsHid(StickX));
+				Assert.True(view.SelectedCell.Highlighted);
+				Assert.True(ScrollApiClass.VScrollPos(view.Handle) > row);
+				Assert.True(view.ClientRectangle.Contains(view.SelectedRectangle.Location));
+
+				view.SelectControl(Trigger, 0);
+				Assert.Equal(Trigger, view.SelectedCell.Hid);
+				Assert.Equal(0, ScrollApiClass.VScrollPos(view.Handle));
+			}
+
+			// With no shift shown there is no column to select in.
+			TestView empty = ShowShift(doc, null);
+			using (Form form = empty.FindForm())
+			{
+				empty.SelectControl(Trigger, 0);
+				Assert.Null(empty.SelectedCell);
+			}
+		}
+
+		[Fact]
+		public void HotTracksTheCellUnderThePointerAndRaisesEnterAndLeave()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = ShowShift(doc, "Normal");
+			using (Form form = view.FindForm())
+			{
+				Point(view, new Point(-20, -20));
+				List<string> events = new List<string>();
+				view.MouseEnterCell += (s, e) => events.Add("enter " + e.Cell.Hid);
+				view.MouseLeaveCell += (s, e) => events.Add("leave " + e.Cell.Hid);
+
+				Point(view, At(view, Trigger, 50, 30));
+				Point(view, At(view, Trigger, 60, 35));
+				Assert.Equal(Trigger, view.SelectedCell.Hid);
+				Point(view, At(view, FireA, 50, 30));
+
+				Point(view, new Point(-20, -20));
+
+				Assert.Equal(new[] { "enter " + Trigger, "leave " + Trigger, "enter " + FireA, "leave " + FireA }, events);
+				Assert.Null(view.SelectedCell);
+			}
+		}
+
+		[Fact]
+		public void ResizesAColumnByItsDividerAndReordersShiftsByDraggingAHeader()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = new TestView();
+			using (Form form = new Form())
+			{
+				form.ClientSize = new Size(600, 400);
+				form.Controls.Add(view);
+				form.Show();
+				view.LoadAllShifts(doc);
+				Application.DoEvents();
+				Column normal = view.Grid.Columns[0];
+				Point divider = new Point(normal.Width, 10);
+				// A point in the header's grab gap, left of the delete button, is the plain header.
+				Point header = new Point(normal.Width - CellBase.EditHeight - 20, 8);
+
+				// Dragging is off by default: the divider is part of the column, a header drag moves nothing.
+				Press(view, header);
+				Point(view, new Point(normal.Width + 80, 8));
+				view.EndDragColumns(true);
+				Assert.Same(normal, view.Grid.Columns[0]);
+				Point(view, divider);
+				Assert.NotEqual(Cursors.VSplit, view.Cursor);
+
+				view.ColumnDraggingEnabled = true;
+				view.UseHScroll = true;
+				Point(view, divider);
+				Assert.Equal(Cursors.VSplit, view.Cursor);
+				view.StartDragColumns(new MouseEventArgs(MouseButtons.Left, 1, divider.X, divider.Y, 0));
+				Point(view, new Point(divider.X + 300, 10));
+				view.MoveDragColumns();
+				view.EndDragColumns(true);
+				Assert.Equal(Grid.InitialColumnWidth + 300, normal.Width);
+
+				// The body is now wider than the view: the right key scrolls it and the header with it.
+				view.Key(Keys.Right);
+				int x = ScrollApiClass.HScrollPos(view.Handle);
+				Assert.True(x > 0);
+				Assert.Equal(-x, view.Controls.OfType<ViewGridHeader>().Single().Left);
+				view.Key(Keys.Left);
+
+				header.X = normal.Width - CellBase.EditHeight - 20;
+				Point(view, header);
+				Assert.Equal(Cursors.SizeWE, view.Cursor);
+				view.StartDragColumns(new MouseEventArgs(MouseButtons.Left, 1, header.X, header.Y, 0));
+				Point(view, new Point(normal.Width + 80, 8));
+				view.MoveDragColumns();
+				view.EndDragColumns(true);
+				Assert.Equal(new[] { "Pinkie", "Normal" }, view.Grid.Columns.Select(c => c.ShiftState.Name));
+			}
+		}
+
+		[Fact]
+		public void CreatesAShiftFromTheNewShiftColumnAndDeletesOneFromItsHeader()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = new TestView();
+			using (Form form = new Form())
+			{
+				form.ClientSize = new Size(900, 400);
+				form.Controls.Add(view);
+				form.Show();
+				view.LoadAllShifts(doc);
+				Application.DoEvents();
+				int left = view.Grid.Columns.Sum(c => c.Width + 1);
+				List<Guid> deleted = new List<Guid>();
+				Zalvazo.Interfaces.Handler<ShiftStateDeletedArgs> onDeleted = a => deleted.Add(a.ShiftState);
+				EventsInstance.Events.ShiftStateDeleted.Register(onDeleted);
+				try
+				{
+					// Name it in place.
+					Press(view, new Point(left + 20, 8));
+					TextBox name = view.Controls.OfType<ViewGridHeader>().Single().Controls.OfType<TextBox>().Single();
+					name.Text = "Launcher";
+					SaiInplaceEdit.InplaceEditManager.Instance.Close(false);
+
+					// Its (empty) button combination is Normal's: Create asks for other buttons first.
+					Point create = new Point(left + view.Grid.NewShiftColumn.Width - 10, view.Grid.MaxHeaderCellHeight - 10);
+					Func<bool> asked = AnswerDialog<ShiftButtonsDialog>(DialogResult.Cancel);
+					Press(view, create);
+					Assert.True(asked());
+					Assert.Equal(2, view.Grid.Columns.Count);
+
+					Shift template = (Shift)((SaiNode.NotSavedNode)ProfileParts.Instance.ShiftList.FindChild(SaiNode.NotSavedNode.StaticTag)).FindChild(Shift.StaticTag);
+					BaseHid.CreateNode(template.FindChild(SelectionSet.StaticTag)).Hid = 589830;
+					Press(view, create);
+
+					Assert.Equal(new[] { "Normal", "Pinkie", "Launcher" }, view.Grid.Columns.Select(c => c.ShiftState.Name));
+					Shift launcher = ShiftNamed("Launcher");
+					Assert.Same(launcher, ((HeaderCell)view.Grid.Columns[2].Header).Shift);
+					Assert.Equal(string.Empty, template.Name);
+					Assert.NotEqual(launcher.Guid, template.Guid);
+
+					// The delete button of the new shift's header.
+					Press(view, new Point(left + view.Grid.Columns[2].Width - 8, 8));
+					Assert.Equal(new[] { "Normal", "Pinkie" }, view.Grid.Columns.Select(c => c.ShiftState.Name));
+					Assert.DoesNotContain(launcher, ProfileParts.Instance.ShiftList.Shifts);
+					Assert.Equal(new[] { launcher.Guid }, deleted);
+				}
+				finally
+				{
+					EventsInstance.Events.ShiftStateDeleted.Unregister(onDeleted);
+				}
+			}
+		}
+
+		[Fact]
+		public void CellEditsReachTheProfileEventsAndTheGridRefreshes()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = ShowShift(doc, "Normal");
+			using (Form form = view.FindForm())
+			{
+				List<object> changed = new List<object>();
+				Zalvazo.Interfaces.Handler<ControlDataChangeArgs> onChange = a => changed.Add(a.Data);
+				EventsInstance.Events.ControlDataChange.Register(onChange);
+				try
+				{
+					List<ICell> left = new List<ICell>();
+					view.MouseLeaveCell += (s, e) => left.Add(e.Cell);
+					ControlButton trigger = (ControlButton)ShiftNamed("Normal").FindControl(Trigger);
+
+					Choose(Menu(view, MenuButton(view, Trigger)), Localize.CommandSupress);
+
+					Assert.Equal(Guid.Empty, trigger.Command(1));
+					Assert.Contains(trigger, changed);
+					// The grid's responder ran: it drops the hovered cell before repainting.
+					Assert.Contains(null, left);
+				}
+				finally
+				{
+					EventsInstance.Events.ControlDataChange.Unregister(onChange);
+				}
+			}
+		}
+	}
+}
