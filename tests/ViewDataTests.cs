@@ -25,7 +25,7 @@ namespace Zalvazo.Tests
 	/// </summary>
 	public class ViewDataTests
 	{
-		private const uint Trigger = 589825, FireA = 589826, Pinkie = 589829, Throttle = 65586, Rudder = 65589, Hat = 65593, MousePointer = 131073, StickX = 65587;
+		private const uint Trigger = 589825, FireA = 589826, Pinkie = 589829, Throttle = 65586, Rudder = 65589, Hat = 65593, MousePointer = 131073, PointerX = 0x10030, StickX = 65587;
 
 		/// <summary>
 		/// A grid as a multi-shift editor has it: every shift plus the new-shift column, loaded by
@@ -89,6 +89,8 @@ namespace Zalvazo.Tests
 		{
 			TestView view = new TestView();
 			Form form = new Form();
+			form.StartPosition = FormStartPosition.Manual;
+			form.Location = Point.Empty;
 			form.ClientSize = new Size(520, height);
 			form.Controls.Add(view);
 			form.Show();
@@ -122,7 +124,7 @@ namespace Zalvazo.Tests
 			return At(view, hid, -10, dy);
 		}
 
-		private static void Point(ViewGrid view, Point client)
+		private static void MoveTo(ViewGrid view, Point client)
 		{
 			Cursor.Position = view.PointToScreen(client);
 			view.SetCursor();
@@ -130,7 +132,7 @@ namespace Zalvazo.Tests
 
 		private static void Press(ViewGrid view, Point client, MouseButtons button = MouseButtons.Left)
 		{
-			Point(view, client);
+			MoveTo(view, client);
 			view.StartDragColumns(new MouseEventArgs(button, 1, client.X, client.Y, 0));
 			view.EndDragColumns(true);
 			Application.DoEvents();
@@ -287,17 +289,17 @@ namespace Zalvazo.Tests
 			TestView view = ShowShift(doc, "Normal");
 			using (Form form = view.FindForm())
 			{
-				Point(view, new Point(-20, -20));
+				MoveTo(view, new Point(10, view.Height + 30));
 				List<string> events = new List<string>();
 				view.MouseEnterCell += (s, e) => events.Add("enter " + e.Cell.Hid);
 				view.MouseLeaveCell += (s, e) => events.Add("leave " + e.Cell.Hid);
 
-				Point(view, At(view, Trigger, 50, 30));
-				Point(view, At(view, Trigger, 60, 35));
+				MoveTo(view, At(view, Trigger, 50, 30));
+				MoveTo(view, At(view, Trigger, 60, 35));
 				Assert.Equal(Trigger, view.SelectedCell.Hid);
-				Point(view, At(view, FireA, 50, 30));
+				MoveTo(view, At(view, FireA, 50, 30));
 
-				Point(view, new Point(-20, -20));
+				MoveTo(view, new Point(10, view.Height + 30));
 
 				Assert.Equal(new[] { "enter " + Trigger, "leave " + Trigger, "enter " + FireA, "leave " + FireA }, events);
 				Assert.Null(view.SelectedCell);
@@ -323,18 +325,18 @@ namespace Zalvazo.Tests
 
 				// Dragging is off by default: the divider is part of the column, a header drag moves nothing.
 				Press(view, header);
-				Point(view, new Point(normal.Width + 80, 8));
+				MoveTo(view, new Point(normal.Width + 80, 8));
 				view.EndDragColumns(true);
 				Assert.Same(normal, view.Grid.Columns[0]);
-				Point(view, divider);
+				MoveTo(view, divider);
 				Assert.NotEqual(Cursors.VSplit, view.Cursor);
 
 				view.ColumnDraggingEnabled = true;
 				view.UseHScroll = true;
-				Point(view, divider);
+				MoveTo(view, divider);
 				Assert.Equal(Cursors.VSplit, view.Cursor);
 				view.StartDragColumns(new MouseEventArgs(MouseButtons.Left, 1, divider.X, divider.Y, 0));
-				Point(view, new Point(divider.X + 300, 10));
+				MoveTo(view, new Point(divider.X + 300, 10));
 				view.MoveDragColumns();
 				view.EndDragColumns(true);
 				Assert.Equal(Grid.InitialColumnWidth + 300, normal.Width);
@@ -347,10 +349,10 @@ namespace Zalvazo.Tests
 				view.Key(Keys.Left);
 
 				header.X = normal.Width - CellBase.EditHeight - 20;
-				Point(view, header);
+				MoveTo(view, header);
 				Assert.Equal(Cursors.SizeWE, view.Cursor);
 				view.StartDragColumns(new MouseEventArgs(MouseButtons.Left, 1, header.X, header.Y, 0));
-				Point(view, new Point(normal.Width + 80, 8));
+				MoveTo(view, new Point(normal.Width + 80, 8));
 				view.MoveDragColumns();
 				view.EndDragColumns(true);
 				Assert.Equal(new[] { "Pinkie", "Normal" }, view.Grid.Columns.Select(c => c.ShiftState.Name));
@@ -407,6 +409,162 @@ namespace Zalvazo.Tests
 				finally
 				{
 					EventsInstance.Events.ShiftStateDeleted.Unregister(onDeleted);
+				}
+			}
+		}
+
+		private static bool Ticked(ToolStrip menu, string text)
+		{
+			return Item(menu, text).Checked;
+		}
+
+		[Fact]
+		public void ButtonMenuSetsItsRoleAndCommandAndOpensTheEditorsWhileAShiftButtonOnlyLatches()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = ShowShift(doc, "Normal");
+			using (Form form = view.FindForm())
+			{
+				ControlButton trigger = (ControlButton)ShiftNamed("Normal").FindControl(Trigger);
+				CommandAction own = CommandAction.CreateNode(ProfileParts.Instance.CommandList);
+				own.Name = "Eject";
+				own.Guid = Guid.NewGuid();
+				Guid zoom = Seeds.Instance.CurSeed.CommandList.Cast<Command>().First(c => c.Name == "Zoom").Guid;
+
+				ColouredMenuStrip menu = Menu(view, MenuButton(view, Trigger));
+				Assert.True(Ticked(menu, Localize.Button + " = Fire guns"));
+				Choose(menu, "Eject");
+				Assert.Equal(own.Guid, trigger.Command(1));
+				menu = Menu(view, MenuButton(view, Trigger));
+				ToolStripItem seedCommand = Item(menu, "Default Commands").DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == "Zoom");
+				seedCommand.PerformClick();
+				menu.Hide();
+				Assert.Equal(zoom, trigger.Command(1));
+
+				Choose(Menu(view, MenuButton(view, Trigger)), Localize.Unprogrammed);
+				Assert.Equal(PersistRole.EnumRoleType.Unprogrammed, trigger.RoleType);
+				menu = Menu(view, MenuButton(view, Trigger));
+				Assert.True(Ticked(menu, Localize.Unprogrammed));
+				Choose(menu, Localize.Fallback);
+				Assert.Equal(PersistRole.EnumRoleType.RoleFallback, trigger.RoleType);
+				Assert.True(Ticked(Menu(view, MenuButton(view, Trigger)), Localize.Fallback));
+				ShownMenu().Hide();
+
+				// New key presses opens the in-place key editor on the cell, New advanced the dialog.
+				Choose(Menu(view, MenuButton(view, Trigger)), Localize.CommandNewKeyPresses);
+				Assert.Single(view.Controls.OfType<SaiEdit.ActionCommandEditor>());
+				SaiInplaceEdit.InplaceEditManager.Instance.Close(true);
+				Func<bool> asked = AnswerDialog<SaiEdit.ActionCommandDialog>(DialogResult.Cancel);
+				Choose(Menu(view, MenuButton(view, Trigger)), Localize.CommandNewAdvanced);
+				Assert.True(asked());
+
+				// Pinkie selects the Pinkie shift: it keeps its command and may only be latched.
+				ICell pinkie = view.Grid.Columns[0].Cells[Row(view, Pinkie)];
+				Assert.True(pinkie.IsShiftButton);
+				menu = Menu(view, MenuButton(view, Pinkie));
+				Assert.Equal(new[] { Localize.Latched }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+				Choose(menu, Localize.Latched);
+				Assert.True(((ControlButton)ProfileParts.Instance.ControlList.FindControl(Pinkie)).Latched);
+			}
+		}
+
+		[Fact]
+		public void AxisMenuSetsBandsDirectionalOrMouseRolesAndCommandsPerBandAndDirection()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = ShowShift(doc, "Normal", 700);
+			using (Form form = view.FindForm())
+			{
+				ControlAxis throttle = (ControlAxis)ShiftNamed("Normal").FindControl(Throttle);
+				Guid lookUp = ProfileParts.Instance.CommandList.Cast<Command>().First(c => c.Name == "Look up").Guid;
+
+				// The mini-stick moves the mouse in this shift, so the mouse roles are taken.
+				ColouredMenuStrip menu = Menu(view, MenuButton(view, Throttle));
+				Assert.True(Ticked(menu, Localize.Bands));
+				Assert.False(Item(menu, Localize.MouseX).Enabled);
+				Choose(menu, Localize.DirectionalAxis);
+				Assert.Equal(PersistRole.EnumRoleType.Directional, throttle.RoleType);
+				Assert.Equal(29, ((Directional)throttle.FindChild(Directional.StaticTag)).Sensitivity);
+
+				ShiftNamed("Normal").FindControl(StickX).RoleType = PersistRole.EnumRoleType.Unprogrammed;
+				Choose(Menu(view, MenuButton(view, Throttle)), Localize.MouseX);
+				Assert.Equal(PersistRole.EnumRoleType.MouseX, throttle.RoleType);
+				Choose(Menu(view, MenuButton(view, Throttle)), Localize.Bands);
+				Assert.Equal(new uint[] { 33, 67, 100 }, ((Bands)throttle.FindChild(Bands.StaticTag)).Cast<Band>().Select(b => b.Value));
+
+				// A band's menu (right button on the band) and the rudder's increment menu.
+				Press(view, At(view, Throttle, 40, view.Grid.MaxRowHeight(Row(view, Throttle)) - 10), MouseButtons.Right);
+				Item(ShownMenu(), "Default Commands").DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == "Look up").PerformClick();
+				ShownMenu().Hide();
+				Assert.Contains(lookUp, ((Bands)throttle.FindChild(Bands.StaticTag)).Cast<Band>().Select(b => b.Command));
+
+				Directional rudder = (Directional)ShiftNamed("Normal").FindControl(Rudder).FindChild(Directional.StaticTag);
+				view.SelectControl(Rudder, 0);
+				menu = Menu(view, At(view, Rudder, -16, Grid.CellHeight + 1 + 8));
+				Choose(menu, Localize.CommandSupress);
+				Assert.Equal(Guid.Empty, rudder.Up);
+			}
+		}
+
+		[Fact]
+		public void HatMenuSetsWayAndRoleAndEachPositionItsCommand()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = ShowShift(doc, "Normal", 800);
+			using (Form form = view.FindForm())
+			{
+				ControlHat hat = (ControlHat)ShiftNamed("Normal").FindControl(Hat);
+				view.SelectControl(Hat, 0);
+				ColouredMenuStrip menu = Menu(view, MenuButton(view, Hat));
+				Assert.True(Ticked(menu, Localize.Way8));
+				Assert.True(Ticked(menu, Localize.Buttons));
+				Assert.False(Ticked(menu, Localize.Unprogrammed));
+				Assert.False(Ticked(menu, Localize.Fallback));
+
+				// Each position is a row under the hat's header; East (3) has its own menu.
+				Hat cell = (Hat)view.Grid.Columns[0].Cells[Row(view, Hat)];
+				int east = cell.Height - cell.ChildCells.Sum(c => c.Height) + 3 * cell.ChildCells[0].Height;
+				menu.Hide();
+				Choose(Menu(view, At(view, Hat, -16, east + 8)), Localize.CommandSupress);
+				Assert.Equal(Guid.Empty, hat.Command(3));
+
+				Choose(Menu(view, MenuButton(view, Hat)), Localize.Fallback);
+				Assert.Equal(PersistRole.EnumRoleType.RoleFallback, hat.RoleType);
+				menu = Menu(view, MenuButton(view, Hat));
+				Assert.True(Ticked(menu, Localize.Fallback));
+				Assert.False(Ticked(menu, Localize.Unprogrammed));
+				Choose(menu, Localize.Unprogrammed);
+				Assert.True(Ticked(Menu(view, MenuButton(view, Hat)), Localize.Unprogrammed));
+				Choose(ShownMenu(), Localize.Way4);
+				Assert.Equal(5u, ((ControlHat)ProfileParts.Instance.ControlList.FindControl(Hat)).Way);
+			}
+		}
+
+		[Fact]
+		public void MousePointerSetsItsEnvelopeAndALiveValueLightsTheHatPosition()
+		{
+			ProfileDocument doc = OpenSample();
+			TestView view = ShowShift(doc, "Normal", 800);
+			using (Form form = view.FindForm())
+			{
+				ControlMousePointer pointer = (ControlMousePointer)ShiftNamed("Normal").FindControl(MousePointer);
+				// Its row stands for the pointer's X axis.
+				view.SelectControl(PointerX, 0);
+				ColouredMenuStrip menu = Menu(view, MenuButton(view, PointerX));
+				Assert.True(Ticked(menu, Localize.Sensitivity));
+				Choose(menu, Localize.Unprogrammed);
+				Assert.All(pointer.OfType<ControlMouseAxis>(), axis => Assert.Equal(PersistEnvelopes.EnumEnvelopeType.Unprogrammed, axis.EnvelopeType));
+
+				// The device reports the hat pushed East: that position is lit, North is not.
+				Hat cell = (Hat)view.Grid.Columns[0].Cells[Row(view, Hat)];
+				int positions = cell.Height - cell.ChildCells.Sum(c => c.Height);
+				view.SetCellControl(Hat, new Zalvazo.Devices.HidControl(Hat) { Value = 3, Max = 8 }, 0);
+				view.SelectControl(Hat, 0);
+				view.HighlightControl();
+				using (Bitmap bitmap = view.Snapshot())
+				{
+					Func<int, Color> position = p => bitmap.GetPixel(view.Grid.Columns[0].Width - 40, At(view, Hat, 0, positions + p * cell.ChildCells[0].Height + 4).Y);
+					Assert.True(position(3).B < position(1).B - 40, position(3) + " " + position(1));
 				}
 			}
 		}

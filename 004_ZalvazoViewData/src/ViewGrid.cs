@@ -2424,6 +2424,7 @@ namespace Zalvazo.ViewData
             {
                 components.Dispose();
             }
+            CellBase.ICellCallback.Unregister(new Handler<ICellCallbackArgs>(Event_ICellCallback));
             base.Dispose(disposing);
         }
 
