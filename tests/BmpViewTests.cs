@@ -18,9 +18,6 @@ using Zalvazo.ProfileEditorControl;
 using Zalvazo.ProfileEvents;
 using Zalvazo.ViewData;
 
-// The tests share the event bus, ProfileDoc, Seeds and the pointer, and WinForms wants one thread at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Zalvazo.Tests
 {
 	/// <summary>
