@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SaiEdit;
-using SaiEdit.CommandData;
 using Zalvazo.Menu;
 using SaiNode;
 using SaiNode.Schema.SD;
@@ -226,8 +225,8 @@ namespace Zalvazo.ViewData
                 x += -10;
                 y += 0;
 
-                bool unprogrammed = (PersistRole.EnumRoleType.Axis == m_hat.RoleType);
-                bool axis = (PersistRole.EnumRoleType.Unprogrammed == m_hat.RoleType);
+                bool unprogrammed = (PersistRole.EnumRoleType.Unprogrammed == m_hat.RoleType);
+                bool axis = (PersistRole.EnumRoleType.RoleFallback == m_hat.RoleType);
                 bool buttons = (PersistRole.EnumRoleType.Buttons == m_hat.RoleType);
 
                 ColouredMenuStrip contextMenu = new ColouredMenuStrip();

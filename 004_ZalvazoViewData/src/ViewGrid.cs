@@ -406,7 +406,7 @@ namespace Zalvazo.ViewData
                         PInvoke.ScrollApi.ScrollApiClass.AvailableSpaceAccountingForScrollbars(Handle, clientRectangleSizeScrolled, bodySize);
                     UpdateHorizontalScrollbar(availableSpaceAccountingForScrollbars.Width, bodySize.Width);
                 }
-                else if (m_mouseclickHitRecord.HitResult == DragHitRecord.WhatHit.HEADER)
+                else if (m_mouseclickHitRecord.HitResult == DragHitRecord.WhatHit.HEADER && ColumnDraggingEnabled)
                 {
                     // Dropping the new-shift column, or a drag with no column, changes nothing.
                     Column dragButtonColumn = m_mouseclickHitRecord.Col;
@@ -726,12 +726,12 @@ namespace Zalvazo.ViewData
                 return;
             }
 
-            if (null == DataGrid.Columns[columnIndex].ShiftState)
+            if (0 >= DataGrid.Columns.Count)
             {
                 return;
             }
 
-            if (0 >= DataGrid.Columns.Count)
+            if (null == DataGrid.Columns[columnIndex].ShiftState)
             {
                 return;
             }
@@ -2424,6 +2424,7 @@ namespace Zalvazo.ViewData
             {
                 components.Dispose();
             }
+            CellBase.ICellCallback.Unregister(new Handler<ICellCallbackArgs>(Event_ICellCallback));
             base.Dispose(disposing);
         }
 
