@@ -112,24 +112,13 @@ namespace EditorHost
 		private void Event_HidDevicePluggedIn(DeviceChangeEventArgs args)
 		{
 			PR("Plugged in: " + args.Device.LinkName);
-			ShowCurrentController();
+			ShowController(Seeds.Instance.CurSeed, false);
 		}
 
 		private void Event_HidDeviceRemoved(DeviceChangeEventArgs args)
 		{
 			PR("Removed: " + args.Device.LinkName);
-			ShowCurrentController();
-		}
-
-		/// <summary>
-		/// The device manager reports from its own thread; the editor is changed on the UI thread.
-		/// </summary>
-		private void ShowCurrentController()
-		{
-			if (IsHandleCreated)
-			{
-				BeginInvoke(new Action(() => ShowController(Seeds.Instance.CurSeed, false)));
-			}
+			ShowController(Seeds.Instance.CurSeed, false);
 		}
 
 		protected override void OnActivated(EventArgs e)
