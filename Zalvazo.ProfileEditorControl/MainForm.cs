@@ -23,12 +23,10 @@ namespace Zalvazo.ProfileEditorControl
 		/// The id the product view answers to in SetViewById.
 		/// </summary>
 		private const string ProductViewId = "BmpView";
-		private const string ProfileFilter = "Profiles (*.pr0)|*.pr0|All files (*.*)|*.*";
+		private const string ProfileFilter = "Profiles (*.xml)|*.xml|All files (*.*)|*.*";
 
 		private IProfileEvents m_profileEvents = Zalvazo.ProfileEvents.EventsInstance.Events;
 		private ViewManager m_viewManager = ViewManager.Instance.Manager;
-		private Guid m_alias = Guid.Empty;
-		private bool m_hidInputActive = false;
 
 		private ToolStrip m_toolStrip;
 		private ToolStripButton m_newButton;
@@ -44,17 +42,18 @@ namespace Zalvazo.ProfileEditorControl
 			InitializeComponent();
 			m_profileEvents.SetViewById.Register(Event_SetViewById);
 			m_profileEvents.ToolStripVisible.Register(Event_ToolStripVisible);
+			m_profileEvents.NewProfileData.Register(Event_NewProfileData);
 		}
 		#endregion
 
 		#region public methods
 		/// <summary>
 		/// Replaces the shown views with the product view of this controller DLL, filled from the
-		/// current controller definition and profile. A view whose config fails is left out.
+		/// current controller definition and profile. A profile of another definition (or none yet)
+		/// gives way to a new one for this definition. A view whose config fails is left out.
 		/// </summary>
 		public void ShowController(IProfileDevice device, Guid alias)
 		{
-			m_alias = alias;
 			foreach (IProfileView old in m_viewManager.Views)
 			{
 				((BmpView.View)old).Close();
@@ -62,13 +61,19 @@ namespace Zalvazo.ProfileEditorControl
 			}
 			m_viewManager.Clear();
 
+			ProfileDocument doc = ProfileDoc.Instance.Profile;
+			if (doc.CurrentController == null || doc.CurrentController.Guid != Seeds.Instance.CurBalias)
+			{
+				doc.New();
+			}
+
 			BmpView.View view = new BmpView.View();
 			((IDeviceView)view).SetId(ProductViewId);
 			m_viewPanel.Controls.Add(view);
 			try
 			{
-				view.Initialize(device as IGetStreamData);
-				view.InitData(ProfileDoc.Instance.Profile.CurrentProfile, ProfileDoc.Instance.Profile.CurrentController);
+				view.Initialize(device);
+				view.InitData(doc.CurrentProfile, doc.CurrentController);
 				m_viewManager.Add(view);
 			}
 			catch (ViewFailedException e)
@@ -100,7 +105,7 @@ namespace Zalvazo.ProfileEditorControl
 
 		public void ActiveHidControlInput()
 		{
-			m_hidInputActive = true;
+			ConnectedDevicesManager.Instance.Manager.InputActive = true;
 		}
 
 		/// <summary>
@@ -108,7 +113,7 @@ namespace Zalvazo.ProfileEditorControl
 		/// </summary>
 		public void DeactivateHidControlInput()
 		{
-			m_hidInputActive = false;
+			ConnectedDevicesManager.Instance.Manager.InputActive = false;
 			m_profileEvents.EditorLostFocus.Broadcast(EventArgs.Empty);
 		}
 		#endregion
@@ -176,6 +181,17 @@ namespace Zalvazo.ProfileEditorControl
 		private void Event_SetViewById(SetViewByIdArgs args)
 		{
 			m_viewManager.Show(args.ViewId);
+		}
+
+		/// <summary>
+		/// A profile opened or made new is shown in every view.
+		/// </summary>
+		private void Event_NewProfileData(NewProfileDataArgs args)
+		{
+			foreach (IProfileView view in m_viewManager.Views)
+			{
+				((BmpView.View)view).InitData(args.Profile, args.Controller);
+			}
 		}
 
 		private void Event_ToolStripVisible(ToolStripVisibleArgs args)

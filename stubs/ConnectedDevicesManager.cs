@@ -2,7 +2,8 @@
  * STAND-IN for the driver's device manager. The plugged-in devices are the lines of a text file
  * (Folders.DeviceFile; format in data/devices.txt). After Start the file is polled: a line that
  * appears broadcasts HidDevicePluggedIn, one that goes broadcasts HidDeviceRemoved. A caller feeds
- * live control values with FeedControlValue, which broadcasts ControlValueChanged.
+ * live control values with FeedControlValue, which broadcasts ControlValueChanged while the editor
+ * holds the input (InputActive).
  */
 using System;
 using System.Collections.Generic;
@@ -90,8 +91,14 @@ namespace Zalvazo.Devices
 		}
 
 		/// <summary>
-		/// Sets the control's value as the device would report it and broadcasts it on the caller's
-		/// thread.
+		/// The driver reports control values only to the application that holds the input: the
+		/// editor takes it while its window is active.
+		/// </summary>
+		public bool InputActive { get; set; }
+
+		/// <summary>
+		/// Sets the control's value as the device would report it and, while the input is held,
+		/// broadcasts it on the caller's thread.
 		/// </summary>
 		public HidControl FeedControlValue(uint hid, int value, int max)
 		{
@@ -103,7 +110,8 @@ namespace Zalvazo.Devices
 			}
 			control.Max = max;
 			control.Value = value;
-			EventsInstance.Events.ControlValueChanged.Broadcast(new HidControlEventArgs(hid, value, control));
+			if (InputActive)
+				EventsInstance.Events.ControlValueChanged.Broadcast(new HidControlEventArgs(hid, value, control));
 			return control;
 		}
 
