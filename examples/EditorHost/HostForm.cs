@@ -121,6 +121,16 @@ namespace EditorHost
 			ShowController(Seeds.Instance.CurSeed, false);
 		}
 
+		/// <summary>
+		/// Under a bare X server (no window manager) a window is never reported active, so the
+		/// shown window takes the HID input at once.
+		/// </summary>
+		protected override void OnShown(EventArgs e)
+		{
+			base.OnShown(e);
+			m_mainForm.ActiveHidControlInput();
+		}
+
 		protected override void OnActivated(EventArgs e)
 		{
 			base.OnActivated(e);
