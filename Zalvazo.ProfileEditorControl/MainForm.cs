@@ -54,12 +54,7 @@ namespace Zalvazo.ProfileEditorControl
 		/// </summary>
 		public void ShowController(IProfileDevice device, Guid alias)
 		{
-			foreach (IProfileView old in m_viewManager.Views)
-			{
-				((BmpView.View)old).Close();
-				((Control)old).Dispose();
-			}
-			m_viewManager.Clear();
+			CloseViews();
 
 			ProfileDocument doc = ProfileDoc.Instance.Profile;
 			if (doc.CurrentController == null || doc.CurrentController.Guid != Seeds.Instance.CurBalias)
@@ -119,6 +114,19 @@ namespace Zalvazo.ProfileEditorControl
 		#endregion
 
 		#region private methods
+		/// <summary>
+		/// The views leave the profile events before they go.
+		/// </summary>
+		private void CloseViews()
+		{
+			foreach (IProfileView view in m_viewManager.Views)
+			{
+				((BmpView.View)view).Close();
+				((Control)view).Dispose();
+			}
+			m_viewManager.Clear();
+		}
+
 		/// <summary>
 		/// Writes the profile to its file, asking for one first when it has none or saveAs is set.
 		/// False when the user cancels the file dialog.
@@ -199,6 +207,18 @@ namespace Zalvazo.ProfileEditorControl
 			m_toolStrip.Visible = args.Visible;
 		}
 		#endregion
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				CloseViews();
+				m_profileEvents.SetViewById.Unregister(Event_SetViewById);
+				m_profileEvents.ToolStripVisible.Unregister(Event_ToolStripVisible);
+				m_profileEvents.NewProfileData.Unregister(Event_NewProfileData);
+			}
+			base.Dispose(disposing);
+		}
 
 		#region Windows Form Designer generated code
 		private void InitializeComponent()

@@ -2,8 +2,8 @@
  * STAND-IN for the driver's device manager. The plugged-in devices are the lines of a text file
  * (Folders.DeviceFile; format in data/devices.txt). After Start the file is polled: a line that
  * appears broadcasts HidDevicePluggedIn, one that goes broadcasts HidDeviceRemoved. A caller feeds
- * live control values with FeedControlValue, which broadcasts ControlValueChanged while the editor
- * holds the input (InputActive).
+ * live control values with FeedControlValue, which broadcasts ControlValueChanged unless the editor
+ * has let the input go (InputActive).
  */
 using System;
 using System.Collections.Generic;
@@ -91,10 +91,10 @@ namespace Zalvazo.Devices
 		}
 
 		/// <summary>
-		/// The driver reports control values only to the application that holds the input: the
-		/// editor takes it while its window is active.
+		/// The driver reports control values only to the application that holds the input; the
+		/// editor lets it go while its window is inactive.
 		/// </summary>
-		public bool InputActive { get; set; }
+		public bool InputActive { get; set; } = true;
 
 		/// <summary>
 		/// Sets the control's value as the device would report it and, while the input is held,

@@ -25,6 +25,7 @@ namespace EditorHost
 		#region Member Variables
 		private MainForm m_mainForm;
 		private Guid m_alias = Guid.Empty;
+		private Threading m_threading = new Threading();
 		#endregion
 
 		#region Constructors
@@ -112,23 +113,13 @@ namespace EditorHost
 		private void Event_HidDevicePluggedIn(DeviceChangeEventArgs args)
 		{
 			PR("Plugged in: " + args.Device.LinkName);
-			ShowController(Seeds.Instance.CurSeed, false);
+			m_threading.MakeThreadSafe(delegate { ShowController(Seeds.Instance.CurSeed, false); }, null);
 		}
 
 		private void Event_HidDeviceRemoved(DeviceChangeEventArgs args)
 		{
 			PR("Removed: " + args.Device.LinkName);
-			ShowController(Seeds.Instance.CurSeed, false);
-		}
-
-		/// <summary>
-		/// Under a bare X server (no window manager) a window is never reported active, so the
-		/// shown window takes the HID input at once.
-		/// </summary>
-		protected override void OnShown(EventArgs e)
-		{
-			base.OnShown(e);
-			m_mainForm.ActiveHidControlInput();
+			m_threading.MakeThreadSafe(delegate { ShowController(Seeds.Instance.CurSeed, false); }, null);
 		}
 
 		protected override void OnActivated(EventArgs e)
@@ -151,6 +142,18 @@ namespace EditorHost
 			{
 				e.Cancel = true;
 			}
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				IProfileEvents profileEvents = Zalvazo.ProfileEvents.EventsInstance.Events;
+				profileEvents.SeedChanged.Unregister(Event_SeedChanged);
+				profileEvents.HidDevicePluggedIn.Unregister(Event_HidDevicePluggedIn);
+				profileEvents.HidDeviceRemoved.Unregister(Event_HidDeviceRemoved);
+			}
+			base.Dispose(disposing);
 		}
 		#endregion
 	}
