@@ -50,7 +50,8 @@ namespace Zalvazo.ProfileEditorControl
 		/// <summary>
 		/// Replaces the shown views with the product view of this controller DLL, filled from the
 		/// current controller definition and profile. A profile of another definition (or none yet)
-		/// gives way to a new one for this definition. A view whose config fails is left out.
+		/// gives way to a new one for this definition. A view whose config fails is left out. The
+		/// alias (the device's skin id) changes nothing in the product view.
 		/// </summary>
 		public void ShowController(IProfileDevice device, Guid alias)
 		{
