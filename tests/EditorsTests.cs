@@ -57,6 +57,12 @@ namespace Zalvazo.Tests
 				}
 				Application.DoEvents();
 			}
+
+			/// <summary>Scrolls as the scroll bar does (not by selecting a control, which also tells the cell where it is).</summary>
+			public void ScrollTo(int y)
+			{
+				OnScroll(new ScrollEventArgs(ScrollEventType.ThumbPosition, y, ScrollOrientation.VerticalScroll));
+			}
 		}
 
 		private static Shift ShiftNamed(string name)
@@ -65,15 +71,16 @@ namespace Zalvazo.Tests
 		}
 
 		/// <summary>The client point dx into the control's cell (from its right when negative), dy below its top.</summary>
-		private static Point At(ViewGrid view, uint hid, int dx, int dy)
+		private static Point At(TestView view, uint hid, int dx, int dy)
 		{
-			view.SelectControl(hid, 0);
-			int top = view.Grid.MaxHeaderCellHeight + 1 - ScrollApiClass.VScrollPos(view.Handle);
+			int top = 0;
 			int rows = view.Grid.Columns[0].Cells.TakeWhile(c => !c.ContainsHid(hid)).Count();
 			for (int row = 0; row < rows; row++)
 			{
 				top += view.Grid.MaxRowHeight(row);
 			}
+			view.ScrollTo(top);
+			top += view.Grid.MaxHeaderCellHeight + 1 - ScrollApiClass.VScrollPos(view.Handle);
 			return new Point((dx < 0) ? view.Grid.Columns[0].Width + dx : dx, top + dy);
 		}
 
@@ -177,7 +184,7 @@ namespace Zalvazo.Tests
 		}
 
 		/// <summary>Chooses the menu item at the point, types the keys in the editor and OKs; returns the new command.</summary>
-		private static CommandAction NewKeys(ViewGrid view, Point menu, MouseButtons button, string item, bool chord, params Keys[] keys)
+		private static CommandAction NewKeys(TestView view, Point menu, MouseButtons button, string item, bool chord, params Keys[] keys)
 		{
 			CommandList commands = ProfileParts.Instance.CommandList;
 			int count = commands.NChildren;
@@ -399,7 +406,7 @@ namespace Zalvazo.Tests
 		}
 
 		/// <summary>Presses the cell's slider, lets go at x in it; the slider takes the value there and ends.</summary>
-		private static void Slide<T>(ViewGrid view, Point press, int x) where T : Control
+		private static void Slide<T>(TestView view, Point press, int x) where T : Control
 		{
 			Press(view, press);
 			T slider = view.Controls.OfType<T>().Single();

@@ -336,6 +336,8 @@ namespace Zalvazo.ViewData
 		public override void Clicked(int positionX, int positionY, Rectangle cellRectangle, Rectangle hitRectangle, Control parent, MouseEventArgs e, int token)
 		{
 			Parent						= parent;
+			// The band editor opens over ControlRectangle, which otherwise only a selection from the device sets.
+			ControlRectangle			= cellRectangle;
 
 			Schema.ControlProgrammable uiControl = CellControl.RoleProgramming;
 

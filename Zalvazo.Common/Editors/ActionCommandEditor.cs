@@ -126,23 +126,14 @@ namespace SaiEdit
 		private void Finish(bool ok)
 		{
 			// Raised after the button's click has returned: the handlers close and dispose this editor and its buttons.
-			if (IsHandleCreated)
+			BeginInvoke(new MethodInvoker(delegate
 			{
-				BeginInvoke(new MethodInvoker(delegate { RaiseFinished(ok); }));
-			}
-			else
-			{
-				RaiseFinished(ok);
-			}
-		}
-
-		private void RaiseFinished(bool ok)
-		{
-			EventHandler<InplaceEditFinishedEventArgs> handler = InplaceFinished;
-			if (handler != null)
-			{
-				handler(this, new InplaceEditFinishedEventArgs(ok));
-			}
+				EventHandler<InplaceEditFinishedEventArgs> handler = InplaceFinished;
+				if (handler != null)
+				{
+					handler(this, new InplaceEditFinishedEventArgs(ok));
+				}
+			}));
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
@@ -198,7 +189,8 @@ namespace SaiEdit
 			}
 			height = Math.Min(height, rectangle.Height);
 			Font font = SystemFonts.DefaultFont;
-			int capHeight = Math.Max(height - 4, font.Height);
+			// Caps of one size whatever the row, centred in it.
+			int capHeight = Math.Min(Math.Max(height - 4, font.Height), font.Height + 8);
 			int x = rectangle.X + 2;
 			int y = rectangle.Y + (height - capHeight) / 2;
 			foreach (Base child in command)

@@ -205,13 +205,15 @@ namespace SaiEdit
 			{
 				return;
 			}
-			Rectangle name = new Rectangle(rectangle.X, rectangle.Y, rectangle.Width, Math.Min(cellHeight, rectangle.Height));
+			// The name on a line at the top (where a click edits the name), the keys below it where there is room.
+			Rectangle name = new Rectangle(rectangle.X, rectangle.Y, rectangle.Width, Math.Min(SystemFonts.DefaultFont.Height + 4, rectangle.Height));
 			TextRenderer.DrawText(graphics, command.Name, SystemFonts.DefaultFont, name, text,
 				TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
 			CommandAction action = command as CommandAction;
-			if (action != null && rectangle.Height >= 2 * cellHeight)
+			int keys = Math.Min(cellHeight, rectangle.Bottom - name.Bottom);
+			if (action != null && keys >= name.Height)
 			{
-				ActionCommandEditor.DrawData(graphics, new Rectangle(rectangle.X, name.Bottom, rectangle.Width, cellHeight), cellHeight, action, fill);
+				ActionCommandEditor.DrawData(graphics, new Rectangle(rectangle.X, name.Bottom, rectangle.Width, keys), keys, action, fill);
 			}
 		}
 

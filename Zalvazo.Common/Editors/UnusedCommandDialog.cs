@@ -18,6 +18,7 @@ namespace Pr0fileEditorForms
 		{
 			ImageList images = new ImageList();
 			images.ColorDepth = ColorDepth.Depth32Bit;
+			images.TransparentColor = Color.Magenta;
 			images.Images.Add(Localize.KeyCmd);
 			images.Images.Add(Localize.MacroCmd);
 			images.Images.Add(Localize.AdvCmd);
