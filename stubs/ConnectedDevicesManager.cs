@@ -45,13 +45,13 @@ namespace Zalvazo.Devices
 
 		/// <summary>
 		/// Starts watching the device file. Plug and removal events go to the thread that called
-		/// Start (the UI thread), as its handlers rebuild the view.
+		/// Start last (the UI thread), as its handlers rebuild the view.
 		/// </summary>
 		public void Start()
 		{
+			m_context = SynchronizationContext.Current;
 			if (m_timer != null)
 				return;
-			m_context = SynchronizationContext.Current;
 			m_devices = Current;
 			m_timer = new Timer(delegate { Poll(); }, null, PollMilliseconds, PollMilliseconds);
 		}
