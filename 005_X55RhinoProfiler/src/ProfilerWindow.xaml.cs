@@ -23,6 +23,8 @@ namespace X_55_Rhino_Profiler
 		{
 			InitializeComponent();
 			Visibility = System.Windows.Visibility.Hidden;
+			// A window never shown gets no handle, so OnSourceInitialized would never run: make the handle now.
+			new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle();
 		}
 
 		// Called after the class is initialised, but before the window is made visible
