@@ -78,11 +78,12 @@ namespace SmartTechnology
             catch(Exception exception)
             {
                 // The settings load failure is read from the inner exception's text: the part
-                // between the first pair of parentheses is taken as the settings file path. If the
+                // between the first pair of parentheses, less the " line N" that follows the path
+                // when the error has a line number, is taken as the settings file path. If the
                 // text has no parentheses, strs[1] throws an IndexOutOfRangeException instead.
                 string str = exception.InnerException.ToString();
                 string[] strs = str.Split('(', ')');
-                string fileStr = strs[1];
+                string fileStr = strs[1].Split(new string[] { " line " }, StringSplitOptions.None)[0];
                 if(File.Exists(fileStr))
                 {
                     // The settings file is deleted and a new copy of the executable is started, so
