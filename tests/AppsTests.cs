@@ -12,9 +12,15 @@ using Zalvazo.Profiler.Plugins;
 
 namespace Zalvazo.Tests
 {
+	/// <summary>Tests that point ZALVAZO_DEVICES at their own device file run alone.</summary>
+	[CollectionDefinition("DeviceFile", DisableParallelization = true)]
+	public class DeviceFileCollection
+	{
+	}
+
 	/// <summary>
 	/// The X-55 Rhino Profiler's jobs (issue 11) as its window sets them up, driven through the device stand-in's file.
-	/// The device file is process-wide, hence the collection.
+	/// The device file is named by the process-wide environment, hence the collection.
 	/// </summary>
 	[Collection("DeviceFile")]
 	public class AppsTests : IDisposable
