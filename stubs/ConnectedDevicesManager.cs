@@ -2,7 +2,8 @@
  * STAND-IN for the driver's device manager. The plugged-in devices are the lines of a text file
  * (Folders.DeviceFile; format in data/devices.txt). After Start the file is polled: a line that
  * appears broadcasts HidDevicePluggedIn, one that goes broadcasts HidDeviceRemoved. A caller feeds
- * live control values with FeedControlValue, which broadcasts ControlValueChanged.
+ * live control values with FeedControlValue, which broadcasts ControlValueChanged unless the editor
+ * has let the input go (InputActive).
  */
 using System;
 using System.Collections.Generic;
@@ -44,13 +45,13 @@ namespace Zalvazo.Devices
 
 		/// <summary>
 		/// Starts watching the device file. Plug and removal events go to the thread that called
-		/// Start (the UI thread), as its handlers rebuild the view.
+		/// Start last (the UI thread), as its handlers rebuild the view.
 		/// </summary>
 		public void Start()
 		{
+			m_context = SynchronizationContext.Current;
 			if (m_timer != null)
 				return;
-			m_context = SynchronizationContext.Current;
 			m_devices = Current;
 			m_timer = new Timer(delegate { Poll(); }, null, PollMilliseconds, PollMilliseconds);
 		}
@@ -90,8 +91,14 @@ namespace Zalvazo.Devices
 		}
 
 		/// <summary>
-		/// Sets the control's value as the device would report it and broadcasts it on the caller's
-		/// thread.
+		/// The driver reports control values only to the application that holds the input; the
+		/// editor lets it go while its window is inactive.
+		/// </summary>
+		public bool InputActive { get; set; } = true;
+
+		/// <summary>
+		/// Sets the control's value as the device would report it and, while the input is held,
+		/// broadcasts it on the caller's thread.
 		/// </summary>
 		public HidControl FeedControlValue(uint hid, int value, int max)
 		{
@@ -103,7 +110,8 @@ namespace Zalvazo.Devices
 			}
 			control.Max = max;
 			control.Value = value;
-			EventsInstance.Events.ControlValueChanged.Broadcast(new HidControlEventArgs(hid, value, control));
+			if (InputActive)
+				EventsInstance.Events.ControlValueChanged.Broadcast(new HidControlEventArgs(hid, value, control));
 			return control;
 		}
 
