@@ -37,6 +37,8 @@ namespace Zalvazo.Tests
 
 		public AppsTests()
 		{
+			// The UI thread's context, as the profiler's window has it: device events are posted to it.
+			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			Directory.CreateDirectory(m_dir);
 			m_deviceFile = Path.Combine(m_dir, "devices.txt");
 			Environment.SetEnvironmentVariable("ZALVAZO_DEVICES", m_deviceFile);
@@ -56,20 +58,25 @@ namespace Zalvazo.Tests
 			Directory.Delete(m_dir, true);
 		}
 
-		/// <summary>Writes the device file and waits until the stand-in's manager has read it.</summary>
+		/// <summary>Writes the device file, waits until the stand-in's manager has read it and takes its events.</summary>
 		private void Plug(params string[] lines)
 		{
 			System.IO.File.WriteAllLines(m_deviceFile, lines);
 			ConnectedDevicesManager.Instance.Manager.Start();
 			string[] names = lines.Select(l => l.Split(' ')[0]).OrderBy(n => n).ToArray();
 			WaitFor(() => ConnectedDevicesManager.Instance.Manager.DeviceList.Devices.Select(d => d.LinkName).OrderBy(n => n).SequenceEqual(names));
+			Thread.Sleep(50);
+			Application.DoEvents();
 		}
 
 		private static void WaitFor(Func<bool> condition)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!condition() && watch.ElapsedMilliseconds < 5000)
-				Thread.Sleep(50);
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
 			Assert.True(condition());
 		}
 
@@ -92,7 +99,6 @@ namespace Zalvazo.Tests
 			Assert.Equal("X-55 Rhino", m_group.m_notifyIcon.Text);
 
 			Plug(Throttle);
-			Thread.Sleep(700);
 			Assert.NotNull(m_group.m_notifyIcon);
 			Plug();
 			WaitFor(() => m_group.m_notifyIcon == null);
@@ -134,7 +140,6 @@ namespace Zalvazo.Tests
 			Assert.Null(m_group.m_notifyIcon);
 
 			Plug(Throttle);
-			Thread.Sleep(700);
 			Assert.Null(m_group.m_notifyIcon);
 		}
 	}
