@@ -144,3 +144,24 @@ namespace Zalvazo.Tests
 		}
 	}
 }
+
+namespace Zalvazo.Tests
+{
+	/// <summary>MainWindow's single-controller start (issue 9): the lone controller DLL installs its own definition.</summary>
+	public class SingleControllerTests
+	{
+		[Fact]
+		public void LoneControllerDllInstallsItsDefinition()
+		{
+			string bin = Path.Combine(Path.GetDirectoryName(new Uri(typeof(SingleControllerTests).Assembly.CodeBase).LocalPath), "..", "..", "bin");
+			Guid balias = new Guid("90d8d3e2-5d96-4863-88db-b2f493288cf1");
+			var dll = (Zalvazo.Interfaces.IControllerDllContainsSeed)Zalvazo.Helpers.Reflection.GrabInterface(Path.Combine(bin, "Controllers", balias + ".dll"), "IControllerDllContainsSeed");
+
+			Zalvazo.DeviceSeeds.Seeds.Instance.InitializeAnEmptySeedList();
+			dll.InstallSeed();
+			Zalvazo.DeviceSeeds.Seeds.Instance.CurIndex = 0;
+			Assert.Equal(1, Zalvazo.DeviceSeeds.Seeds.Instance.SeedCount);
+			Assert.Equal(balias, Zalvazo.DeviceSeeds.Seeds.Instance.CurBalias);
+		}
+	}
+}

@@ -1,9 +1,13 @@
 /*
  * The controller DLL's entry point, found by the host through IProfileDevice: it hands out the
  * ProFlightCombat skin as the application view and, as IGetStreamData, the files its views read
- * (BmpView.vue and its pictures), which the build embeds under their file names.
+ * (BmpView.vue and its pictures), which the build embeds under their file names. Alone in the
+ * controllers folder it also installs the controller definition it carries.
  */
 using System.IO;
+using SaiNode.Schema;
+using SaiNode.Schema.SD;
+using Zalvazo.DeviceSeeds;
 using Zalvazo.Interfaces;
 
 namespace Zalvazo.Branding.ProFlightCombat
@@ -11,7 +15,7 @@ namespace Zalvazo.Branding.ProFlightCombat
     /// <summary>
     /// The ProFlightCombat controller
     /// </summary>
-    public class ProFlightCombatDevice : IProfileDevice, IGetStreamData
+    public class ProFlightCombatDevice : IProfileDevice, IGetStreamData, IControllerDllContainsSeed
     {
         /// <summary>
         /// This DLL carries one skin, so every skin id gets it. A new view each time, because the
@@ -29,5 +33,23 @@ namespace Zalvazo.Branding.ProFlightCombat
         {
             return typeof(ProFlightCombatDevice).Assembly.GetManifestResourceStream(name);
         }
+
+        /// <summary>
+        /// In single-controller mode the host loads no seed folder: the definition embedded in this
+        /// DLL joins the (emptied) seed list instead.
+        /// </summary>
+        public void InstallSeed()
+        {
+            using (Stream stream = OpenStream(SeedFilename))
+            {
+                GenericSchemaReader reader = new GenericSchemaReader(SDSchema.Instance);
+                if (stream != null && reader.Open(stream) && reader.Root is Profile)
+                {
+                    Seeds.Instance.Add(new Seed((Profile)reader.Root));
+                }
+            }
+        }
+
+        private const string SeedFilename = "ProFlightCombat.xml";
     }
 }
