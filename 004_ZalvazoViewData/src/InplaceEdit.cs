@@ -110,7 +110,8 @@ namespace Zalvazo.ViewData
         protected override void WndProc( ref Message m )
         {
             const int WM_PAINT = 0x000F;
-            if ( WM_PAINT == m.Msg )
+            // Mono draws the combo itself on WM_PAINT and repeats the message while it goes unhandled.
+            if ( WM_PAINT == m.Msg && null == Type.GetType( "Mono.Runtime" ) )
             {
                 return;
             }
