@@ -43,7 +43,7 @@ namespace SaiEdit
 			button.Width = width;
 			// The keys must keep going to the editor, not to its buttons.
 			button.TabStop = false;
-			button.Click += delegate { Finish(ok); };
+			button.Click += delegate { InplaceEditFinishedEventArgs.RaiseLater(this, InplaceFinished, ok); };
 			Controls.Add(button);
 		}
 
@@ -122,19 +122,6 @@ namespace SaiEdit
 			base.OnMouseDown(e);
 		}
 		#endregion
-
-		private void Finish(bool ok)
-		{
-			// Raised after the button's click has returned: the handlers close and dispose this editor and its buttons.
-			BeginInvoke(new MethodInvoker(delegate
-			{
-				EventHandler<InplaceEditFinishedEventArgs> handler = InplaceFinished;
-				if (handler != null)
-				{
-					handler(this, new InplaceEditFinishedEventArgs(ok));
-				}
-			}));
-		}
 
 		protected override void OnPaint(PaintEventArgs e)
 		{

@@ -35,8 +35,8 @@ namespace SaiEdit
 				| ControlStyles.ResizeRedraw, true);
 			m_ok.Text = "OK";
 			m_cancel.Text = "X";
-			m_ok.Click += delegate { Finish(true); };
-			m_cancel.Click += delegate { Finish(false); };
+			m_ok.Click += delegate { InplaceEditFinishedEventArgs.RaiseLater(this, InplaceFinished, true); };
+			m_cancel.Click += delegate { InplaceEditFinishedEventArgs.RaiseLater(this, InplaceFinished, false); };
 			Controls.Add(m_ok);
 			Controls.Add(m_cancel);
 		}
@@ -331,18 +331,5 @@ namespace SaiEdit
 			Invalidate();
 		}
 		#endregion
-
-		private void Finish(bool ok)
-		{
-			// Raised after the button's click has returned: the handlers close and dispose this editor and its buttons.
-			BeginInvoke(new MethodInvoker(delegate
-			{
-				EventHandler<InplaceEditFinishedEventArgs> handler = InplaceFinished;
-				if (handler != null)
-				{
-					handler(this, new InplaceEditFinishedEventArgs(ok));
-				}
-			}));
-		}
 	}
 }

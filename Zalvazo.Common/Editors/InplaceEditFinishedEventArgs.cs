@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 
 namespace SaiEdit.Utils
 {
@@ -17,6 +18,20 @@ namespace SaiEdit.Utils
 		public bool Oked
 		{
 			get { return m_oked; }
+		}
+
+		/// <summary>
+		/// Raised after the button's click has returned: the handlers close and dispose the editor and its buttons.
+		/// </summary>
+		public static void RaiseLater(Control editor, EventHandler<InplaceEditFinishedEventArgs> handler, bool ok)
+		{
+			editor.BeginInvoke(new MethodInvoker(delegate
+			{
+				if (handler != null)
+				{
+					handler(editor, new InplaceEditFinishedEventArgs(ok));
+				}
+			}));
 		}
 	}
 }
