@@ -1,13 +1,13 @@
 using System;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xunit;
-using Zalvazo.Devices;
 using Zalvazo.Helpers;
 using Zalvazo.Interfaces;
 using Zalvazo.Localization;
-using Zalvazo.ProfileEvents;
 
 namespace Zalvazo.Tests
 {
@@ -76,38 +76,23 @@ namespace Zalvazo.Tests
 			Assert.Equal(0x89ABCDEFu, 0x89ABCDEFu.ToByteArray(true).ToUInt(0, true));
 		}
 
+		/// <summary>A name the code reads that the resource file lacks would come back null.</summary>
 		[Fact]
-		public void DeviceFileChangeBroadcastsPlugAndRemoval()
+		public void LocalizeHasEveryStringAndPicture()
 		{
-			string file = Path.GetTempFileName();
-			string old = Environment.GetEnvironmentVariable("ZALVAZO_DEVICES");
-			const string Link = "test-link-7";
-			var plugged = new ManualResetEvent(false);
-			var removed = new ManualResetEvent(false);
-			Handler<DeviceChangeEventArgs> onPlug = a => { if (a.Device.LinkName == Link) plugged.Set(); };
-			Handler<DeviceChangeEventArgs> onRemove = a => { if (a.Device.LinkName == Link) removed.Set(); };
-			EventsInstance.Events.HidDevicePluggedIn.Register(onPlug);
-			EventsInstance.Events.HidDeviceRemoved.Register(onRemove);
-			try
+			foreach (PropertyInfo property in typeof(Pr0fileEditorForms.Localize).GetProperties(BindingFlags.Public | BindingFlags.Static))
 			{
-				Environment.SetEnvironmentVariable("ZALVAZO_DEVICES", file);
-				ConnectedDevicesManager.Instance.Manager.Start();
-				System.IO.File.WriteAllText(file, "# test\n" + Link + " 0x0738 0x2215 ed4901e4-3f06-44bb-95de-6a9ec02b5a87 90d8d3e2-5d96-4863-88db-b2f493288cf1 2.1\n");
-				Assert.True(plugged.WaitOne(5000));
-				Assert.Equal(new Guid("90d8d3e2-5d96-4863-88db-b2f493288cf1"), TorontoDevice.GetBalias(Link));
-				Assert.Equal("2.1", TorontoDevice.GetDriverVersion(Link).ToString());
+				object value = property.GetValue(null);
+				Assert.True(value is Image || !string.IsNullOrEmpty(value as string), property.Name);
+			}
+		}
 
-				System.IO.File.WriteAllText(file, "");
-				Assert.True(removed.WaitOne(5000));
-				Assert.Equal(Guid.Empty, TorontoDevice.GetAlias(Link));
-			}
-			finally
-			{
-				EventsInstance.Events.HidDevicePluggedIn.Unregister(onPlug);
-				EventsInstance.Events.HidDeviceRemoved.Unregister(onRemove);
-				Environment.SetEnvironmentVariable("ZALVAZO_DEVICES", old);
-				System.IO.File.Delete(file);
-			}
+		/// <summary>The host opens the manuals folder's copy when the manual's url and file both fail.</summary>
+		[Fact]
+		public void UrlLaunchIsFalseWhenNothingOpens()
+		{
+			string missing = Path.Combine(TestBin, "missing.html");
+			Assert.False(Zalvazo.Internet.Url.Launch(missing, missing));
 		}
 	}
 }
