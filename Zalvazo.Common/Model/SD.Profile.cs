@@ -15,12 +15,6 @@ namespace SaiNode.Schema.SD
 
 		public Profile() : base(StaticTag) { }
 
-		public string Name
-		{
-			get { return GetString("name"); }
-			set { SetValue("name", value); }
-		}
-
 		public Controller Controller { get { return FindChild(Controller.StaticTag) as Controller; } }
 	}
 

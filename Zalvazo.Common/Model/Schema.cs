@@ -95,11 +95,6 @@ namespace SaiNode.Schema
 			return element;
 		}
 
-		public static void Save(Base root, Stream stream)
-		{
-			new XDocument(ToXml(root)).Save(stream);
-		}
-
 		public static void Save(Base root, string path)
 		{
 			new XDocument(ToXml(root)).Save(path);
