@@ -25,7 +25,6 @@ namespace EditorHost
 		#region Member Variables
 		private MainForm m_mainForm;
 		private Guid m_alias = Guid.Empty;
-		private Threading m_threading = new Threading();
 		#endregion
 
 		#region Constructors
@@ -113,13 +112,13 @@ namespace EditorHost
 		private void Event_HidDevicePluggedIn(DeviceChangeEventArgs args)
 		{
 			PR("Plugged in: " + args.Device.LinkName);
-			m_threading.MakeThreadSafe(delegate { ShowController(Seeds.Instance.CurSeed, false); }, null);
+			ShowController(Seeds.Instance.CurSeed, false);
 		}
 
 		private void Event_HidDeviceRemoved(DeviceChangeEventArgs args)
 		{
 			PR("Removed: " + args.Device.LinkName);
-			m_threading.MakeThreadSafe(delegate { ShowController(Seeds.Instance.CurSeed, false); }, null);
+			ShowController(Seeds.Instance.CurSeed, false);
 		}
 
 		protected override void OnActivated(EventArgs e)
