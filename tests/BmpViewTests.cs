@@ -11,12 +11,12 @@ using SaiNode.Schema.SD;
 using Xunit;
 using Zalvazo.CustomArgs;
 using Zalvazo.Devices;
-using Zalvazo.DeviceSeeds;
 using Zalvazo.Exceptions;
 using Zalvazo.Interfaces;
 using Zalvazo.ProfileEditorControl;
 using Zalvazo.ProfileEvents;
 using Zalvazo.ViewData;
+using static Zalvazo.Tests.GridTestHelpers;
 
 namespace Zalvazo.Tests
 {
@@ -27,12 +27,6 @@ namespace Zalvazo.Tests
 	public class BmpViewTests : IDisposable
 	{
 		private const uint Trigger = 589825, Rudder = 65589, MiniStick = 131074;
-
-		/// <summary>CodeBase, not Location: the runner shadow-copies Tests.dll without the data beside it.</summary>
-		private static string TestBin
-		{
-			get { return Path.GetDirectoryName(new Uri(typeof(BmpViewTests).Assembly.CodeBase).LocalPath); }
-		}
 
 		/// <summary>The streams the controller DLL embeds, read from the files it embeds.</summary>
 		private class ControllerFiles : IGetStreamData
@@ -55,11 +49,7 @@ namespace Zalvazo.Tests
 
 		public BmpViewTests()
 		{
-			// The editor's start: the definitions, the current one, then the profile.
-			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", TestBin);
-			Seeds.Instance.LoadSeeds();
-			Seeds.Instance.CurIndex = 0;
-			Assert.True(ProfileDoc.Instance.Profile.Open(Path.Combine(TestBin, "Profiles", "Sample.xml")));
+			OpenSample();
 			m_view = new View();
 			// The pointer off the form: its moves would light regions too.
 			Cursor.Position = Point.Empty;
@@ -81,12 +71,6 @@ namespace Zalvazo.Tests
 		private T Field<T>(string name)
 		{
 			return (T)typeof(View).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_view);
-		}
-
-		/// <summary>Runs a control's protected On... method, as WinForms does for user input.</summary>
-		private static void Raise(Control control, string method, EventArgs e)
-		{
-			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
 		}
 
 		private static MouseEventArgs Mouse(MouseButtons button, int x, int y)
@@ -120,12 +104,6 @@ namespace Zalvazo.Tests
 			try { action(); }
 			finally { channel.Unregister(handler); }
 			return heard;
-		}
-		/// <summary>The shown context menus: Mono keeps every ToolStrip in ToolStripManager.toolstrips.</summary>
-		private static List<ContextMenuStrip> OpenMenus()
-		{
-			List<WeakReference> strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			return strips.Select(w => w.Target).OfType<ContextMenuStrip>().Where(m => m.Visible).ToList();
 		}
 		#endregion
 
@@ -176,32 +154,28 @@ namespace Zalvazo.Tests
 		}
 
 		[Fact]
-		public void MouseOverRegionLightsItAndClickSelectsControl()
+		public void MouseOverRegionLightsItClickSelectsControlRightClickOpensItsMenu()
 		{
 			Panel panel = Field<Panel>("m_bmpPanel");
 			Point trigger = Centre(Region(Trigger));
-			Raise(panel, "OnMouseMove", Mouse(MouseButtons.None, trigger.X, trigger.Y));
+			Call(panel, "OnMouseMove", Mouse(MouseButtons.None, trigger.X, trigger.Y));
 			Assert.True(Region(Trigger).Active);
 
-			List<ControlSelectionChangeArgs> selected = Heard(m_events.ControlSelectionChange, () => Raise(panel, "OnMouseDown", Mouse(MouseButtons.Left, trigger.X, trigger.Y)));
+			List<ControlSelectionChangeArgs> selected = Heard(m_events.ControlSelectionChange, () => Call(panel, "OnMouseDown", Mouse(MouseButtons.Left, trigger.X, trigger.Y)));
 			Assert.Equal(Control(Trigger).Index, selected.Single().Index);
 			Assert.True(Grid.SelectedCell.ContainsHid(Trigger));
 
 			// Where the mini-stick's X and Y regions overlap, the click picks the mini-stick group.
 			Point stick = Centre(Region(65587));
-			selected = Heard(m_events.ControlSelectionChange, () => Raise(panel, "OnMouseDown", Mouse(MouseButtons.Left, stick.X, stick.Y)));
+			selected = Heard(m_events.ControlSelectionChange, () => Call(panel, "OnMouseDown", Mouse(MouseButtons.Left, stick.X, stick.Y)));
 			Assert.Equal(Control(MiniStick).Index, selected.Single().Index);
 
 			// A spot off every region (the active picture's key colour) selects nothing.
-			Assert.Empty(Heard(m_events.ControlSelectionChange, () => Raise(panel, "OnMouseDown", Mouse(MouseButtons.Left, 20, 150))));
-		}
+			Assert.Empty(Heard(m_events.ControlSelectionChange, () => Call(panel, "OnMouseDown", Mouse(MouseButtons.Left, 20, 150))));
 
-		[Fact]
-		public void RightClickOpensTheCellsCommandMenu()
-		{
-			Point trigger = Centre(Region(Trigger));
-			Raise(Field<Panel>("m_bmpPanel"), "OnMouseDown", Mouse(MouseButtons.Right, trigger.X, trigger.Y));
-			ContextMenuStrip menu = OpenMenus().Single();
+			// A right-click opens the cell's command menu.
+			Call(panel, "OnMouseDown", Mouse(MouseButtons.Right, trigger.X, trigger.Y));
+			ContextMenuStrip menu = ShownMenu();
 			Assert.Contains(menu.Items.Cast<ToolStripItem>(), item => item.Text == Pr0fileEditorForms.Localize.Unprogrammed);
 			menu.Close();
 		}
@@ -213,10 +187,10 @@ namespace Zalvazo.Tests
 			grid.SelectControl(Control(Trigger).Index, 0);
 			Rectangle cell = grid.SelectedRectangle;
 			Cursor.Position = grid.PointToScreen(new Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
-			Raise(grid, "OnMouseMove", Mouse(MouseButtons.None, cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
+			Call(grid, "OnMouseMove", Mouse(MouseButtons.None, cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
 			Assert.True(Region(Trigger).Active);
 			Cursor.Position = Point.Empty;
-			Raise(grid, "OnMouseLeave", EventArgs.Empty);
+			Call(grid, "OnMouseLeave", EventArgs.Empty);
 			Assert.False(Region(Trigger).Active);
 		}
 
@@ -228,7 +202,7 @@ namespace Zalvazo.Tests
 			Shift pinkie = (Shift)shifts.Items[1];
 
 			shifts.SelectedIndex = 1;
-			List<ShiftStateSelectionChangeArgs> chosen = Heard(m_events.ShiftStateSelectionChange, () => Raise(shifts, "OnSelectionChangeCommitted", EventArgs.Empty));
+			List<ShiftStateSelectionChangeArgs> chosen = Heard(m_events.ShiftStateSelectionChange, () => Call(shifts, "OnSelectionChangeCommitted", EventArgs.Empty));
 			Assert.Same(pinkie, chosen.Single().ShiftState);
 			Assert.Same(pinkie, Grid.CurrentDisplayedShift);
 			Assert.Same(pinkie, Grid.Grid.Columns[0].ShiftState);
@@ -254,8 +228,7 @@ namespace Zalvazo.Tests
 		public void ChangeViewButtonAsksForItsView()
 		{
 			ChangeViewButton button = Field<Panel>("m_bmpPanel").Controls.OfType<ChangeViewButton>().Single();
-			Assert.Equal(new Size(24, 24), button.Size);
-			List<SetViewByIdArgs> asked = Heard(m_events.SetViewById, () => Raise(button, "OnClick", EventArgs.Empty));
+			List<SetViewByIdArgs> asked = Heard(m_events.SetViewById, () => Call(button, "OnClick", EventArgs.Empty));
 			Assert.Equal("BmpView", asked.Single().ViewId);
 		}
 

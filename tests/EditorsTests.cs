@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Globalization;
-using System.Reflection;
 using System.Windows.Forms;
-using PInvoke.ScrollApi;
 using Pr0fileEditorForms;
 using SaiEdit;
 using SaiInplaceEdit;
@@ -14,10 +11,10 @@ using SaiNode.Schema.SD;
 using SaiNode;
 using Xunit;
 using Zalvazo.DeviceSeeds;
-using Zalvazo.Menu;
 using Zalvazo.ProfileControl;
 using Zalvazo.ProfileEditorControl;
 using Zalvazo.ViewData;
+using static Zalvazo.Tests.GridTestHelpers;
 
 namespace Zalvazo.Tests
 {
@@ -27,97 +24,6 @@ namespace Zalvazo.Tests
 		private static readonly int Data = CellBase.Gap + CellBase.EditHeight + CellBase.Gap + CellBase.DataHeight / 2;
 
 		#region Helpers
-		/// <summary>The grid on the sample profile: the Normal shift alone, or every shift and the new-shift column.</summary>
-		private class TestView : DataView
-		{
-			public TestView(bool allShifts)
-			{
-				string bin = Path.GetDirectoryName(new Uri(typeof(EditorsTests).Assembly.CodeBase).LocalPath);
-				Environment.SetEnvironmentVariable("ZALVAZO_ROOT", bin);
-				Seeds.Instance.LoadSeeds();
-				Seeds.Instance.CurIndex = 0;
-				ProfileDocument doc = ProfileDoc.Instance.Profile;
-				Assert.True(doc.Open(Path.Combine(bin, "Profiles", "Sample.xml")));
-				Form form = new Form();
-				form.ClientSize = new Size(allShifts ? 900 : 520, 450);
-				form.Controls.Add(this);
-				form.Show();
-				if (allShifts)
-				{
-					Grid.AddNewShiftColumn();
-					Profile = doc.CurrentProfile;
-					Controller = doc.CurrentController;
-					LoadColumns(Profile, Controller);
-				}
-				else
-				{
-					InitData(doc.CurrentProfile, doc.CurrentController);
-					CurrentDisplayedShift = ShiftNamed("Normal");
-					ResizeTo(form.ClientSize);
-				}
-				Application.DoEvents();
-			}
-
-			/// <summary>Scrolls as the scroll bar does (not by selecting a control, which also tells the cell where it is).</summary>
-			public void ScrollTo(int y)
-			{
-				OnScroll(new ScrollEventArgs(ScrollEventType.ThumbPosition, y, ScrollOrientation.VerticalScroll));
-			}
-		}
-
-		private static Shift ShiftNamed(string name)
-		{
-			return ProfileParts.Instance.ShiftList.Shifts.First(s => s.Name == name);
-		}
-
-		/// <summary>The client point dx into the control's cell (from its right when negative), dy below its top.</summary>
-		private static Point At(TestView view, uint hid, int dx, int dy)
-		{
-			int top = 0;
-			int rows = view.Grid.Columns[0].Cells.TakeWhile(c => !c.ContainsHid(hid)).Count();
-			for (int row = 0; row < rows; row++)
-			{
-				top += view.Grid.MaxRowHeight(row);
-			}
-			view.ScrollTo(top);
-			top += view.Grid.MaxHeaderCellHeight + 1 - ScrollApiClass.VScrollPos(view.Handle);
-			return new Point((dx < 0) ? view.Grid.Columns[0].Width + dx : dx, top + dy);
-		}
-
-		/// <summary>
-		/// A press through the grid's own hit testing, as a user's. The fallback drop list swallows its paint messages,
-		/// so the queue is never empty while it is open: pump = false then leaves the queue alone.
-		/// </summary>
-		private static void Press(ViewGrid view, Point client, MouseButtons button = MouseButtons.Left, bool pump = true)
-		{
-			Cursor.Position = view.PointToScreen(client);
-			// An axis cell tells a band just entered (token Name) from a band hovered again (token Data).
-			view.SetCursor();
-			view.SetCursor();
-			view.StartDragColumns(new MouseEventArgs(button, 1, client.X, client.Y, 0));
-			view.EndDragColumns(true);
-			if (pump)
-			{
-				Application.DoEvents();
-			}
-		}
-
-		/// <summary>Opens the cell menu at the point and chooses the item; Mono's ToolStripManager lists every strip.</summary>
-		private static void Choose(ViewGrid view, Point client, string text, MouseButtons button = MouseButtons.Left)
-		{
-			Press(view, client, button);
-			List<WeakReference> strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			ToolStrip menu = strips.Select(w => w.Target).OfType<ColouredMenuStrip>().Last(m => m.Visible);
-			menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == text).PerformClick();
-			menu.Hide();
-			Application.DoEvents();
-		}
-
-		private static void Call(Control control, string method, EventArgs e)
-		{
-			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
-		}
-
 		private static void Mouse(Control control, string method, MouseButtons button, int x, int y)
 		{
 			Call(control, method, new MouseEventArgs(button, 1, x, y, 0));
@@ -146,43 +52,6 @@ namespace Zalvazo.Tests
 			Application.DoEvents();
 		}
 
-		/// <summary>Acts on the modal dialog T once it shows; the returned check says it did and passes on its failure.</summary>
-		private static Action Answer<T>(Action<T> act) where T : Form
-		{
-			Exception error = null;
-			bool shown = false;
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
-			{
-				T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(d => d.Visible);
-				if (null != dialog)
-				{
-					timer.Dispose();
-					shown = true;
-					try
-					{
-						act(dialog);
-					}
-					catch (Exception e)
-					{
-						error = e;
-						dialog.Close();
-					}
-				}
-			};
-			timer.Start();
-			return delegate
-			{
-				timer.Dispose();
-				Assert.True(shown);
-				if (null != error)
-				{
-					throw error;
-				}
-			};
-		}
-
 		/// <summary>Chooses the menu item at the point, types the keys in the editor and OKs; returns the new command.</summary>
 		private static CommandAction NewKeys(TestView view, Point menu, MouseButtons button, string item, bool chord, params Keys[] keys)
 		{
@@ -204,11 +73,11 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void NewKeyPressesAreCreatedNamedAndAssignedToAButtonABandAndADirection()
 		{
-			TestView view = new TestView(false);
+			TestView view = new TestView(520, 450, "Normal");
 			using (Form form = view.FindForm())
 			{
 				Shift normal = ShiftNamed("Normal");
-				CommandAction made = NewKeys(view, At(view, Trigger, -10, 8), MouseButtons.Left, Localize.CommandNewKeyPresses, true, Keys.ControlKey, Keys.A);
+				CommandAction made = NewKeys(view, MenuButton(view, Trigger), MouseButtons.Left, Localize.CommandNewKeyPresses, true, Keys.ControlKey, Keys.A);
 				Assert.Equal(Localize.Untitled, made.Name);
 				Assert.Equal("ControlKey+A", ((ActionBlock)made.GetChild(0)).Keys);
 				Assert.Equal(made.Guid, normal.FindControl(Trigger).Command(1));
@@ -226,11 +95,11 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void AMacroIsRecordedAndEditedInPlaceAndAnAdvancedCommandMadeInItsDialog()
 		{
-			TestView view = new TestView(false);
+			TestView view = new TestView(520, 450, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlProgrammable fireB = ShiftNamed("Normal").FindControl(FireB);
-				CommandAction macro = NewKeys(view, At(view, FireB, -10, 8), MouseButtons.Left, Localize.CommandNewMacro, false, Keys.A, Keys.B);
+				CommandAction macro = NewKeys(view, MenuButton(view, FireB), MouseButtons.Left, Localize.CommandNewMacro, false, Keys.A, Keys.B);
 				ActionBlock block = macro.OfType<ActionBlock>().Single();
 				Assert.Equal("A+B", block.Keys);
 				Assert.Equal(ActionBlock.EnumPlaybackType.D, block.PlaybackType);
@@ -255,7 +124,7 @@ namespace Zalvazo.Tests
 					Type(keys, true, Keys.Y);
 					Click(dialog, "OK");
 				});
-				Choose(view, At(view, FireB, -10, 8), Localize.CommandNewAdvanced);
+				Choose(view, MenuButton(view, FireB), Localize.CommandNewAdvanced);
 				answered();
 				CommandAction advanced = (CommandAction)commands.GetChild(count);
 				Assert.Equal(Localize.Untitled + " 1", advanced.Name);
@@ -268,7 +137,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void ACommandIsRenamedInPlaceEnterKeepsTheTextEscapeDropsIt()
 		{
-			TestView view = new TestView(false);
+			TestView view = new TestView(520, 450, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlProgrammable trigger = ShiftNamed("Normal").FindControl(Trigger);
@@ -296,7 +165,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void AShiftIsRenamedInPlaceAndFallsBackOnlyWhereNoClashFollows()
 		{
-			TestView view = new TestView(true);
+			TestView view = new TestView(900, 450, null, true);
 			using (Form form = view.FindForm())
 			{
 				Shift normal = ShiftNamed("Normal"), pinkie = ShiftNamed("Pinkie");
@@ -336,7 +205,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void ANewShiftIsNamedAndGivenItsOwnButtonsThroughTheTwoDialogs()
 		{
-			TestView view = new TestView(true);
+			TestView view = new TestView(900, 450, null, true);
 			using (Form form = view.FindForm())
 			{
 				List<bool> okOffered = new List<bool>();
@@ -371,11 +240,11 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void BandsAreEditedInPlaceOkReplacesThemCancelLeavesThem()
 		{
-			TestView view = new TestView(false);
+			TestView view = new TestView(520, 450, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlProgrammable throttle = ShiftNamed("Normal").FindControl(Throttle);
-				Choose(view, At(view, Throttle, -10, 8), Localize.EditBands);
+				Choose(view, MenuButton(view, Throttle), Localize.EditBands);
 				InplaceBandEditor editor = view.Controls.OfType<InplaceBandEditor>().Single();
 				// The throttle runs bottom up, below the name row: the y at the bottom of a percent.
 				Func<int, int> y = percent => editor.Height - ((editor.Height - Grid.CellHeight) * percent + 99) / 100;
@@ -394,7 +263,7 @@ namespace Zalvazo.Tests
 				Assert.False(InplaceEditManager.Instance.Active);
 
 				// A right-click takes the 50 edge away from the copy; cancel leaves the control's bands alone.
-				Choose(view, At(view, Throttle, -10, 8), Localize.EditBands);
+				Choose(view, MenuButton(view, Throttle), Localize.EditBands);
 				editor = view.Controls.OfType<InplaceBandEditor>().Single();
 				Mouse(editor, "OnMouseDown", MouseButtons.Right, 30, y(50));
 				Assert.Equal(3, editor.Bands.NChildren);
@@ -420,7 +289,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void SlidersSetADirectionalAxisAMouseAxisAndTheMousePointerSensitivity()
 		{
-			TestView view = new TestView(false);
+			TestView view = new TestView(520, 450, "Normal");
 			using (Form form = view.FindForm())
 			{
 				Shift normal = ShiftNamed("Normal");
@@ -441,12 +310,12 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void DeleteUnusedListsExactlyTheUnusedCommandsByKindAndDeletesThem()
 		{
-			TestView view = new TestView(false);
+			TestView view = new TestView(520, 450, "Normal");
 			using (Form form = view.FindForm())
 			{
 				CommandList commands = ProfileParts.Instance.CommandList;
 				// Unused: the trigger's command once it does nothing, and one command of each other kind.
-				Choose(view, At(view, Trigger, -10, 8), Localize.CommandSupress);
+				Choose(view, MenuButton(view, Trigger), Localize.CommandSupress);
 				Unused(new CommandAction(), "Macro", ActionBlock.EnumPlaybackType.D);
 				Unused(new CommandAction(), "Advanced", ActionBlock.EnumPlaybackType.KeyUp, ActionBlock.EnumPlaybackType.KeyUp);
 				Unused(new CommandCycle(), "Cycle");
@@ -462,7 +331,7 @@ namespace Zalvazo.Tests
 					dialog.ButtonDeleteAll.PerformClick();
 					dialog.ButtonOk.PerformClick();
 				});
-				Choose(view, At(view, Trigger, -10, 8), Localize.DeleteUnusedCommands);
+				Choose(view, MenuButton(view, Trigger), Localize.DeleteUnusedCommands);
 				answered();
 
 				Assert.Equal(new Dictionary<string, string> { { "Fire guns", "Key Presses" }, { "Macro", "Macros" }, { "Advanced", "Advanced Commands" },
@@ -489,7 +358,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void TheCommandMenuJoinsProfileAndSeedCommandsSortedWithTheCurrentTickedAndAdoptsACommand()
 		{
-			new TestView(false).FindForm().Dispose();
+			OpenSample();
 			Notifications notifications = new Notifications();
 			List<object> changed = new List<object>();
 			notifications.DataChanged += changed.Add;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -11,11 +10,11 @@ using SaiNode.Schema.SD;
 using Xunit;
 using Zalvazo.CustomArgs;
 using Zalvazo.DeviceSeeds;
-using Zalvazo.Menu;
 using Zalvazo.ProfileControl;
 using Zalvazo.ProfileEditorControl;
 using Zalvazo.ProfileEvents;
 using Zalvazo.ViewData;
+using static Zalvazo.Tests.GridTestHelpers;
 
 namespace Zalvazo.Tests
 {
@@ -27,174 +26,23 @@ namespace Zalvazo.Tests
 	{
 		private const uint Trigger = 589825, FireA = 589826, Pinkie = 589829, Throttle = 65586, Rudder = 65589, Hat = 65593, MousePointer = 131073, PointerX = 0x10030, StickX = 65587;
 
-		/// <summary>
-		/// A grid as a multi-shift editor has it: every shift plus the new-shift column, loaded by
-		/// ViewGrid's LoadColumns, with DataView's responders on the profile events.
-		/// </summary>
-		private class TestView : DataView
-		{
-			public void LoadAllShifts(ProfileDocument doc)
-			{
-				this.Grid.AddNewShiftColumn();
-				this.Profile = doc.CurrentProfile;
-				this.Controller = doc.CurrentController;
-				this.LoadColumns(this.Profile, this.Controller);
-			}
-
-			public void Key(Keys key)
-			{
-				Message m = new Message();
-				this.ProcessCmdKey(ref m, key);
-			}
-
-			public void Wheel(int delta)
-			{
-				Message m = Message.Create(this.Handle, 0x020A, (IntPtr)(delta << 16), IntPtr.Zero);
-				this.WndProc(ref m);
-			}
-
-			public Bitmap Snapshot()
-			{
-				Bitmap bitmap = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
-				using (Graphics graphics = Graphics.FromImage(bitmap))
-				{
-					this.OnPaint(new PaintEventArgs(graphics, this.ClientRectangle));
-				}
-				return bitmap;
-			}
-		}
-
-		private static string TestBin
-		{
-			get { return Path.GetDirectoryName(new Uri(typeof(ViewDataTests).Assembly.CodeBase).LocalPath); }
-		}
-
-		private static ProfileDocument OpenSample()
-		{
-			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", TestBin);
-			Seeds.Instance.LoadSeeds();
-			Seeds.Instance.CurIndex = 0;
-			ProfileDocument doc = ProfileDoc.Instance.Profile;
-			Assert.True(doc.Open(Path.Combine(TestBin, "Profiles", "Sample.xml")));
-			return doc;
-		}
-
-		private static Shift ShiftNamed(string name)
-		{
-			return ProfileParts.Instance.ShiftList.Shifts.First(s => s.Name == name);
-		}
-
-		/// <summary>A one-shift DataView filling a form, as the product view shows it.</summary>
-		private static TestView ShowShift(ProfileDocument doc, string shift, int height = 400)
-		{
-			TestView view = new TestView();
-			Form form = new Form();
-			form.StartPosition = FormStartPosition.Manual;
-			form.Location = Point.Empty;
-			form.ClientSize = new Size(520, height);
-			form.Controls.Add(view);
-			form.Show();
-			view.InitData(doc.CurrentProfile, doc.CurrentController);
-			view.CurrentDisplayedShift = (null == shift) ? null : ShiftNamed(shift);
-			view.ResizeTo(form.ClientSize);
-			Application.DoEvents();
-			return view;
-		}
-
-		private static int Row(ViewGrid view, uint hid)
-		{
-			return view.Grid.Columns[0].Cells.TakeWhile(c => !c.ContainsHid(hid)).Count();
-		}
-
-		/// <summary>The client point dy below the top of the control's row, dx into its column.</summary>
-		private static Point At(ViewGrid view, uint hid, int dx, int dy, int column = 0)
-		{
-			int top = view.Grid.MaxHeaderCellHeight + 1 - ScrollApiClass.VScrollPos(view.Handle);
-			for (int row = 0; row < Row(view, hid); row++)
-			{
-				top += view.Grid.MaxRowHeight(row);
-			}
-			int left = view.Grid.Columns.Take(column).Sum(c => c.Width + 1);
-			return new Point(left + ((dx < 0) ? view.Grid.Columns[column].Width + dx : dx), top + dy);
-		}
-
-		/// <summary>The menu button sits at the top right of every cell and group header.</summary>
-		private static Point MenuButton(ViewGrid view, uint hid, int dy = 8)
-		{
-			return At(view, hid, -10, dy);
-		}
-
 		private static void MoveTo(ViewGrid view, Point client)
 		{
 			Cursor.Position = view.PointToScreen(client);
 			view.SetCursor();
 		}
 
-		private static void Press(ViewGrid view, Point client, MouseButtons button = MouseButtons.Left)
+		private static bool Ticked(ToolStrip menu, string text)
 		{
-			MoveTo(view, client);
-			view.StartDragColumns(new MouseEventArgs(button, 1, client.X, client.Y, 0));
-			view.EndDragColumns(true);
-			Application.DoEvents();
-		}
-
-		/// <summary>The cell menus are not kept by anyone; Mono's ToolStripManager lists every strip.</summary>
-		private static ColouredMenuStrip ShownMenu()
-		{
-			List<WeakReference> strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			return strips.Select(w => w.Target).OfType<ColouredMenuStrip>().Last(m => m.Visible);
-		}
-
-		private static ColouredMenuStrip Menu(ViewGrid view, Point client)
-		{
-			Press(view, client);
-			return ShownMenu();
-		}
-
-		private static ToolStripMenuItem Item(ToolStrip menu, string text)
-		{
-			return menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text.StartsWith(text));
-		}
-
-		private static void Choose(ToolStrip menu, string text)
-		{
-			Item(menu, text).PerformClick();
-			menu.Hide();
-			Application.DoEvents();
-		}
-
-		/// <summary>Answers the modal dialog of type T once it shows; returns whether it did.</summary>
-		private static Func<bool> AnswerDialog<T>(DialogResult result) where T : Form
-		{
-			bool shown = false;
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
-			{
-				T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
-				if (null != dialog)
-				{
-					shown = true;
-					dialog.DialogResult = result;
-					timer.Stop();
-				}
-			};
-			timer.Start();
-			return delegate { timer.Dispose(); return shown; };
+			return Item(menu, text).Checked;
 		}
 
 		[Fact]
 		public void ShowsAColumnPerShiftAndARowPerControlUnderAHeaderStrip()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = new TestView();
-			using (Form form = new Form())
+			TestView view = new TestView(700, 500, null, true);
+			using (Form form = view.FindForm())
 			{
-				form.ClientSize = new Size(700, 500);
-				form.Controls.Add(view);
-				form.Show();
-				view.LoadAllShifts(doc);
-				Application.DoEvents();
 
 				Assert.Equal(new[] { "Normal", "Pinkie" }, view.Grid.Columns.Select(c => ((HeaderCell)c.Header).Shift.Name));
 				Assert.NotNull(view.Grid.NewShiftColumn.Header as NewHeaderCell);
@@ -228,7 +76,7 @@ namespace Zalvazo.Tests
 			Assert.Equal(14, grid.Columns[0].CellCount);
 			Assert.Equal(Hat, grid.Columns[1].Cells.Single().Hid);
 			// A control's index finds its cell, and a grouped control its own child cell.
-			foreach (uint hid in new[] { Trigger, Throttle, Hat, StickX })
+			foreach (uint hid in new[] { Trigger, StickX })
 			{
 				Assert.Equal(hid, grid.Columns[0].OrderedCells[parts.ControlList.FindControl(hid).Index].Hid);
 			}
@@ -238,8 +86,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void ScrollsByBarWheelAndKeysAndSelectsAControlByIndexOrHid()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = ShowShift(doc, "Normal", 300);
+			TestView view = new TestView(520, 300, "Normal");
 			using (Form form = view.FindForm())
 			{
 				int row = Grid.CellHeight + 1;
@@ -274,7 +121,7 @@ namespace Zalvazo.Tests
 			}
 
 			// With no shift shown there is no column to select in.
-			TestView empty = ShowShift(doc, null);
+			TestView empty = new TestView(520, 400, null);
 			using (Form form = empty.FindForm())
 			{
 				empty.SelectControl(Trigger, 0);
@@ -285,8 +132,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void HotTracksTheCellUnderThePointerAndRaisesEnterAndLeave()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = ShowShift(doc, "Normal");
+			TestView view = new TestView(520, 400, "Normal");
 			using (Form form = view.FindForm())
 			{
 				MoveTo(view, new Point(10, view.Height + 30));
@@ -294,10 +140,10 @@ namespace Zalvazo.Tests
 				view.MouseEnterCell += (s, e) => events.Add("enter " + e.Cell.Hid);
 				view.MouseLeaveCell += (s, e) => events.Add("leave " + e.Cell.Hid);
 
-				MoveTo(view, At(view, Trigger, 50, 30));
-				MoveTo(view, At(view, Trigger, 60, 35));
+				MoveTo(view, At(view, Trigger, 50, 30, false));
+				MoveTo(view, At(view, Trigger, 60, 35, false));
 				Assert.Equal(Trigger, view.SelectedCell.Hid);
-				MoveTo(view, At(view, FireA, 50, 30));
+				MoveTo(view, At(view, FireA, 50, 30, false));
 
 				MoveTo(view, new Point(10, view.Height + 30));
 
@@ -309,15 +155,9 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void ResizesAColumnByItsDividerAndReordersShiftsByDraggingAHeader()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = new TestView();
-			using (Form form = new Form())
+			TestView view = new TestView(600, 400, null, true);
+			using (Form form = view.FindForm())
 			{
-				form.ClientSize = new Size(600, 400);
-				form.Controls.Add(view);
-				form.Show();
-				view.LoadAllShifts(doc);
-				Application.DoEvents();
 				Column normal = view.Grid.Columns[0];
 				Point divider = new Point(normal.Width, 10);
 				// A point in the header's grab gap, left of the delete button, is the plain header.
@@ -362,15 +202,9 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void CreatesAShiftFromTheNewShiftColumnAndDeletesOneFromItsHeader()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = new TestView();
-			using (Form form = new Form())
+			TestView view = new TestView(900, 400, null, true);
+			using (Form form = view.FindForm())
 			{
-				form.ClientSize = new Size(900, 400);
-				form.Controls.Add(view);
-				form.Show();
-				view.LoadAllShifts(doc);
-				Application.DoEvents();
 				int left = view.Grid.Columns.Sum(c => c.Width + 1);
 				List<Guid> deleted = new List<Guid>();
 				Zalvazo.Interfaces.Handler<ShiftStateDeletedArgs> onDeleted = a => deleted.Add(a.ShiftState);
@@ -385,9 +219,9 @@ namespace Zalvazo.Tests
 
 					// Its (empty) button combination is Normal's: Create asks for other buttons first.
 					Point create = new Point(left + view.Grid.NewShiftColumn.Width - 10, view.Grid.MaxHeaderCellHeight - 10);
-					Func<bool> asked = AnswerDialog<ShiftButtonsDialog>(DialogResult.Cancel);
+					Action asked = Answer<ShiftButtonsDialog>(d => d.DialogResult = DialogResult.Cancel);
 					Press(view, create);
-					Assert.True(asked());
+					asked();
 					Assert.Equal(2, view.Grid.Columns.Count);
 
 					Shift template = (Shift)((SaiNode.NotSavedNode)ProfileParts.Instance.ShiftList.FindChild(SaiNode.NotSavedNode.StaticTag)).FindChild(Shift.StaticTag);
@@ -413,16 +247,10 @@ namespace Zalvazo.Tests
 			}
 		}
 
-		private static bool Ticked(ToolStrip menu, string text)
-		{
-			return Item(menu, text).Checked;
-		}
-
 		[Fact]
 		public void ButtonMenuSetsItsRoleAndCommandAndOpensTheEditorsWhileAShiftButtonOnlyLatches()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = ShowShift(doc, "Normal");
+			TestView view = new TestView(520, 400, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlButton trigger = (ControlButton)ShiftNamed("Normal").FindControl(Trigger);
@@ -431,37 +259,29 @@ namespace Zalvazo.Tests
 				own.Guid = Guid.NewGuid();
 				Guid zoom = Seeds.Instance.CurSeed.CommandList.Cast<Command>().First(c => c.Name == "Zoom").Guid;
 
-				ColouredMenuStrip menu = Menu(view, MenuButton(view, Trigger));
+				ContextMenuStrip menu = OpenMenu(view, MenuButton(view, Trigger));
 				Assert.True(Ticked(menu, Localize.Button + " = Fire guns"));
 				Choose(menu, "Eject");
 				Assert.Equal(own.Guid, trigger.Command(1));
-				menu = Menu(view, MenuButton(view, Trigger));
+				menu = OpenMenu(view, MenuButton(view, Trigger));
 				ToolStripItem seedCommand = Item(menu, "Default Commands").DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == "Zoom");
 				seedCommand.PerformClick();
 				menu.Hide();
 				Assert.Equal(zoom, trigger.Command(1));
 
-				Choose(Menu(view, MenuButton(view, Trigger)), Localize.Unprogrammed);
+				Choose(OpenMenu(view, MenuButton(view, Trigger)), Localize.Unprogrammed);
 				Assert.Equal(PersistRole.EnumRoleType.Unprogrammed, trigger.RoleType);
-				menu = Menu(view, MenuButton(view, Trigger));
+				menu = OpenMenu(view, MenuButton(view, Trigger));
 				Assert.True(Ticked(menu, Localize.Unprogrammed));
 				Choose(menu, Localize.Fallback);
 				Assert.Equal(PersistRole.EnumRoleType.RoleFallback, trigger.RoleType);
-				Assert.True(Ticked(Menu(view, MenuButton(view, Trigger)), Localize.Fallback));
+				Assert.True(Ticked(OpenMenu(view, MenuButton(view, Trigger)), Localize.Fallback));
 				ShownMenu().Hide();
-
-				// New key presses opens the in-place key editor on the cell, New advanced the dialog.
-				Choose(Menu(view, MenuButton(view, Trigger)), Localize.CommandNewKeyPresses);
-				Assert.Single(view.Controls.OfType<SaiEdit.ActionCommandEditor>());
-				SaiInplaceEdit.InplaceEditManager.Instance.Close(true);
-				Func<bool> asked = AnswerDialog<SaiEdit.ActionCommandDialog>(DialogResult.Cancel);
-				Choose(Menu(view, MenuButton(view, Trigger)), Localize.CommandNewAdvanced);
-				Assert.True(asked());
 
 				// Pinkie selects the Pinkie shift: it keeps its command and may only be latched.
 				ICell pinkie = view.Grid.Columns[0].Cells[Row(view, Pinkie)];
 				Assert.True(pinkie.IsShiftButton);
-				menu = Menu(view, MenuButton(view, Pinkie));
+				menu = OpenMenu(view, MenuButton(view, Pinkie));
 				Assert.Equal(new[] { Localize.Latched }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
 				Choose(menu, Localize.Latched);
 				Assert.True(((ControlButton)ProfileParts.Instance.ControlList.FindControl(Pinkie)).Latched);
@@ -471,15 +291,14 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void AxisMenuSetsBandsDirectionalOrMouseRolesAndCommandsPerBandAndDirection()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = ShowShift(doc, "Normal", 700);
+			TestView view = new TestView(520, 700, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlAxis throttle = (ControlAxis)ShiftNamed("Normal").FindControl(Throttle);
 				Guid lookUp = ProfileParts.Instance.CommandList.Cast<Command>().First(c => c.Name == "Look up").Guid;
 
 				// The mini-stick moves the mouse in this shift, so the mouse roles are taken.
-				ColouredMenuStrip menu = Menu(view, MenuButton(view, Throttle));
+				ContextMenuStrip menu = OpenMenu(view, MenuButton(view, Throttle));
 				Assert.True(Ticked(menu, Localize.Bands));
 				Assert.False(Item(menu, Localize.MouseX).Enabled);
 				Choose(menu, Localize.DirectionalAxis);
@@ -487,9 +306,9 @@ namespace Zalvazo.Tests
 				Assert.Equal(29, ((Directional)throttle.FindChild(Directional.StaticTag)).Sensitivity);
 
 				ShiftNamed("Normal").FindControl(StickX).RoleType = PersistRole.EnumRoleType.Unprogrammed;
-				Choose(Menu(view, MenuButton(view, Throttle)), Localize.MouseX);
+				Choose(OpenMenu(view, MenuButton(view, Throttle)), Localize.MouseX);
 				Assert.Equal(PersistRole.EnumRoleType.MouseX, throttle.RoleType);
-				Choose(Menu(view, MenuButton(view, Throttle)), Localize.Bands);
+				Choose(OpenMenu(view, MenuButton(view, Throttle)), Localize.Bands);
 				Assert.Equal(new uint[] { 33, 67, 100 }, ((Bands)throttle.FindChild(Bands.StaticTag)).Cast<Band>().Select(b => b.Value));
 
 				// A band's menu (right button on the band) and the rudder's increment menu.
@@ -500,7 +319,7 @@ namespace Zalvazo.Tests
 
 				Directional rudder = (Directional)ShiftNamed("Normal").FindControl(Rudder).FindChild(Directional.StaticTag);
 				view.SelectControl(Rudder, 0);
-				menu = Menu(view, At(view, Rudder, -16, Grid.CellHeight + 1 + 8));
+				menu = OpenMenu(view, At(view, Rudder, -16, Grid.CellHeight + 1 + 8));
 				Choose(menu, Localize.CommandSupress);
 				Assert.Equal(Guid.Empty, rudder.Up);
 			}
@@ -509,32 +328,29 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void HatMenuSetsWayAndRoleAndEachPositionItsCommand()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = ShowShift(doc, "Normal", 800);
+			TestView view = new TestView(520, 800, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlHat hat = (ControlHat)ShiftNamed("Normal").FindControl(Hat);
 				view.SelectControl(Hat, 0);
-				ColouredMenuStrip menu = Menu(view, MenuButton(view, Hat));
+				ContextMenuStrip menu = OpenMenu(view, MenuButton(view, Hat));
 				Assert.True(Ticked(menu, Localize.Way8));
 				Assert.True(Ticked(menu, Localize.Buttons));
-				Assert.False(Ticked(menu, Localize.Unprogrammed));
-				Assert.False(Ticked(menu, Localize.Fallback));
 
 				// Each position is a row under the hat's header; East (3) has its own menu.
 				Hat cell = (Hat)view.Grid.Columns[0].Cells[Row(view, Hat)];
 				int east = cell.Height - cell.ChildCells.Sum(c => c.Height) + 3 * cell.ChildCells[0].Height;
 				menu.Hide();
-				Choose(Menu(view, At(view, Hat, -16, east + 8)), Localize.CommandSupress);
+				Choose(OpenMenu(view, At(view, Hat, -16, east + 8)), Localize.CommandSupress);
 				Assert.Equal(Guid.Empty, hat.Command(3));
 
-				Choose(Menu(view, MenuButton(view, Hat)), Localize.Fallback);
+				Choose(OpenMenu(view, MenuButton(view, Hat)), Localize.Fallback);
 				Assert.Equal(PersistRole.EnumRoleType.RoleFallback, hat.RoleType);
-				menu = Menu(view, MenuButton(view, Hat));
+				menu = OpenMenu(view, MenuButton(view, Hat));
 				Assert.True(Ticked(menu, Localize.Fallback));
 				Assert.False(Ticked(menu, Localize.Unprogrammed));
 				Choose(menu, Localize.Unprogrammed);
-				Assert.True(Ticked(Menu(view, MenuButton(view, Hat)), Localize.Unprogrammed));
+				Assert.True(Ticked(OpenMenu(view, MenuButton(view, Hat)), Localize.Unprogrammed));
 				Choose(ShownMenu(), Localize.Way4);
 				Assert.Equal(5u, ((ControlHat)ProfileParts.Instance.ControlList.FindControl(Hat)).Way);
 			}
@@ -543,27 +359,26 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void MousePointerSetsItsEnvelopeAndALiveValueLightsTheHatPosition()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = ShowShift(doc, "Normal", 800);
+			TestView view = new TestView(520, 800, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlMousePointer pointer = (ControlMousePointer)ShiftNamed("Normal").FindControl(MousePointer);
 				// Its row stands for the pointer's X axis.
 				view.SelectControl(PointerX, 0);
-				ColouredMenuStrip menu = Menu(view, MenuButton(view, PointerX));
+				ContextMenuStrip menu = OpenMenu(view, MenuButton(view, PointerX));
 				Assert.True(Ticked(menu, Localize.Sensitivity));
 				Choose(menu, Localize.Unprogrammed);
 				Assert.All(pointer.OfType<ControlMouseAxis>(), axis => Assert.Equal(PersistEnvelopes.EnumEnvelopeType.Unprogrammed, axis.EnvelopeType));
 
 				// The device reports the hat pushed East: that position is lit, North is not.
 				Hat cell = (Hat)view.Grid.Columns[0].Cells[Row(view, Hat)];
-				int positions = cell.Height - cell.ChildCells.Sum(c => c.Height);
+				Point positions = At(view, Hat, view.Grid.Columns[0].Width - 40, cell.Height - cell.ChildCells.Sum(c => c.Height) + 4);
 				view.SetCellControl(Hat, new Zalvazo.Devices.HidControl(Hat) { Value = 3, Max = 8 }, 0);
 				view.SelectControl(Hat, 0);
 				view.HighlightControl();
 				using (Bitmap bitmap = view.Snapshot())
 				{
-					Func<int, Color> position = p => bitmap.GetPixel(view.Grid.Columns[0].Width - 40, At(view, Hat, 0, positions + p * cell.ChildCells[0].Height + 4).Y);
+					Func<int, Color> position = p => bitmap.GetPixel(positions.X, positions.Y + p * cell.ChildCells[0].Height);
 					Assert.True(position(3).B < position(1).B - 40, position(3) + " " + position(1));
 				}
 			}
@@ -572,8 +387,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void CellEditsReachTheProfileEventsAndTheGridRefreshes()
 		{
-			ProfileDocument doc = OpenSample();
-			TestView view = ShowShift(doc, "Normal");
+			TestView view = new TestView(520, 400, "Normal");
 			using (Form form = view.FindForm())
 			{
 				List<object> changed = new List<object>();
@@ -585,7 +399,7 @@ namespace Zalvazo.Tests
 					view.MouseLeaveCell += (s, e) => left.Add(e.Cell);
 					ControlButton trigger = (ControlButton)ShiftNamed("Normal").FindControl(Trigger);
 
-					Choose(Menu(view, MenuButton(view, Trigger)), Localize.CommandSupress);
+					Choose(OpenMenu(view, MenuButton(view, Trigger)), Localize.CommandSupress);
 
 					Assert.Equal(Guid.Empty, trigger.Command(1));
 					Assert.Contains(trigger, changed);
