@@ -2,8 +2,8 @@
  * STAND-IN for the driver's device manager. The plugged-in devices are the lines of a text file
  * (Folders.DeviceFile; format in data/devices.txt). After Start the file is polled: a line that
  * appears broadcasts HidDevicePluggedIn, one that goes broadcasts HidDeviceRemoved. A caller feeds
- * live control values with FeedControlValue, which broadcasts ControlValueChanged unless the editor
- * has let the input go (InputActive).
+ * live control values with FeedControlValue (the file's "value" lines do it too), which broadcasts
+ * ControlValueChanged unless the editor has let the input go (InputActive).
  */
 using System;
 using System.Collections.Generic;
@@ -29,6 +29,7 @@ namespace Zalvazo.Devices
 		private readonly Dictionary<uint, HidControl> m_controls = new Dictionary<uint, HidControl>();
 		private Timer m_timer;
 		private SynchronizationContext m_context;
+		private readonly Dictionary<uint, int> m_values = new Dictionary<uint, int>();
 
 		private ConnectedDevicesManager()
 		{
@@ -63,6 +64,7 @@ namespace Zalvazo.Devices
 			try
 			{
 				now = Read();
+				PollValues();
 			}
 			catch (Exception e) when (e is IOException || e is FormatException)
 			{
@@ -134,6 +136,31 @@ namespace Zalvazo.Devices
 				devices.Add(new Device(f[0], Hex(f[1]), Hex(f[2]), new Guid(f[3]), new Guid(f[4]), new VersionInfo(f[5])));
 			}
 			return devices.ToArray();
+		}
+
+		/// <summary>
+		/// Lines "value hid value max" (decimal) play a control as a user moving it would: each value
+		/// that changes in the file is fed as the device would report it.
+		/// </summary>
+		private void PollValues()
+		{
+			foreach (string line in System.IO.File.ReadAllLines(Folders.DeviceFile))
+			{
+				string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+				if (f.Length != 4 || f[0] != "value")
+					continue;
+				uint hid = uint.Parse(f[1], CultureInfo.InvariantCulture);
+				int value = int.Parse(f[2], CultureInfo.InvariantCulture);
+				int max = int.Parse(f[3], CultureInfo.InvariantCulture);
+				int last;
+				if (m_values.TryGetValue(hid, out last) && last == value)
+					continue;
+				m_values[hid] = value;
+				if (m_context == null)
+					FeedControlValue(hid, value, max);
+				else
+					m_context.Post(delegate { FeedControlValue(hid, value, max); }, null);
+			}
 		}
 
 		private static ushort Hex(string text)
