@@ -74,9 +74,9 @@ namespace Zalvazo.Devices
 
 			IProfileEvents events = EventsInstance.Events;
 			foreach (Device device in old.Where(o => !now.Any(n => Same(n, o))))
-				Send(events.HidDeviceRemoved, new DeviceChangeEventArgs(device));
+				Post(delegate { events.HidDeviceRemoved.Broadcast(new DeviceChangeEventArgs(device)); });
 			foreach (Device device in now.Where(n => !old.Any(o => Same(n, o))))
-				Send(events.HidDevicePluggedIn, new DeviceChangeEventArgs(device));
+				Post(delegate { events.HidDevicePluggedIn.Broadcast(new DeviceChangeEventArgs(device)); });
 		}
 
 		private static bool Same(Device a, Device b)
@@ -84,12 +84,13 @@ namespace Zalvazo.Devices
 			return string.Equals(a.LinkName, b.LinkName, StringComparison.OrdinalIgnoreCase);
 		}
 
-		private void Send(INotify<DeviceChangeEventArgs> channel, DeviceChangeEventArgs args)
+		/// <summary>On the thread that called Start last, else here.</summary>
+		private void Post(SendOrPostCallback call)
 		{
 			if (m_context == null)
-				channel.Broadcast(args);
+				call(null);
 			else
-				m_context.Post(delegate { channel.Broadcast(args); }, null);
+				m_context.Post(call, null);
 		}
 
 		/// <summary>
@@ -156,10 +157,7 @@ namespace Zalvazo.Devices
 				if (m_values.TryGetValue(hid, out last) && last == value)
 					continue;
 				m_values[hid] = value;
-				if (m_context == null)
-					FeedControlValue(hid, value, max);
-				else
-					m_context.Post(delegate { FeedControlValue(hid, value, max); }, null);
+				Post(delegate { FeedControlValue(hid, value, max); });
 			}
 		}
 
