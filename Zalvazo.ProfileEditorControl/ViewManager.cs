@@ -40,8 +40,7 @@ namespace Zalvazo.ProfileEditorControl
 		{
 			get
 			{
-				IProfileView view = m_views.Find(v => v.Id == m_shownId);
-				return view != null ? view : (m_views.Count > 0 ? m_views[0] : null);
+				return m_views.Find(v => v.Id == m_shownId) ?? (m_views.Count > 0 ? m_views[0] : null);
 			}
 		}
 
@@ -69,15 +68,15 @@ namespace Zalvazo.ProfileEditorControl
 		}
 
 		/// <summary>
-		/// Picks the view with that id; false (and nothing changes) when no view has it.
+		/// Picks the view with that id; nothing changes when no view has it.
 		/// </summary>
-		public bool Show(string id)
+		public void Show(string id)
 		{
-			if (!m_views.Exists(v => v.Id == id))
-				return false;
-			m_shownId = id;
-			UpdateVisibility();
-			return true;
+			if (m_views.Exists(v => v.Id == id))
+			{
+				m_shownId = id;
+				UpdateVisibility();
+			}
 		}
 
 		public void SaveViewsStatus()

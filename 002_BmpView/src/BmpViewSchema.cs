@@ -15,17 +15,7 @@ namespace BmpView
 	{
 		public const string StaticTag = "bmpview";
 
-		private static BmpViewSchema s_instance = null;
-
-		public static BmpViewSchema Instance
-		{
-			get
-			{
-				if( s_instance == null )
-					s_instance = new BmpViewSchema();
-				return s_instance;
-			}
-		}
+		public static readonly BmpViewSchema Instance = new BmpViewSchema();
 
 		private BmpViewSchema() : base( StaticTag )
 		{

@@ -96,10 +96,17 @@ namespace Zalvazo.ViewData
 		#endregion
 
 		#region Drawing
-		private void DrawRow(Graphics graphics, Rectangle rectangle, bool hot, string text)
+		private void DrawRow(Graphics graphics, Rectangle rectangle, bool hot, string text, bool wrap = false)
 		{
 			graphics.FillRectangle(hot ? UIColors.CellLightBrush : this.CellBackground, rectangle);
-			CellBase.DrawString(graphics, rectangle, text);
+			if (wrap)
+			{
+				graphics.DrawString(text, SystemFonts.DefaultFont, SystemBrushes.MenuText, rectangle);
+			}
+			else
+			{
+				CellBase.DrawString(graphics, rectangle, text);
+			}
 			if (hot)
 			{
 				graphics.DrawRectangle(UIColors.ButtonBorder, rectangle.X, rectangle.Y, rectangle.Width - 1, rectangle.Height - 1);
@@ -151,58 +158,28 @@ namespace Zalvazo.ViewData
 			Rectangle rectangle = this.SelectionSetRectangle(cell);
 			rectangle.Inflate(-Gap, -Gap);
 			List<string> names = new List<string>();
-			SelectionSet selectionSet = (null == this.ShiftState) ? null : this.ShiftState.FindChild(SelectionSet.StaticTag) as SelectionSet;
-			if (null != selectionSet)
+			if (null != this.ShiftState)
 			{
-				foreach (Base child in selectionSet)
+				foreach (uint hid in this.ShiftState.SelectionHids)
 				{
-					BaseHid button = child as BaseHid;
-					if (null != button)
-					{
-						names.Add(this.ControlName(button.Hid));
-					}
+					names.Add(this.ControlName(hid));
 				}
 			}
-			graphics.FillRectangle(hot ? UIColors.CellLightBrush : this.CellBackground, rectangle);
-			graphics.DrawString((names.Count > 0) ? string.Join(" + ", names.ToArray()) : (textIfNone ?? string.Empty),
-				SystemFonts.DefaultFont, SystemBrushes.MenuText, rectangle);
-			if (hot)
-			{
-				graphics.DrawRectangle(UIColors.ButtonBorder, rectangle.X, rectangle.Y, rectangle.Width - 1, rectangle.Height - 1);
-			}
+			this.DrawRow(graphics, rectangle, hot, (names.Count > 0) ? string.Join(" + ", names.ToArray()) : (textIfNone ?? string.Empty), true);
 		}
 
 		private string ControlName(uint hid)
 		{
-			if (null != this.ControlList && null != this.ControlList.Controls)
-			{
-				foreach (NodeControl control in this.ControlList.Controls)
-				{
-					if (null != control && control.Hid == hid)
-					{
-						return control.Name;
-					}
-				}
-			}
-			return hid.ToString("x");
+			NodeControl control = (null == this.ControlList) ? null : this.ControlList.FindControl(hid);
+			return (null == control) ? hid.ToString("x") : control.Name;
 		}
 
 		private Guid ShiftCommandGuid
 		{
 			get
 			{
-				if (null != this.ShiftState)
-				{
-					foreach (Base child in this.ShiftState)
-					{
-						ShiftCommand shiftCommand = child as ShiftCommand;
-						if (null != shiftCommand)
-						{
-							return shiftCommand.Command;
-						}
-					}
-				}
-				return Guid.Empty;
+				ShiftCommand shiftCommand = (null == this.ShiftState) ? null : this.ShiftState.FindChild(ShiftCommand.StaticTag) as ShiftCommand;
+				return (null == shiftCommand) ? Guid.Empty : shiftCommand.Command;
 			}
 		}
 		#endregion
@@ -218,10 +195,7 @@ namespace Zalvazo.ViewData
 			{
 				return false;
 			}
-			if (this.ShowShiftName)
-			{
-				hitTestCells.HitTestRectangle(this.ShiftNameRectangle(rectangle), this, rectangle, (int)CellRegion.ShiftName, Cursors.IBeam);
-			}
+			hitTestCells.HitTestRectangle(this.ShiftNameRectangle(rectangle), this, rectangle, (int)CellRegion.ShiftName, Cursors.IBeam);
 			if (this.AllowDelete)
 			{
 				hitTestCells.HitTestRectangle(ShiftDeleteButtonRectangle(rectangle), this, rectangle, (int)CellRegion.DeleteButton, Cursors.Arrow);

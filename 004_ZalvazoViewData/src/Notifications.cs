@@ -15,29 +15,17 @@ namespace Zalvazo.ViewData
 
 		public void CallDataChanged(object changedNode)
 		{
-			Handler<object> handler = DataChanged;
-			if (null != handler)
-			{
-				handler(changedNode);
-			}
+			DataChanged?.Invoke(changedNode);
 		}
 
 		public void CallNewShift(Shift shift)
 		{
-			Handler<Shift> handler = NewShift;
-			if (null != handler)
-			{
-				handler(shift);
-			}
+			NewShift?.Invoke(shift);
 		}
 
 		public void CallDelShift(Shift shift)
 		{
-			Handler<Shift> handler = DelShift;
-			if (null != handler)
-			{
-				handler(shift);
-			}
+			DelShift?.Invoke(shift);
 		}
 	}
 }
