@@ -145,6 +145,8 @@ namespace Zalvazo.Devices
 		/// </summary>
 		private void PollValues()
 		{
+			if (!System.IO.File.Exists(Folders.DeviceFile))
+				return;
 			foreach (string line in System.IO.File.ReadAllLines(Folders.DeviceFile))
 			{
 				string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);

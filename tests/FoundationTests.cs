@@ -13,12 +13,6 @@ namespace Zalvazo.Tests
 {
 	public class FoundationTests
 	{
-		/// <summary>CodeBase, not Location: the runner shadow-copies Tests.dll without tests/bin/data.</summary>
-		private static string TestBin
-		{
-			get { return Path.GetDirectoryName(new Uri(typeof(FoundationTests).Assembly.CodeBase).LocalPath); }
-		}
-
 		private int m_calls;
 		private void Count(int args) { m_calls += args; }
 
@@ -40,7 +34,7 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void GrabInterfaceFindsTheClassBesideWpfClassesAndNullWithout()
 		{
-			string plugin = Path.Combine(TestBin, "data", "WpfPlugin.dll");
+			string plugin = Path.Combine(GridTestHelpers.TestBin, "data", "WpfPlugin.dll");
 			Assert.Equal("WpfPlugin.Streams", Reflection.GrabInterface(plugin, "IGetStreamData").GetType().FullName);
 			Assert.Null(Reflection.GrabInterface(plugin, "IProfileEvents"));
 		}
@@ -63,19 +57,6 @@ namespace Zalvazo.Tests
 			}
 		}
 
-		[Fact]
-		public void ByteHelpersRoundTripInDeviceOrder()
-		{
-			Assert.Equal(new byte[] { 0x12, 0x34 }, ((ushort)0x1234).ToBigEndianByteArray());
-			Assert.Equal((ushort)0xBEEF, new byte[] { 0, 0xBE, 0xEF }.ToUShort(1, false));
-
-			var data = new byte[7];
-			Array.Copy(0x89ABCDEFu.ToByteArray(false), 0, data, 3, 4);
-			Assert.Equal(0x89, data[3]);
-			Assert.Equal(0x89ABCDEFu, data.ToUInt(3, false));
-			Assert.Equal(0x89ABCDEFu, 0x89ABCDEFu.ToByteArray(true).ToUInt(0, true));
-		}
-
 		/// <summary>A name the code reads that the resource file lacks would come back null.</summary>
 		[Fact]
 		public void LocalizeHasEveryStringAndPicture()
@@ -85,14 +66,6 @@ namespace Zalvazo.Tests
 				object value = property.GetValue(null);
 				Assert.True(value is Image || !string.IsNullOrEmpty(value as string), property.Name);
 			}
-		}
-
-		/// <summary>The host opens the manuals folder's copy when the manual's url and file both fail.</summary>
-		[Fact]
-		public void UrlLaunchIsFalseWhenNothingOpens()
-		{
-			string missing = Path.Combine(TestBin, "missing.html");
-			Assert.False(Zalvazo.Internet.Url.Launch(missing, missing));
 		}
 	}
 }

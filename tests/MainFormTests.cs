@@ -30,11 +30,6 @@ namespace Zalvazo.Tests
 		private const uint Trigger = 589825;
 		private const string Sample = "standin-hid-0738-2215-1  0x0738  0x2215  ed4901e4-3f06-44bb-95de-6a9ec02b5a87  90d8d3e2-5d96-4863-88db-b2f493288cf1  1.0.0.0\n";
 
-		private static string TestBin
-		{
-			get { return Path.GetDirectoryName(new Uri(typeof(MainFormTests).Assembly.CodeBase).LocalPath); }
-		}
-
 		private readonly string m_devices = Path.GetTempFileName();
 		private readonly HostForm m_host;
 
@@ -42,7 +37,7 @@ namespace Zalvazo.Tests
 		{
 			// The UI thread's context, as Application.Run would give it: device events are posted to it.
 			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", Path.GetFullPath(Path.Combine(TestBin, "..", "..", "bin")));
+			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", Path.GetFullPath(Path.Combine(GridTestHelpers.TestBin, "..", "..", "bin")));
 			Environment.SetEnvironmentVariable("ZALVAZO_DEVICES", m_devices);
 			Plug(Sample, () => TorontoDevice.GetAlias("standin-hid-0738-2215-1") != Guid.Empty);
 			Cursor.Position = Point.Empty;
@@ -176,7 +171,7 @@ namespace Zalvazo.Tests
 		{
 			ProfileDocument doc = ProfileDoc.Instance.Profile;
 			string path = Path.GetTempFileName();
-			System.IO.File.Copy(Path.Combine(TestBin, "Profiles", "Sample.xml"), path, true);
+			System.IO.File.Copy(Path.Combine(GridTestHelpers.TestBin, "Profiles", "Sample.xml"), path, true);
 			try
 			{
 				Assert.True(doc.Open(path));

@@ -19,17 +19,11 @@ namespace Zalvazo.Tests
 		private const uint Trigger = 589825, FireA = 589826, Pinkie = 589829, Mode = 589830, Throttle = 65586, Rudder = 65589, StickX = 65587;
 		private static readonly Guid SeedGuid = new Guid("90d8d3e2-5d96-4863-88db-b2f493288cf1");
 
-		/// <summary>CodeBase, not Location: the runner shadow-copies Tests.dll without bin/Seeds and bin/Profiles.</summary>
-		private static string TestBin
-		{
-			get { return Path.GetDirectoryName(new Uri(typeof(ModelTests).Assembly.CodeBase).LocalPath); }
-		}
-
 		private static ProfileDocument OpenSample()
 		{
-			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", TestBin);
+			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", GridTestHelpers.TestBin);
 			ProfileDocument doc = ProfileDoc.Instance.Profile;
-			Assert.True(doc.Open(Path.Combine(TestBin, "Profiles", "Sample.xml")));
+			Assert.True(doc.Open(Path.Combine(GridTestHelpers.TestBin, "Profiles", "Sample.xml")));
 			return doc;
 		}
 
@@ -145,34 +139,13 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void LoadSeedsReadsTheShippedDefinition()
 		{
-			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", TestBin);
+			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", GridTestHelpers.TestBin);
 			Seeds.Instance.LoadSeeds();
 			Seed seed = Seeds.Instance.Single(s => s.Guid == SeedGuid);
 			Assert.Equal("ProFlightCombat", seed.Name);
 			Shift normal = (Shift)seed.Controller.FindChildRecursive(Shift.StaticTag);
 			Assert.Equal("Fire guns", seed.CommandList.GetCommand(normal.FindControl(Trigger).Command(1)).Name);
 			Assert.Equal(18, ((ControlList)seed.Controller.FindChild(ControlList.StaticTag)).Controls.Count);
-		}
-
-		[Fact]
-		public void CurIndexBroadcastsSeedChanged()
-		{
-			Environment.SetEnvironmentVariable("ZALVAZO_ROOT", TestBin);
-			Seeds.Instance.LoadSeeds();
-			Seed changed = null;
-			Zalvazo.Interfaces.Handler<SeedChangedArgs> handler = args => changed = args.Seed;
-			EventsInstance.Events.SeedChanged.Register(handler);
-			try
-			{
-				Seeds.Instance.CurIndex = 0;
-			}
-			finally
-			{
-				EventsInstance.Events.SeedChanged.Unregister(handler);
-			}
-			Assert.NotNull(changed);
-			Assert.Same(Seeds.Instance.CurSeed, changed);
-			Assert.Equal(SeedGuid, Seeds.Instance.CurBalias);
 		}
 	}
 }

@@ -4,6 +4,19 @@ using System.Windows.Forms;
 namespace SaiInplaceEdit
 {
 	/// <summary>
+	/// How a control editor closes: it lets the mouse go, leaves the cell it lay over and is freed.
+	/// </summary>
+	internal static class InplaceEditControl
+	{
+		public static void Remove(Control edit)
+		{
+			edit.Capture = false;
+			edit.Parent?.Controls.Remove(edit);
+			edit.Dispose();
+		}
+	}
+
+	/// <summary>
 	/// A text box laid over a cell: Enter or a click outside keeps the text, Escape drops it.
 	/// Subclasses say in SaveInplaceEdits where the text goes.
 	/// </summary>
@@ -23,12 +36,7 @@ namespace SaiInplaceEdit
 
 		public void CloseInplaceEditor(bool cancelled)
 		{
-			Capture = false;
-			if (Parent != null)
-			{
-				Parent.Controls.Remove(this);
-			}
-			Dispose();
+			InplaceEditControl.Remove(this);
 		}
 
 		public void SetManager(InplaceEditManager manager)
@@ -82,11 +90,7 @@ namespace SaiInplaceEdit
 
 		public void CloseInplaceEditor(bool cancelled)
 		{
-			if (Parent != null)
-			{
-				Parent.Controls.Remove(this);
-			}
-			Dispose();
+			InplaceEditControl.Remove(this);
 		}
 
 		public void SetManager(InplaceEditManager manager)

@@ -49,12 +49,7 @@ namespace SaiEdit
 
 		public void CloseInplaceEditor(bool cancelled)
 		{
-			Capture = false;
-			if (Parent != null)
-			{
-				Parent.Controls.Remove(this);
-			}
-			Dispose();
+			InplaceEditControl.Remove(this);
 			EventHandler<InplaceEditFinishedEventArgs> handler = InplaceFinished;
 			if (handler != null)
 			{
