@@ -5,6 +5,7 @@
  * controllers folder it also installs the controller definition it carries.
  */
 using System.IO;
+using System.Windows.Forms.Integration;
 using SaiNode.Schema;
 using SaiNode.Schema.SD;
 using Zalvazo.DeviceSeeds;
@@ -19,11 +20,15 @@ namespace Zalvazo.Branding.ProFlightCombat
     {
         /// <summary>
         /// This DLL carries one skin, so every skin id gets it. A new view each time, because the
-        /// host uninitialises the old one when it loads another.
+        /// host uninitialises the old one when it loads another. The host moves its profile editor
+        /// into the view's ProfileEditor, which the skin's first page shows.
         /// </summary>
         public IApplicationView ApplicationView(string skinId)
         {
-            return new ProFlightCombat();
+            ProFlightCombat view = new ProFlightCombat();
+            view.ProfileEditor = new WindowsFormsHost();
+            view.AddPage(0).Content = view.ProfileEditor;
+            return view;
         }
 
         /// <summary>
