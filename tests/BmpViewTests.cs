@@ -26,7 +26,7 @@ namespace Zalvazo.Tests
 	/// </summary>
 	public class BmpViewTests : IDisposable
 	{
-		private const uint Trigger = 589825, Rudder = 65589, MiniStick = 131074;
+		private const uint Trigger = 589825, Rudder = 65589, MiniStick = 131074, MousePointer = 131073;
 
 		/// <summary>The streams the controller DLL embeds, read from the files it embeds.</summary>
 		private class ControllerFiles : IGetStreamData
@@ -206,6 +206,10 @@ namespace Zalvazo.Tests
 			Assert.Same(pinkie, chosen.Single().ShiftState);
 			Assert.Same(pinkie, Grid.CurrentDisplayedShift);
 			Assert.Same(pinkie, Grid.Grid.Columns[0].ShiftState);
+			// Showing it changes nothing in it; a change to it keeps it shown.
+			Assert.All(pinkie.FindControl(MousePointer).OfType<ControlMouseAxis>(), axis => Assert.Equal(PersistEnvelopes.EnumEnvelopeType.Fallback, axis.EnvelopeType));
+			m_events.ControlDataChange.Broadcast(new ControlDataChangeArgs(pinkie));
+			Assert.Same(pinkie, Grid.CurrentDisplayedShift);
 
 			// Deleted from its header, as the grid does it: out of the list, ShiftStateDeleted, a change of the list.
 			ShiftList list = (ShiftList)pinkie.Parent;

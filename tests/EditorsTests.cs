@@ -63,8 +63,10 @@ namespace Zalvazo.Tests
 			Click(editor, "OK");
 			Assert.Equal(count + 1, commands.NChildren);
 			CommandAction made = (CommandAction)commands.GetChild(count);
-			// It is named at once: the name editor follows with the new name.
-			Assert.Equal(made.Name, view.Controls.OfType<TextBox>().Single().Text);
+			// It is named at once: the name editor follows with the new name, over the cell.
+			TextBox name = view.Controls.OfType<TextBox>().Single();
+			Assert.Equal(made.Name, name.Text);
+			Assert.True(editor.Bounds.IntersectsWith(name.Bounds), name.Bounds + " " + editor.Bounds);
 			InplaceEditManager.Instance.Close(false);
 			return made;
 		}
@@ -130,6 +132,7 @@ namespace Zalvazo.Tests
 				Assert.Equal(Localize.Untitled + " 1", advanced.Name);
 				Assert.Equal(new[] { "ControlKey+X", "Y" }, advanced.OfType<ActionBlock>().Select(b => b.Keys));
 				Assert.False(CommandOperations.IsSimpleCommand(advanced));
+				Assert.NotEqual(Guid.Empty, advanced.Guid);
 				Assert.Equal(advanced.Guid, fireB.Command(1));
 			}
 		}
@@ -240,12 +243,14 @@ namespace Zalvazo.Tests
 		[Fact]
 		public void BandsAreEditedInPlaceOkReplacesThemCancelLeavesThem()
 		{
-			TestView view = new TestView(520, 450, "Normal");
+			TestView view = new TestView(520, 600, "Normal");
 			using (Form form = view.FindForm())
 			{
 				ControlProgrammable throttle = ShiftNamed("Normal").FindControl(Throttle);
-				Choose(view, MenuButton(view, Throttle), Localize.EditBands);
+				// At the first scroll position the cell runs past the bottom: the editor opens over it scrolled into view.
+				Choose(view, At(view, Throttle, -10, 8, false), Localize.EditBands);
 				InplaceBandEditor editor = view.Controls.OfType<InplaceBandEditor>().Single();
+				Assert.True(view.ClientRectangle.Contains(editor.Bounds), editor.Bounds.ToString());
 				// The throttle runs bottom up, below the name row: the y at the bottom of a percent.
 				Func<int, int> y = percent => editor.Height - ((editor.Height - Grid.CellHeight) * percent + 99) / 100;
 

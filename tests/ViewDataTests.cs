@@ -369,6 +369,7 @@ namespace Zalvazo.Tests
 				Assert.True(Ticked(menu, Localize.Sensitivity));
 				Choose(menu, Localize.Unprogrammed);
 				Assert.All(pointer.OfType<ControlMouseAxis>(), axis => Assert.Equal(PersistEnvelopes.EnumEnvelopeType.Unprogrammed, axis.EnvelopeType));
+				Assert.Equal(PersistEnvelopes.EnumEnvelopeType.Unprogrammed, pointer.EnvelopeType);
 
 				// The device reports the hat pushed East: that position is lit, North is not.
 				Hat cell = (Hat)view.Grid.Columns[0].Cells[Row(view, Hat)];

@@ -450,8 +450,11 @@ namespace BmpView
 				}
 				if( m_shiftList.Items.Count > 0 )
 				{
-					m_cellDataControl.CurrentDisplayedShift = m_shiftList.Items[0] as SD.Shift;
-					m_shiftList.SelectedIndex = 0;
+					// A change to the shown shift comes here too: keep showing it while it is in the list.
+					SD.Shift shown = m_cellDataControl.CurrentDisplayedShift;
+					int index = null == shown ? 0 : Math.Max(0, m_shiftList.Items.IndexOf(shown));
+					m_cellDataControl.CurrentDisplayedShift = m_shiftList.Items[index] as SD.Shift;
+					m_shiftList.SelectedIndex = index;
 				}
 				m_shiftList.Visible = this.ShowingShiftList;
 				Event_View_SizeChanged(this, new EventArgs());

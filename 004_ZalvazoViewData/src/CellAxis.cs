@@ -336,8 +336,6 @@ namespace Zalvazo.ViewData
 		public override void Clicked(int positionX, int positionY, Rectangle cellRectangle, Rectangle hitRectangle, Control parent, MouseEventArgs e, int token)
 		{
 			Parent						= parent;
-			// The band editor opens over ControlRectangle, which otherwise only a selection from the device sets.
-			ControlRectangle			= cellRectangle;
 
 			Schema.ControlProgrammable uiControl = CellControl.RoleProgramming;
 
@@ -1419,6 +1417,8 @@ namespace Zalvazo.ViewData
 		/// <param name="e">MenuItemEventArgs of the ToolStripMenuItem</param>
 		private void EditBands_Click(object sender, EventArgs e)
 		{
+			// Brings the whole cell into view and sets ControlRectangle: the grid cannot scroll while the editor is open.
+			ICellCallback.Broadcast(new ICellCallbackArgs(CallbackMessage.ScrollToControl, this));
 			Rectangle controlRectangle								= ControlRectangle;
 
 			Rectangle rectangle							= new Rectangle(controlRectangle.X, controlRectangle.Y, controlRectangle.Width - 1 , controlRectangle.Height - 1);

@@ -276,6 +276,7 @@ namespace Zalvazo.ViewData
 
             private void SetEnvelopeType( PersistEnvelopes.EnumEnvelopeType envelopeType )
             {
+                m_mouse.EnvelopeType = envelopeType;
                 if ( null != m_xAxis )
                 {
                     m_xAxis.EnvelopeType = envelopeType;

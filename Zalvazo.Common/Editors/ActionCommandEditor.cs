@@ -68,9 +68,10 @@ namespace SaiEdit
 			get { return m_dirty; }
 		}
 
+		/// <summary>Where the name editor opens after this one; unset (a new macro), over this editor.</summary>
 		public Rectangle EditRectangle
 		{
-			get { return m_editRectangle; }
+			get { return m_editRectangle.IsEmpty ? Bounds : m_editRectangle; }
 			set { m_editRectangle = value; }
 		}
 

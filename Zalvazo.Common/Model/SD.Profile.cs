@@ -117,7 +117,13 @@ namespace SaiNode.Schema.SD
 
 		public CommandAction() : base(StaticTag) { }
 
-		public static CommandAction CreateNode(Base parent) { return Create<CommandAction>(parent); }
+		/// <summary>A command made in the editor comes with its own Guid: empty references must not name it.</summary>
+		public static CommandAction CreateNode(Base parent)
+		{
+			CommandAction command = Create<CommandAction>(parent);
+			command.Guid = Guid.NewGuid();
+			return command;
+		}
 	}
 
 	public partial class CommandCycle : Command
