@@ -28,12 +28,23 @@ namespace Zalvazo.Tests
 	{
 		private const uint Trigger = 589825, Rudder = 65589, MiniStick = 131074, MousePointer = 131073;
 
-		/// <summary>The streams the controller DLL embeds, read from the files it embeds.</summary>
+		/// <summary>The streams the controller DLL embeds, read from the files it embeds; the one named edited is given as edit makes its text.</summary>
 		private class ControllerFiles : IGetStreamData
 		{
+			private readonly string m_edited;
+			private readonly Func<string, string> m_edit;
+
+			public ControllerFiles(string edited = null, Func<string, string> edit = null)
+			{
+				m_edited = edited;
+				m_edit = edit;
+			}
+
 			public Stream OpenStream(string name)
 			{
 				string path = Path.Combine(TestBin, "..", "..", "003_Zalvazo", "Controller", name);
+				if (name == m_edited)
+					return new MemoryStream(System.Text.Encoding.UTF8.GetBytes(m_edit(System.IO.File.ReadAllText(path))));
 				return System.IO.File.Exists(path) ? System.IO.File.OpenRead(path) : null;
 			}
 		}
@@ -68,9 +79,9 @@ namespace Zalvazo.Tests
 		}
 
 		#region Helpers
-		private T Field<T>(string name)
+		private T Field<T>(string name, View view = null)
 		{
-			return (T)typeof(View).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_view);
+			return (T)typeof(View).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view ?? m_view);
 		}
 
 		private static MouseEventArgs Mouse(MouseButtons button, int x, int y)
@@ -121,13 +132,31 @@ namespace Zalvazo.Tests
 		}
 
 		[Fact]
-		public void MissingConfigFailsTheView()
+		public void AMissingConfigOrBadPictureFailsTheViewWhatItMayLackDoesNot()
 		{
 			View view = new View();
 			try
 			{
 				ViewFailedException e = Assert.Throws<ViewFailedException>(() => view.Initialize(new NoStreams()));
 				Assert.Contains("not found", e.Message);
+				Assert.Throws<ViewFailedException>(() => view.Initialize(new ControllerFiles("Static.png", png => "not a picture")));
+			}
+			finally
+			{
+				view.Close();
+				view.Dispose();
+			}
+
+			// A change-view button may have no anchor, and a controller no shifts.
+			view = new View();
+			try
+			{
+				view.Initialize(new ControllerFiles("BmpView.vue", vue => System.Text.RegularExpressions.Regex.Replace(vue, "<anchor [^>]*>", string.Empty)));
+				Assert.Equal(AnchorStyles.Top | AnchorStyles.Left, Field<Panel>("m_bmpPanel", view).Controls.OfType<ChangeViewButton>().Single().Anchor);
+				Controller controller = ProfileDoc.Instance.Profile.CurrentController;
+				controller.FindChildRecursive(ShiftList.StaticTag).Parent = null;
+				view.InitData(ProfileDoc.Instance.Profile.CurrentProfile, controller);
+				Assert.Empty(Field<ComboBox>("m_shiftList", view).Items);
 			}
 			finally
 			{

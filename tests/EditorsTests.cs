@@ -181,13 +181,13 @@ namespace Zalvazo.Tests
 
 				// Normal falling back to Pinkie, which falls back to Normal, would loop: only "no fallback" is offered.
 				int fallbackY = 2 * CellBase.Gap + CellBase.EditHeight + 4;
-				Press(view, new Point(20, fallbackY), MouseButtons.Left, false);
+				Press(view, new Point(20, fallbackY));
 				ComboBox list = header.Controls.OfType<ComboBox>().Single();
 				Assert.Equal(new[] { Localize.NoFallback }, list.Items.Cast<Shift>().Select(s => s.Name));
 				Type(list, false, Keys.Escape);
 
 				// Pinkie is given none; then Normal may fall back to it.
-				Press(view, new Point(pinkieX, fallbackY), MouseButtons.Left, false);
+				Press(view, new Point(pinkieX, fallbackY));
 				list = header.Controls.OfType<ComboBox>().Single();
 				list.SelectedIndex = 0;
 				Call(list, "OnSelectionChangeCommitted", EventArgs.Empty);
@@ -195,7 +195,7 @@ namespace Zalvazo.Tests
 				Assert.Equal(pinkie.Guid, pinkie.Fallback);
 				Assert.Empty(header.Controls.OfType<ComboBox>());
 
-				Press(view, new Point(20, fallbackY), MouseButtons.Left, false);
+				Press(view, new Point(20, fallbackY));
 				list = header.Controls.OfType<ComboBox>().Single();
 				Assert.Equal(new[] { Localize.NoFallback, pinkie.Name }, list.Items.Cast<Shift>().Select(s => s.Name));
 				list.SelectedIndex = 1;

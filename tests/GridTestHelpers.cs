@@ -113,11 +113,8 @@ namespace Zalvazo.Tests
 			return new Point((dx < 0) ? view.Grid.Columns[0].Width + dx : dx, top + dy);
 		}
 
-		/// <summary>
-		/// A press through the grid's own hit testing (IDragColumns), as a user's. The fallback drop list swallows its paint
-		/// messages, so the queue is never empty while it is open: pump = false then leaves the queue alone.
-		/// </summary>
-		public static void Press(ViewGrid view, Point client, MouseButtons button = MouseButtons.Left, bool pump = true)
+		/// <summary>A press through the grid's own hit testing (IDragColumns), as a user's.</summary>
+		public static void Press(ViewGrid view, Point client, MouseButtons button = MouseButtons.Left)
 		{
 			Cursor.Position = view.PointToScreen(client);
 			// An axis cell tells a band just entered (token Name) from a band hovered again (token Data).
@@ -125,10 +122,7 @@ namespace Zalvazo.Tests
 			view.SetCursor();
 			view.StartDragColumns(new MouseEventArgs(button, 1, client.X, client.Y, 0));
 			view.EndDragColumns(true);
-			if (pump)
-			{
-				Application.DoEvents();
-			}
+			Application.DoEvents();
 		}
 
 		/// <summary>The cell menus are kept by no one; Mono's ToolStripManager lists every strip.</summary>

@@ -317,6 +317,18 @@ namespace Zalvazo.Tests
 				ShownMenu().Hide();
 				Assert.Contains(lookUp, ((Bands)throttle.FindChild(Bands.StaticTag)).Cast<Band>().Select(b => b.Command));
 
+				// Pinkie's throttle falls back to these bands: a command for one goes to Pinkie's own copy of them.
+				view.CurrentDisplayedShift = ShiftNamed("Pinkie");
+				ControlAxis pinkie = (ControlAxis)ShiftNamed("Pinkie").FindControl(Throttle);
+				Guid zoom = Seeds.Instance.CurSeed.CommandList.Cast<Command>().First(c => c.Name == "Zoom").Guid;
+				Press(view, At(view, Throttle, 40, view.Grid.MaxRowHeight(Row(view, Throttle)) - 10), MouseButtons.Right);
+				Item(ShownMenu(), "Default Commands").DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == "Zoom").PerformClick();
+				ShownMenu().Hide();
+				Assert.Equal(PersistRole.EnumRoleType.Programmed, pinkie.RoleType);
+				Assert.Contains(zoom, ((Bands)pinkie.FindChild(Bands.StaticTag)).Cast<Band>().Select(b => b.Command));
+				Assert.DoesNotContain(zoom, ((Bands)throttle.FindChild(Bands.StaticTag)).Cast<Band>().Select(b => b.Command));
+				view.CurrentDisplayedShift = ShiftNamed("Normal");
+
 				Directional rudder = (Directional)ShiftNamed("Normal").FindControl(Rudder).FindChild(Directional.StaticTag);
 				view.SelectControl(Rudder, 0);
 				menu = OpenMenu(view, At(view, Rudder, -16, Grid.CellHeight + 1 + 8));

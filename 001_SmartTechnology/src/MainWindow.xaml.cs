@@ -556,7 +556,7 @@ namespace SmartTechnology
             bool retVal = false;
             // If the skin id matches the one already shown, the call returns at once. This avoids
             // tearing down and rebuilding the view on repeated DeviceChanged broadcasts for the
-            // same alias.
+            // same seed and alias; Event_SeedChanged clears the id.
             if (string.Compare(m_currentSkinId, skinId, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
                 return true;
             if (device == null)
@@ -776,6 +776,8 @@ namespace SmartTechnology
 
         private void Event_SeedChanged(SeedChangedArgs args)
         {
+            // Another seed has its own DLL, so its view is loaded even under the same skin id.
+            m_currentSkinId = string.Empty;
             m_connectedDevice = null;
             m_defaultAlias = Guid.Empty;
             m_defaultBalias = Guid.Empty;

@@ -76,7 +76,8 @@ namespace BmpView
 
 				// Else return our own
 				System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-				return (new Icon(myAssembly.GetManifestResourceStream("BmpView.BmpView.ico")));
+				using (Stream stream = myAssembly.GetManifestResourceStream("BmpView.BmpView.ico"))
+					return (new Icon(stream));
 			}
 			set
 			{
@@ -242,8 +243,12 @@ namespace BmpView
 				String userMessage = "No config file found for this device. " + fnfEx.Message;
 				throw (new ViewFailedException(userMessage));
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				PR(ex.Message);
+				this.Hide();
+				String userMessage = "The view for this device failed to load. " + ex.Message;
+				throw (new ViewFailedException(userMessage));
 			}
 		}
 
@@ -393,7 +398,8 @@ namespace BmpView
 						if( _pressed != null )
 							button.imagePressed = new Bitmap(resources.OpenStream(_pressed.Value));
 
-						String[] anchors = _anchor.Value.Split(',');
+						// Without an anchor the button keeps the WinForms default, top left.
+						String[] anchors = (null == _anchor) ? new String[] { "top", "left" } : _anchor.Value.Split(',');
 						AnchorStyles anchor = AnchorStyles.None;
 						foreach( String s in anchors )
 						{
@@ -430,7 +436,8 @@ namespace BmpView
 			m_controlList = m_controller.FindChildRecursive(SD.ControlList.StaticTag) as SD.ControlList;
 
 			UpdateShiftListCombo();
-			m_shiftList.SelectedIndex = 0;
+			if (m_shiftList.Items.Count > 0)
+				m_shiftList.SelectedIndex = 0;
 		}
 
 		private void UpdateShiftListCombo()

@@ -970,6 +970,7 @@ namespace Zalvazo.ViewData
 						graphics.Clip	= clip;
 						region.Dispose();
 					}
+					clip.Dispose();
 				}
 			}
 

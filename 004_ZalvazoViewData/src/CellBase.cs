@@ -29,6 +29,7 @@ public class CellBase : ICell
 				Rectangle rectangle2 = rectangle;
 
 				graphics.FillRectangle(brush, rectangle);
+				brush.Dispose();
 
 				Size size = TextRenderer.MeasureText(text, SystemFonts.DefaultFont);
 				rectangle.X += (rectangle.Width - size.Width)/2;
@@ -42,7 +43,8 @@ public class CellBase : ICell
 
 		public void DrawButton(Graphics graphics, Rectangle rectangle, Icon icon, Boolean hot)
 		{
-				DrawButton(graphics, rectangle, icon, hot, new Pen(this.CellBackground));
+				using (Pen background = new Pen(this.CellBackground))
+						DrawButton(graphics, rectangle, icon, hot, background);
 		}
 
 		public static void DrawButton(Graphics graphics, Rectangle rectangle, Icon icon, Boolean hot, Pen background)
@@ -58,6 +60,7 @@ public class CellBase : ICell
 						icon.Height);
 
 				graphics.FillRectangle(brush, rectangle2);
+				brush.Dispose();
 				graphics.DrawIconUnstretched(icon, rectangle3);
 
 				if (hot)
@@ -71,9 +74,8 @@ public class CellBase : ICell
 
 		public static void DrawString(Graphics graphics, Rectangle rectangle, String text)
 		{
-				StringFormat stringFormat = new StringFormat(StringFormatFlags.FitBlackBox | StringFormatFlags.NoWrap);
-
-				graphics.DrawString(text, SystemFonts.DefaultFont, SystemBrushes.MenuText, rectangle, stringFormat);
+				using (StringFormat stringFormat = new StringFormat(StringFormatFlags.FitBlackBox | StringFormatFlags.NoWrap))
+						graphics.DrawString(text, SystemFonts.DefaultFont, SystemBrushes.MenuText, rectangle, stringFormat);
 		}
 
 		protected const int MenuXAdjust = -10;
@@ -953,7 +955,8 @@ public class CellBase : ICell
 		{
 				if (hot)
 				{
-						DrawButton(graphics, rectangle, CellBase.MenuButtonIcon, hotButton, new Pen(cellBackground));
+						using (Pen background = new Pen(cellBackground))
+								DrawButton(graphics, rectangle, CellBase.MenuButtonIcon, hotButton, background);
 						this.menuButtonDisplayed = true;
 				}
 				else
@@ -970,7 +973,7 @@ public class CellBase : ICell
 		{
 				rectangle.X += rectangle.Width - CellBase.FallbackIcon.Width - Gap;
 				rectangle.Width = CellBase.FallbackIcon.Width;
-				rectangle.Y += rectangle.Height - CellBase.FallbackIcon.Width - Gap;
+				rectangle.Y += rectangle.Height - CellBase.FallbackIcon.Height - Gap;
 				rectangle.Height = CellBase.FallbackIcon.Height;
 				graphics.DrawIconUnstretched(CellBase.FallbackIcon, rectangle);
 		}
@@ -1255,6 +1258,7 @@ public class CellBase : ICell
 								this.Notifications.CallDataChanged(command);
 						
 						}
+						dialog.Dispose();
 				}
 		}
 
@@ -1419,6 +1423,7 @@ public class CellBase : ICell
 				{
 						DeleteUnusedCommandDlg dlg = new DeleteUnusedCommandDlg(this.Profile, this.CommandList, this.Notifications);
 						dlg.ShowDialog(this.Parent);
+						dlg.Dispose();
 				}
 		}
 
@@ -1564,6 +1569,7 @@ public class CellBase : ICell
 								this.Notifications.CallDataChanged(command);
 								this.Notifications.CallDataChanged(this.CommandList);
 						}
+						dialog.Dispose();
 				}
 		}
 
@@ -1640,7 +1646,7 @@ public class CellBase : ICell
 								CellBase.AddCommandsFrom(Seeds.Instance.CurSeed.CommandList, currentCommand, ref seedCommandList, OnAssignCommandClick, buttonData);
 						}
 
-						if (bandData != null)
+						if (bandData != null && bandsData == null)
 						{
 								CellBase.AddCommandsFrom(this.CommandList, currentCommand, ref commandList, OnAssignCommandClick, bandData);
 								CellBase.AddCommandsFrom(Seeds.Instance.CurSeed.CommandList, currentCommand, ref seedCommandList, OnAssignCommandClick, bandData);

@@ -539,6 +539,7 @@ namespace Zalvazo.ViewData
 						graphics.Clip = clip;
 						region.Dispose();
 					}
+					clip.Dispose();
 				}
 			}
 			if (hot == false)

@@ -69,7 +69,7 @@ namespace Zalvazo.ViewData
       set
       {
         base.ControlRectangle = value;
-        int y = HeaderCell.Height;
+        int y = ( HeaderCell != null ) ? HeaderCell.Height : 0;
         foreach ( CellBase cell in ChildCells )
         {
           cell.ControlRectangle = new Rectangle ( value.X, value.Y + y, value.Width, cell.Height );

@@ -85,7 +85,7 @@ namespace Zalvazo.ViewData
         private void AddCells(ICell cell)
         {
             // If you have multiple indexes on a control, the ordered list will become longer than the amount of controls
-            if (lOrderedCells[cell.Index] == null)
+            if (cell.Index < lOrderedCells.Length && lOrderedCells[cell.Index] == null)
             {
                 lOrderedCells[cell.Index] = cell;
 

@@ -105,6 +105,8 @@ namespace Zalvazo.ViewData
         {
             if (!this.disposed)
             {
+                if (grafx != null)
+                    grafx.Dispose();
                 if (buffer != null)
                     buffer.Dispose();
 

@@ -112,7 +112,7 @@ namespace Zalvazo.ViewData
 
                 // Assignment string, always
                 //
-                PaintHatAssignment(graphics, AssignmentDescriptionRectangle(rectangle), assignmentControl);
+                PaintHatAssignment(graphics, rectangle, assignmentControl);
 
                 // Slider whenever role is mouse
                 ControlProgrammable mouseSensitivityControl = CellControl.RoleProgramming as ControlProgrammable;

@@ -323,6 +323,7 @@ namespace Zalvazo.ViewData
             graphics.Clip = oldClip;
             newClip.Dispose();
           }
+          oldClip.Dispose();
         }
       }
       else

@@ -235,6 +235,7 @@ namespace Zalvazo.ViewData
 					{
 						this.Notifications.CallDataChanged(this.ShiftState);
 					}
+					dialog.Dispose();
 					break;
 				case CellRegion.ShiftCommand:
 				case CellRegion.MenuButton:

@@ -105,19 +105,6 @@ namespace Zalvazo.ViewData
                 }
             }
         }
-
-        #region I can feed back through this for some reason
-        protected override void WndProc( ref Message m )
-        {
-            const int WM_PAINT = 0x000F;
-            // Mono draws the combo itself on WM_PAINT and repeats the message while it goes unhandled.
-            if ( WM_PAINT == m.Msg && null == Type.GetType( "Mono.Runtime" ) )
-            {
-                return;
-            }
-            base.WndProc( ref m );
-        }
-        #endregion
     }
 
     class InplaceEditShiftName : InplaceEditBox

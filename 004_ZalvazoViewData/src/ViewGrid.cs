@@ -451,9 +451,9 @@ namespace Zalvazo.ViewData
                             // put the column back in view.
                             if (left + dragButtonColumn.Width > right)
                             {
-                                // With right 600 and a column 161 wide, the new scroll position is
-                                // 439, clamped to zero when negative.
-                                left = right - dragButtonColumn.Width;
+                                // The column's end less the client width: a column at 550, 161
+                                // wide, in a client 500 wide gives 211, clamped to zero when negative.
+                                left = left + dragButtonColumn.Width - this.ClientRectangle.Width;
                                 if (left < 0) left = 0;
 
                                 PInvoke.ScrollApi.SCROLLINFO si = new PInvoke.ScrollApi.SCROLLINFO(this.Handle, ScrollOrientation.HorizontalScroll);
@@ -726,7 +726,7 @@ namespace Zalvazo.ViewData
                 return;
             }
 
-            if (0 >= DataGrid.Columns.Count)
+            if (columnIndex < 0 || columnIndex >= DataGrid.Columns.Count)
             {
                 return;
             }

@@ -258,9 +258,10 @@ namespace Zalvazo.Branding.ProFlightCombat
 
         private void Event_ResponseCurve_SaturationXChanged(object sender, RoutedEventArgs e)
         {
-            // Scales the editor's value by MaxAttributeValue, and the cast drops the fraction.
-            // With a maximum of 1000, 0.7504 gives 750.
-            ushort resultValue = (ushort)(this.w_curveEditor.w_responseCurve.SaturationX * CurveValues.MaxAttributeValue);
+            // Scales the editor's value by MaxAttributeValue, rounded to the nearest whole number, so
+            // a typed value that comes back as 28.999... stays 29. With a maximum of 1000, 0.7504
+            // gives 750.
+            ushort resultValue = (ushort)Math.Round(this.w_curveEditor.w_responseCurve.SaturationX * CurveValues.MaxAttributeValue);
             // Writing the box raises its TextChanged handler, which stores the parsed value and
             // pushes it back into the editor before the line below stores it again.
             w_xSaturationValue.Text = resultValue.ToString();
@@ -272,8 +273,8 @@ namespace Zalvazo.Branding.ProFlightCombat
 
         private void Event_ResponseCurve_SaturationYChanged(object sender, RoutedEventArgs e)
         {
-            // Uses the same scaling and truncation as X saturation.
-            ushort resultValue = (ushort)(this.w_curveEditor.w_responseCurve.SaturationY * CurveValues.MaxAttributeValue);
+            // Uses the same scaling and rounding as X saturation.
+            ushort resultValue = (ushort)Math.Round(this.w_curveEditor.w_responseCurve.SaturationY * CurveValues.MaxAttributeValue);
             w_ySaturationValue.Text = resultValue.ToString();
             m_curveValues.YSaturation = resultValue;
             UncheckDefaultCurveProfile();
@@ -284,7 +285,7 @@ namespace Zalvazo.Branding.ProFlightCombat
         {
             // Uses the same scaling. The slider is moved too, and its ValueChanged handler then
             // sets the editor to the value it already holds.
-            ushort resultValue = (ushort)(this.w_curveEditor.w_responseCurve.Deadband * CurveValues.MaxAttributeValue);
+            ushort resultValue = (ushort)Math.Round(this.w_curveEditor.w_responseCurve.Deadband * CurveValues.MaxAttributeValue);
             w_deadbandValue.Text = resultValue.ToString();
             w_deadbandSlider.Value = this.w_curveEditor.w_responseCurve.Deadband;
             m_curveValues.Deadband = resultValue;
@@ -296,7 +297,7 @@ namespace Zalvazo.Branding.ProFlightCombat
         {
             // Maps curvature from -1..1 onto the whole-number scale: -1 gives 0 and 0 gives
             // MaxAttributeValue / 2. With a maximum of 1000, 0.5 gives 500 + 250 = 750.
-            ushort resultValue = (ushort)((this.w_curveEditor.w_responseCurve.Curvature * (CurveValues.MaxAttributeValue / 2)) + (CurveValues.MaxAttributeValue / 2));
+            ushort resultValue = (ushort)Math.Round((this.w_curveEditor.w_responseCurve.Curvature * (CurveValues.MaxAttributeValue / 2)) + (CurveValues.MaxAttributeValue / 2));
             w_curvatureValue.Text = resultValue.ToString();
             // Keeps the curvature slider, whose range is also -1 to 1, at the editor's value.
             w_curveatureSlider.Value = this.w_curveEditor.w_responseCurve.Curvature;

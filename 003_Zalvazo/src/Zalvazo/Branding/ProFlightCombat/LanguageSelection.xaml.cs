@@ -57,17 +57,14 @@ namespace Zalvazo.Branding.ProFlightCombat
 
         public void Open()
         {
-            // Changing IsChecked to true fires Checked, whose handler already raises the open
-            // event, and the explicit raise below fires it again, so listeners should expect it
-            // more than once per Open.
+            // Changing IsChecked to true fires Checked, whose handler raises the open event.
             w_langguageCheckBox.IsChecked = true;
-            RaiseLanguageSelectionOpenEvent();
         }
 
         public void Close()
         {
+            // Unchecked's handler raises the closed event.
             w_langguageCheckBox.IsChecked = false;
-            RaiseLanguageSelectionClosedEvent();
         }
 
         #region Helper Methods
@@ -97,7 +94,6 @@ namespace Zalvazo.Branding.ProFlightCombat
             if (w_langguageCheckBox.IsChecked == true)
             {
                 w_langguageCheckBox.IsChecked = false;
-                RaiseLanguageSelectionClosedEvent();
             }
         }
 

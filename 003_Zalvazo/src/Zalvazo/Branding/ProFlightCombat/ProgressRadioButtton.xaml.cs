@@ -125,7 +125,7 @@ namespace Zalvazo.Branding.ProFlightCombat
         #endregion
 
         #region Private Variables
-        private int m_progress = 50;
+        private int m_progress = 0;
         private DoubleAnimation m_startProgressAnim;
         private DoubleAnimation m_finishProgressAnim;
         private Storyboard m_startProgressStory;
