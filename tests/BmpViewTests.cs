@@ -42,7 +42,7 @@ namespace Zalvazo.Tests
 
 			public Stream OpenStream(string name)
 			{
-				string path = Path.Combine(TestBin, "..", "..", "003_Zalvazo", "Controller", name);
+				string path = Path.Combine(TestBin, "..", "..", "ProFlightCombat", "Controller", name);
 				if (name == m_edited)
 					return new MemoryStream(System.Text.Encoding.UTF8.GetBytes(m_edit(System.IO.File.ReadAllText(path))));
 				return System.IO.File.Exists(path) ? System.IO.File.OpenRead(path) : null;
