@@ -69,7 +69,7 @@ namespace Zalvazo.Tests
 			Assert.Equal(path, doc.Doc.Title.Path);
 			Assert.Equal(saved, GenericSchemaWriter.ToXml(doc.CurrentProfile).ToString());
 			Assert.Equal(chaff.Guid, ShiftNamed("Normal").FindControl(FireA).Command(1));
-			Assert.Equal(PersistRole.EnumRoleType.RoleFallback, ShiftNamed("Added").FindControl(Trigger).RoleType);
+			Assert.Equal(PersistRole.EnumRoleType.Fallback, ShiftNamed("Added").FindControl(Trigger).RoleType);
 			// The template behind the new-shift column is not in the file, and a new one is made on loading.
 			Assert.DoesNotContain("notsaved", saved);
 			Assert.NotNull(NewShiftTemplate());
@@ -114,7 +114,7 @@ namespace Zalvazo.Tests
 			// Fallbacks that loop clash, and a control falling back all round them resolves to nothing.
 			normal.Fallback = pinkie.Guid;
 			Assert.True(ProfileOperations.ShiftStateClash(shifts));
-			normal.FindControl(FireA).RoleType = PersistRole.EnumRoleType.RoleFallback;
+			normal.FindControl(FireA).RoleType = PersistRole.EnumRoleType.Fallback;
 			Assert.Null(shifts.RoleFallbackControl(pinkie, pinkie.FindControl(FireA)));
 		}
 

@@ -274,7 +274,7 @@ namespace Zalvazo.Tests
 				menu = OpenMenu(view, MenuButton(view, Trigger));
 				Assert.True(Ticked(menu, Localize.Unprogrammed));
 				Choose(menu, Localize.Fallback);
-				Assert.Equal(PersistRole.EnumRoleType.RoleFallback, trigger.RoleType);
+				Assert.Equal(PersistRole.EnumRoleType.Fallback, trigger.RoleType);
 				Assert.True(Ticked(OpenMenu(view, MenuButton(view, Trigger)), Localize.Fallback));
 				ShownMenu().Hide();
 
@@ -357,7 +357,7 @@ namespace Zalvazo.Tests
 				Assert.Equal(Guid.Empty, hat.Command(3));
 
 				Choose(OpenMenu(view, MenuButton(view, Hat)), Localize.Fallback);
-				Assert.Equal(PersistRole.EnumRoleType.RoleFallback, hat.RoleType);
+				Assert.Equal(PersistRole.EnumRoleType.Fallback, hat.RoleType);
 				menu = OpenMenu(view, MenuButton(view, Hat));
 				Assert.True(Ticked(menu, Localize.Fallback));
 				Assert.False(Ticked(menu, Localize.Unprogrammed));

@@ -112,8 +112,8 @@ namespace Zalvazo.ProfileEditorControl
 				selectionSet.ForEach(child => child.Parent = null);
 			foreach (ControlProgrammable control in template.AssignedControls)
 			{
-				control.RoleType = PersistRole.EnumRoleType.RoleFallback;
-				control.EnvelopeType = PersistEnvelopes.EnumEnvelopeType.EnvelopeFallback;
+				control.RoleType = PersistRole.EnumRoleType.Fallback;
+				control.EnvelopeType = PersistEnvelopes.EnumEnvelopeType.Fallback;
 			}
 		}
 	}

@@ -12,14 +12,14 @@ namespace SaiNode.Schema.SD
 	public partial class PersistRole
 	{
 		/// <summary>
-		/// Names sharing a value are one role as the cells call it: unprogrammed, taken from the
-		/// fallback shift, or programmed with a command (the Bands of a button, axis or hat).
+		/// A control's role: unprogrammed, taken from the fallback shift, programmed with a command
+		/// (the Bands of a button, axis or hat), or a hat's or axis's own role.
 		/// </summary>
 		public enum EnumRoleType
 		{
-			Unprogrammed = 0, Uh = 0, Passthrough = 0,
-			RoleFallback = 1, Fallback = 1, Grid = 1,
-			Programmed = 2, Bands = 2, Button = 2, Buttons = 2, Programming = 2, Raw = 2,
+			Unprogrammed = 0,
+			Fallback = 1,
+			Programmed = 2,
 			Directional = 3,
 			MouseX = 4,
 			MouseY = 5,
@@ -33,7 +33,7 @@ namespace SaiNode.Schema.SD
 		public enum EnumEnvelopeType
 		{
 			Unprogrammed = 0,
-			Fallback = 1, EnvelopeFallback = 1,
+			Fallback = 1,
 			Sensitivity = 2
 		}
 	}
@@ -122,37 +122,33 @@ namespace SaiNode.Schema.SD
 		public ControlProgrammable() : base(StaticTag) { }
 		protected ControlProgrammable(string tag) : base(tag) { }
 
-		// One name per value in the file, whichever alias set it.
-		private static readonly string[] s_roleNames = { "Unprogrammed", "Fallback", "Programmed", "Directional", "MouseX", "MouseY", "Mouse", "Axis" };
-		private static readonly string[] s_envelopeNames = { "Unprogrammed", "Fallback", "Sensitivity" };
-
 		public PersistRole.EnumRoleType RoleType
 		{
 			get { return GetEnum("role", PersistRole.EnumRoleType.Unprogrammed); }
-			set { SetValue("role", s_roleNames[(int)value]); }
+			set { Set("role", value); }
 		}
 
 		public PersistEnvelopes.EnumEnvelopeType EnvelopeType
 		{
 			get { return GetEnum("envelope", PersistEnvelopes.EnumEnvelopeType.Unprogrammed); }
-			set { SetValue("envelope", s_envelopeNames[(int)value]); }
+			set { Set("envelope", value); }
 		}
 
 		/// <summary>The control whose programming applies: this one, or the end of its fallback chain.</summary>
 		public ControlProgrammable RoleProgramming
 		{
-			get { return RoleType == PersistRole.EnumRoleType.RoleFallback ? RoleFallbackEndPoint : this; }
+			get { return RoleType == PersistRole.EnumRoleType.Fallback ? RoleFallbackEndPoint : this; }
 		}
 
 		/// <summary>The first control along the shifts' fallbacks that does not fall back itself (else the last one).</summary>
 		public ControlProgrammable RoleFallbackEndPoint
 		{
-			get { return FallbackEnd(c => c.RoleType == PersistRole.EnumRoleType.RoleFallback); }
+			get { return FallbackEnd(c => c.RoleType == PersistRole.EnumRoleType.Fallback); }
 		}
 
 		public ControlProgrammable EnvelopeProgramming
 		{
-			get { return EnvelopeType == PersistEnvelopes.EnumEnvelopeType.EnvelopeFallback ? FallbackEnd(c => c.EnvelopeType == PersistEnvelopes.EnumEnvelopeType.EnvelopeFallback) : this; }
+			get { return EnvelopeType == PersistEnvelopes.EnumEnvelopeType.Fallback ? FallbackEnd(c => c.EnvelopeType == PersistEnvelopes.EnumEnvelopeType.Fallback) : this; }
 		}
 
 		private ControlProgrammable FallbackEnd(Func<ControlProgrammable, bool> fallsBack)

@@ -247,7 +247,7 @@ namespace SaiNode.Schema.SD
 		/// <summary>The control that control would take its role from in shift, following the fallbacks.</summary>
 		public ControlProgrammable RoleFallbackControl(Shift shift, ControlProgrammable control)
 		{
-			return FallbackControl(shift, control, c => c.RoleType == PersistRole.EnumRoleType.RoleFallback);
+			return FallbackControl(shift, control, c => c.RoleType == PersistRole.EnumRoleType.Fallback);
 		}
 
 		/// <summary>

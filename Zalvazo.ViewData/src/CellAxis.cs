@@ -89,7 +89,7 @@ namespace Zalvazo.ViewData
 					uiControl = CellControl;
 				}
 
-				bool isBands				= Schema.PersistRole.EnumRoleType.Bands == uiControl.RoleType;
+				bool isBands				= Schema.PersistRole.EnumRoleType.Programmed == uiControl.RoleType;
 			
 				if(isBands)
 				{
@@ -139,7 +139,7 @@ namespace Zalvazo.ViewData
 
 				switch(uiControl.RoleType)
 				{
-					case Schema.PersistRole.EnumRoleType.Bands:
+					case Schema.PersistRole.EnumRoleType.Programmed:
 						unitsHigh = 4;
 						break;
 
@@ -176,7 +176,7 @@ namespace Zalvazo.ViewData
 
 			switch(uiControl.RoleType)
 			{
-				case Schema.PersistRole.EnumRoleType.Bands:
+				case Schema.PersistRole.EnumRoleType.Programmed:
 					DrawBands(graphics, rectangle, uiControl, 0, false);
 					break;
 
@@ -185,7 +185,7 @@ namespace Zalvazo.ViewData
 					break;
 			}
 
-			bool isBands			= Schema.PersistRole.EnumRoleType.Bands == uiControl.RoleType;
+			bool isBands			= Schema.PersistRole.EnumRoleType.Programmed == uiControl.RoleType;
 			
 			if(!isBands && Highlighted)
 			{
@@ -230,7 +230,7 @@ namespace Zalvazo.ViewData
 					}
 					break;
 
-				case Schema.PersistRole.EnumRoleType.Bands:
+				case Schema.PersistRole.EnumRoleType.Programmed:
 
 					Schema.Bands bands		= BandsData;
 
@@ -500,7 +500,7 @@ namespace Zalvazo.ViewData
                 }
 
 
-                if (((int)CellRegion.Data == token) && ((Schema.PersistRole.EnumRoleType.Bands == CellControl.RoleType) || (Schema.PersistRole.EnumRoleType.Fallback == CellControl.RoleType)))
+                if (((int)CellRegion.Data == token) && ((Schema.PersistRole.EnumRoleType.Programmed == CellControl.RoleType) || (Schema.PersistRole.EnumRoleType.Fallback == CellControl.RoleType)))
                 {
                     Schema.ControlAxis axisControl = CellControl as Schema.ControlAxis;
 
@@ -577,7 +577,7 @@ namespace Zalvazo.ViewData
 			}
 
 			// the bands are another can of worms altogether
-			if(Schema.PersistRole.EnumRoleType.Bands == uiControl.RoleType)
+			if(Schema.PersistRole.EnumRoleType.Programmed == uiControl.RoleType)
 			{
 				if(CellRegion.Data == region || CellRegion.Name == region || CellRegion.BandMenuButton == region)
 				{
@@ -732,7 +732,7 @@ namespace Zalvazo.ViewData
 					
 						break;
 
-					case Schema.PersistRole.EnumRoleType.Bands:
+					case Schema.PersistRole.EnumRoleType.Programmed:
 						nameText				+= " = " + Pr0fileEditorForms.Localize.Bands;
 						break;
 
@@ -1045,10 +1045,10 @@ namespace Zalvazo.ViewData
 				(Schema.PersistRole.EnumRoleType.Fallback == CellControl.RoleType)
 				;
 			bool isUnProgrammed		= 
-				(Schema.PersistRole.EnumRoleType.Uh == CellControl.RoleType)
+				(Schema.PersistRole.EnumRoleType.Unprogrammed == CellControl.RoleType)
 				;
 			bool isBands		= 
-				(Schema.PersistRole.EnumRoleType.Bands == CellControl.RoleType)
+				(Schema.PersistRole.EnumRoleType.Programmed == CellControl.RoleType)
 				;
 			bool isMouseX		= 
 				(Schema.PersistRole.EnumRoleType.MouseX == CellControl.RoleType)
@@ -1103,7 +1103,7 @@ namespace Zalvazo.ViewData
 
 				Schema.PersistRole.EnumRoleType roleType		= CellControl.RoleType;
 
-				CellControl.RoleType			= Schema.PersistRole.EnumRoleType.Bands;
+				CellControl.RoleType			= Schema.PersistRole.EnumRoleType.Programmed;
 
 				if(rect.Height <= Height)
 				{
@@ -1272,7 +1272,7 @@ namespace Zalvazo.ViewData
             }
 
 			Guid guid		= (null == BandData) ? Guid.Empty : BandData.Command;
-			bool isFallback = (Schema.PersistRole.EnumRoleType.Bands == CellControl.RoleType) && (Guid.Empty == guid);
+			bool isFallback = (Schema.PersistRole.EnumRoleType.Programmed == CellControl.RoleType) && (Guid.Empty == guid);
 
             MenuItemEventArgs meargs = (fallbackBands == null) ? new MenuItemEventArgs(BandData, cellRectangle) : new MenuItemEventArgs(fallbackBands, fallbackBand, cellRectangle);
 
@@ -1365,7 +1365,7 @@ namespace Zalvazo.ViewData
 				band3.Save			= true;
 			}
 
-			CellControl.RoleType	= Schema.PersistRole.EnumRoleType.Bands;
+			CellControl.RoleType	= Schema.PersistRole.EnumRoleType.Programmed;
 			Notifications.CallDataChanged(CellControl);
 			Parent.Invalidate();
 			ICellCallback.Broadcast(new ICellCallbackArgs(CallbackMessage.ScrollToControl, this));

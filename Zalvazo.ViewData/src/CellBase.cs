@@ -605,7 +605,7 @@ public class CellBase : ICell
 				{
 						return 
 								this.CellControl != null &&
-								PersistRole.EnumRoleType.RoleFallback == this.CellControl.RoleType;
+								PersistRole.EnumRoleType.Fallback == this.CellControl.RoleType;
 				}
 		}
 
@@ -884,7 +884,7 @@ public class CellBase : ICell
 
 				PersistRole.EnumRoleType currentRole = control.RoleType;
 
-				control.RoleType = PersistRole.EnumRoleType.RoleFallback;
+				control.RoleType = PersistRole.EnumRoleType.Fallback;
 				if (this.ShiftList != null && this.ShiftState != null)
 						roleFallbackControl = this.ShiftList.RoleFallbackControl(this.ShiftState, control);
 
@@ -918,7 +918,7 @@ public class CellBase : ICell
 		protected Boolean IsFallingBack(PersistRole.EnumRoleType role)
 		{
 				return
-						role == PersistRole.EnumRoleType.RoleFallback &&
+						role == PersistRole.EnumRoleType.Fallback &&
 						this.ShiftState != null &&
 						this.ShiftState.Fallback != Guid.Empty &&
 						this.ShiftState.Fallback != this.ShiftState.Guid;
@@ -927,7 +927,7 @@ public class CellBase : ICell
 		protected Boolean IsFallingBack(PersistEnvelopes.EnumEnvelopeType envelope)
 		{
 				return
-						envelope == PersistEnvelopes.EnumEnvelopeType.EnvelopeFallback &&
+						envelope == PersistEnvelopes.EnumEnvelopeType.Fallback &&
 						this.ShiftState != null &&
 						this.ShiftState.Fallback != Guid.Empty &&
 						this.ShiftState.Fallback != this.ShiftState.Guid;
@@ -1401,7 +1401,7 @@ public class CellBase : ICell
 		/// <param name="e"></param>
 		protected void OnMenuItemFallbackClick(Object sender, EventArgs e)
 		{
-				CellControl.RoleType = PersistRole.EnumRoleType.RoleFallback;
+				CellControl.RoleType = PersistRole.EnumRoleType.Fallback;
 				this.Notifications.CallDataChanged(CellControl);
 		}
 

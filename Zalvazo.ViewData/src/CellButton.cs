@@ -76,7 +76,7 @@ namespace Zalvazo.ViewData
 				
 			if (this.IsShiftButton == false) 
 			{
-				if( PersistRole.EnumRoleType.Passthrough == this.CellControl.RoleType ||
+				if( PersistRole.EnumRoleType.Unprogrammed == this.CellControl.RoleType ||
 					this.AssignedCommand(1) == null )
 				{
 					if( hitTestCells.HitTestRectangle(rectangle, this, rectangle, (int)CellBase.CellRegion.None, Cursors.Hand) == true )
@@ -129,7 +129,7 @@ namespace Zalvazo.ViewData
 
 			Command assignment = null;
 
-			if (this.CellControl.RoleType == PersistRole.EnumRoleType.Button)
+			if (this.CellControl.RoleType == PersistRole.EnumRoleType.Programmed)
 				assignment = this.AssignedCommand(1);
 			else if (this.CellControl.RoleType == PersistRole.EnumRoleType.Fallback)
 				assignment = this.AssignedCommand(1);
@@ -241,11 +241,11 @@ namespace Zalvazo.ViewData
 			this.Parent = parent;
 			ColouredMenuStrip menu = new ColouredMenuStrip();
 
-			bool passthrough = CellControl.RoleType == PersistRole.EnumRoleType.Passthrough;
-			bool button = CellControl.RoleType == PersistRole.EnumRoleType.Button;
+			bool passthrough = CellControl.RoleType == PersistRole.EnumRoleType.Unprogrammed;
+			bool button = CellControl.RoleType == PersistRole.EnumRoleType.Programmed;
 			bool fallback = CellControl.RoleType == PersistRole.EnumRoleType.Fallback;
 			Guid guid = AssignedGuid(1);
-			bool isNone = CellControl.RoleType == PersistRole.EnumRoleType.Button && Guid.Empty == guid;
+			bool isNone = CellControl.RoleType == PersistRole.EnumRoleType.Programmed && Guid.Empty == guid;
 
 			/* Found if we have a latched cell */
 			ControlButton programmableButton = this.TemplateControlProgrammable as ControlButton;
@@ -367,7 +367,7 @@ namespace Zalvazo.ViewData
 				return;
 			}
 
-			CellControl.RoleType = PersistRole.EnumRoleType.Button;
+			CellControl.RoleType = PersistRole.EnumRoleType.Programmed;
 
 			this.Notifications.CallDataChanged(CellControl);
 			Parent.Invalidate();
@@ -473,7 +473,7 @@ namespace Zalvazo.ViewData
 			this.FillRectangle(graphics, rectangle);
 			string text = this.TemplateName;
 
-			if (this.IsShiftButton || this.CellControl.RoleType == PersistRole.EnumRoleType.Passthrough
+			if (this.IsShiftButton || this.CellControl.RoleType == PersistRole.EnumRoleType.Unprogrammed
 				|| assignment == null)
 			{
 				DrawString(graphics, rectangle, text);

@@ -149,7 +149,7 @@ namespace Zalvazo.ViewData
                             if (m_hat.IsRealHat)
                                 data += " = " + Pr0fileEditorForms.Localize.Pov;
                             break;
-                        case PersistRole.EnumRoleType.Buttons:
+                        case PersistRole.EnumRoleType.Programmed:
                             data += " = " + Pr0fileEditorForms.Localize.Buttons;
                             break;
                         case PersistRole.EnumRoleType.Mouse:
@@ -226,8 +226,8 @@ namespace Zalvazo.ViewData
                 y += 0;
 
                 bool unprogrammed = (PersistRole.EnumRoleType.Unprogrammed == m_hat.RoleType);
-                bool axis = (PersistRole.EnumRoleType.RoleFallback == m_hat.RoleType);
-                bool buttons = (PersistRole.EnumRoleType.Buttons == m_hat.RoleType);
+                bool axis = (PersistRole.EnumRoleType.Fallback == m_hat.RoleType);
+                bool buttons = (PersistRole.EnumRoleType.Programmed == m_hat.RoleType);
 
                 ColouredMenuStrip contextMenu = new ColouredMenuStrip();
 
@@ -285,7 +285,7 @@ namespace Zalvazo.ViewData
 
             private void Buttons_Click(object sender, EventArgs e)
             {
-                m_hat.RoleType = PersistRole.EnumRoleType.Buttons;
+                m_hat.RoleType = PersistRole.EnumRoleType.Programmed;
                 Notifications.CallDataChanged(m_hat);
                 Parent.Invalidate();
 
@@ -409,7 +409,7 @@ namespace Zalvazo.ViewData
             get
             {
                 ControlProgrammable role = CellControl.RoleProgramming;
-                if ((null != role) && (PersistRole.EnumRoleType.Buttons == role.RoleType))
+                if ((null != role) && (PersistRole.EnumRoleType.Programmed == role.RoleType))
                 {
                     if (9 == m_header.Way)
                         return new ReadOnlyCollection<ICell>(m_9BandCells);
@@ -454,7 +454,7 @@ namespace Zalvazo.ViewData
                 {
                     role = CellControl;
                 }
-                if (PersistRole.EnumRoleType.Buttons == role.RoleType)
+                if (PersistRole.EnumRoleType.Programmed == role.RoleType)
                 {
                     unitsHigh = ((int)m_header.Way) + 1;
                 }

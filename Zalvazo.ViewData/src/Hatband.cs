@@ -34,11 +34,11 @@ namespace Zalvazo.ViewData
       {
         return true;
       }
-      if (hitTestCells.HitTestRectangle ( AssignmentDescriptionRectangle (rectangle), this, rectangle, (int) CellRegion.Name, CellControl.RoleType != PersistRole.EnumRoleType.Grid ? Cursors.IBeam : Cursors.Arrow ) )
+      if (hitTestCells.HitTestRectangle ( AssignmentDescriptionRectangle (rectangle), this, rectangle, (int) CellRegion.Name, CellControl.RoleType != PersistRole.EnumRoleType.Fallback ? Cursors.IBeam : Cursors.Arrow ) )
       {
         return true;
       }
-      if (hitTestCells.HitTestRectangle ( AssignmentDataRectangle (rectangle), this, rectangle, (int) CellRegion.CommandData, CellControl.RoleType != PersistRole.EnumRoleType.Grid ? Cursors.Hand : Cursors.Arrow ) )
+      if (hitTestCells.HitTestRectangle ( AssignmentDataRectangle (rectangle), this, rectangle, (int) CellRegion.CommandData, CellControl.RoleType != PersistRole.EnumRoleType.Fallback ? Cursors.Hand : Cursors.Arrow ) )
       {
         return true;
       }
@@ -79,12 +79,12 @@ namespace Zalvazo.ViewData
 
       // Get command
       Command assignment = null;
-      if (CellControl.RoleType == PersistRole.EnumRoleType.Programming)
+      if (CellControl.RoleType == PersistRole.EnumRoleType.Programmed)
       {
         assignment = AssignedCommand(BandData.Value);
       }
       // For a Grid control look for the fall through band
-      else if (CellControl.RoleType == PersistRole.EnumRoleType.Grid)
+      else if (CellControl.RoleType == PersistRole.EnumRoleType.Fallback)
       {
         // Find the fallback band, if any
         band = GetFallbackBand();
@@ -130,7 +130,7 @@ namespace Zalvazo.ViewData
     {
       Band fallBackBand = null;
 
-      if (CellControl.RoleType == PersistRole.EnumRoleType.Grid)
+      if (CellControl.RoleType == PersistRole.EnumRoleType.Fallback)
       {
         var grid = CellControl.RoleProgramming;
         if (null != grid)
@@ -173,7 +173,7 @@ namespace Zalvazo.ViewData
       {
         PaintAssignmentData(page.graphics, AssignmentDataRectangle(page.rectangle), command, hot);
       }
-      if ( roleType == PersistRole.EnumRoleType.Programming)
+      if ( roleType == PersistRole.EnumRoleType.Programmed)
       {
         DrawMenuButton ( page.graphics, MenuButtonRectangle( page.rectangle ), CellBackground, hot && region == CellRegion.MenuButton, hot);
       }
@@ -195,12 +195,12 @@ namespace Zalvazo.ViewData
 
       var guid = BandData.Command;
 
-      bool editMenuOption = ( PersistRole.EnumRoleType.Programming == CellControl.RoleType && Guid.Empty == guid );
+      bool editMenuOption = ( PersistRole.EnumRoleType.Programmed == CellControl.RoleType && Guid.Empty == guid );
 
       var me=new MenuItemEventArgs(BandData, rect);
       contextMenuStrip = GetStandardMenu(contextMenuStrip, guid, me, editMenuOption, BandData);
 
-      if (CellControl.RoleType == PersistRole.EnumRoleType.Grid)
+      if (CellControl.RoleType == PersistRole.EnumRoleType.Fallback)
       {
         Band fallBand = GetFallbackBand();
         me = new MenuItemEventArgs(fallBand, rect);
@@ -219,9 +219,9 @@ namespace Zalvazo.ViewData
 
     private void OnAssignCommandClick(object sender, EventArgs e)
     {
-      if ( CellControl.RoleType == PersistRole.EnumRoleType.Grid )
+      if ( CellControl.RoleType == PersistRole.EnumRoleType.Fallback )
       {
-        CellControl.RoleType = PersistRole.EnumRoleType.Programming;
+        CellControl.RoleType = PersistRole.EnumRoleType.Programmed;
       }
       base.OnAssignCommandClick(sender, e);
     }
@@ -280,14 +280,14 @@ namespace Zalvazo.ViewData
       switch (role)
       {
         // Just draw equals sign and command name if not a guid
-        case PersistRole.EnumRoleType.Grid:
+        case PersistRole.EnumRoleType.Fallback:
           if (Guid.Empty != assignedGuid)
           {
             DrawCommandName(graphics, rectangle, assignmedCommand);
           }
           break;
         // Generate equals sign, and command name
-        case PersistRole.EnumRoleType.Programming:
+        case PersistRole.EnumRoleType.Programmed:
           if (Guid.Empty != assignedGuid)
           {
             DrawCommandName(graphics, rectangle, assignmedCommand);

@@ -213,7 +213,7 @@ namespace Zalvazo.ViewData
                             ControlProgrammable cp = parent as ControlProgrammable;
                             if ( null != cp )
                             {
-                                cp.RoleType = PersistRole.EnumRoleType.Raw;
+                                cp.RoleType = PersistRole.EnumRoleType.Programmed;
                                 break;
                             }
                         }
