@@ -17,14 +17,12 @@ namespace Zalvazo.ViewData
 
       graphics.FillRectangle(CellBackground, rectangle);
 
-      rectangle.Y = rectangle.Top + 2 - 1;
-      rectangle.X += 2;
+      rectangle.Y = rectangle.Top + Gap - 1;
+      rectangle.X += Gap;
       rectangle.Height = EditHeight;
-      rectangle.Width -= 4;
+      rectangle.Width -= Gap + Gap;
 
-      var name = TemplateName;
-
-      DrawString ( graphics, rectangle, name );
+      DrawString ( graphics, rectangle, TemplateName );
 
       if (Highlighted)
       {

@@ -95,7 +95,7 @@ namespace Zalvazo.ViewData
           HeaderCell.Paint ( graphics, rect );
           if ( ChildCells.Count > 0 )
           {
-            graphics.DrawLine ( gridPen, rect.Left, rect.Bottom, rect.Right - 6, rect.Bottom );
+            graphics.DrawLine ( gridPen, rect.Left, rect.Bottom, rect.Right - SideGap, rect.Bottom );
           }
           else
           {
@@ -103,7 +103,7 @@ namespace Zalvazo.ViewData
           }
         }
         rect.Offset ( 0, rect.Height + 1 );
-        rect.Width -= 6;
+        rect.Width -= SideGap;
       }
       return rect;
     }
@@ -145,8 +145,8 @@ namespace Zalvazo.ViewData
             Rectangle r = rectangle;
             r.Y += HeaderCell.Height - 1;
             r.Height -= HeaderCell.Height - 1;
-            r.X = r.Right - 6;
-            r.Width = 6;
+            r.X = r.Right - SideGap;
+            r.Width = SideGap;
 
             graphics.FillRectangle ( CellBackground, r );
             if ( Highlighted )
@@ -177,7 +177,7 @@ namespace Zalvazo.ViewData
           return true;
         }
         rect.Offset ( 0, rect.Height + 1 );
-        rect.Width -= 6;
+        rect.Width -= SideGap;
       }
 
       // All other cells
@@ -205,7 +205,7 @@ namespace Zalvazo.ViewData
         rect.Height = HeaderCell.NCellUnitsHigh * Grid.CellHeight;
         HeaderCell.HotTrack(graphics, rect, token, hot);
         rect.Offset ( 0, rect.Height + 1 );
-        rect.Width -= 6;
+        rect.Width -= SideGap;
       }
 
       // All other cells
@@ -230,7 +230,7 @@ namespace Zalvazo.ViewData
         rect.Height = HeaderCell.NCellUnitsHigh * Grid.CellHeight;
         HeaderCell.Clicked ( positionX, positionY, rect, hitRectangle, parent, e, token );
         rect.Offset ( 0, rect.Height + 1 );
-        rect.Width -= 6;
+        rect.Width -= SideGap;
       }
 
       // All other cells
@@ -316,10 +316,10 @@ namespace Zalvazo.ViewData
     {
       get
       {
-        var first = HeaderCell as CellControlCollectionHeader;
-        if (first != null)
+        var header = HeaderCell as CellControlCollectionHeader;
+        if (header != null)
         {
-          return first.BackgroundBrush;
+          return header.BackgroundBrush;
         }
         return SaiPaint.UIColors.CellHeader;
       }

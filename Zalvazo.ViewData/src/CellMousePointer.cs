@@ -136,7 +136,7 @@ namespace Zalvazo.ViewData
                 }
 
                 // Just in case we've copied some exported information into this mouse
-                m_mouse.MiddleHandlePosition = (int) sensitivity.Sensitivity;
+                m_mouse.MiddleHandlePosition = sensitivity.Sensitivity;
 
                 CellControl = m_xAxis;
 
@@ -194,14 +194,14 @@ namespace Zalvazo.ViewData
                 if ( mouseSensRectangle.Contains( x, y )
                     && PersistEnvelopes.EnumEnvelopeType.Sensitivity == CellControl.EnvelopeType )
                 {
-                    ControlMousePointer axis = m_mouse;
-                    if ( null != axis )
+                    ControlMousePointer mouse = m_mouse;
+                    if ( null != mouse )
                     {
                         m_mouse.EnvelopeType = PersistEnvelopes.EnumEnvelopeType.Sensitivity;
-                        axis.UpSaveFlag( true );
-                        axis.Save = true;
-                        axis.DownSaveFlag( true );
-                        IMousePointer cmp = axis as IMousePointer;
+                        mouse.UpSaveFlag( true );
+                        mouse.Save = true;
+                        mouse.DownSaveFlag( true );
+                        IMousePointer cmp = mouse;
                         if ( null != cmp )
                         {
                             int edited = MouseSlider.ClickEdited( mouseSensRectangle, cmp, x, y );
@@ -215,10 +215,10 @@ namespace Zalvazo.ViewData
             private void DisplayCommandMenu( Control parent, int x, int y )
             {
                 Parent = parent;
-                x += -10;
-                y = y;
+                x += MenuXAdjust;
+                y += MenuYAdjust;
                 ColouredMenuStrip menu = new ColouredMenuStrip();
-                bool isTyped = (PersistEnvelopes.EnumEnvelopeType.Fallback == CellControl.EnvelopeType);
+                bool isFallback = (PersistEnvelopes.EnumEnvelopeType.Fallback == CellControl.EnvelopeType);
                 bool isUnprogrammed = (PersistEnvelopes.EnumEnvelopeType.Unprogrammed == CellControl.EnvelopeType);
                 bool isSensitivity = (PersistEnvelopes.EnumEnvelopeType.Sensitivity == CellControl.EnvelopeType);
 
@@ -235,7 +235,7 @@ namespace Zalvazo.ViewData
 
                 ToolStripMenuItem menuItemFallback = new ToolStripMenuItem();
                 menuItemFallback.Text = Pr0fileEditorForms.Localize.Fallback;
-                if ( isTyped )
+                if ( isFallback )
                 {
                     menuItemFallback.CheckState = CheckState.Checked;
                 }

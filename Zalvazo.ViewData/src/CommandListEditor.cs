@@ -110,7 +110,7 @@ namespace Zalvazo.ViewData
                 CommandAction actionCommand;
                 Command command;
                 Boolean bAlreadyAdded;
-                ToolStripMenuItem temp;
+                ToolStripMenuItem menuItem;
 
                 foreach (Base child in commandlist)
                 {
@@ -135,15 +135,15 @@ namespace Zalvazo.ViewData
 
                         if (!bAlreadyAdded)
                         {
-                            temp = new ToolStripMenuItem();
-                            temp.Text = actionCommand.Name;
-                            temp.Tag = actionCommand;
-                            temp.Click += menuItemClickHandler;
+                            menuItem = new ToolStripMenuItem();
+                            menuItem.Text = actionCommand.Name;
+                            menuItem.Tag = actionCommand;
+                            menuItem.Click += menuItemClickHandler;
                             if (currentCommand != null && actionCommand.Guid == currentCommand.Guid)
                             {
-                                temp.CheckState = CheckState.Checked;
+                                menuItem.CheckState = CheckState.Checked;
                             }
-                            list.Add(temp);
+                            list.Add(menuItem);
                         }
                     }
                 }

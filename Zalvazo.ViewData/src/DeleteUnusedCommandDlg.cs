@@ -20,7 +20,7 @@ namespace Zalvazo.ViewData
 
         private EnumNodes m_enumBands;
 
-        private int m_int;
+        private int m_nextUsedIndex;
 
         public DeleteUnusedCommandDlg(Profile profile, CommandList commandlist, Notifications Notify)
         {
@@ -179,7 +179,7 @@ namespace Zalvazo.ViewData
                     {
                         if (!m_usedCommands.ContainsKey(sc.Command))
                         {
-                            m_usedCommands.Add(sc.Command, m_int++);
+                            m_usedCommands.Add(sc.Command, m_nextUsedIndex++);
                         }
                     }
                 }
@@ -204,7 +204,7 @@ namespace Zalvazo.ViewData
                     {
                         if (!m_usedCommands.ContainsKey(d.Up))
                         {
-                            m_usedCommands.Add(d.Up, m_int++);
+                            m_usedCommands.Add(d.Up, m_nextUsedIndex++);
                         }                       
                     }
 
@@ -212,7 +212,7 @@ namespace Zalvazo.ViewData
                     {
                         if (!m_usedCommands.ContainsKey(d.Down))
                         {
-                            m_usedCommands.Add(d.Down, m_int++);
+                            m_usedCommands.Add(d.Down, m_nextUsedIndex++);
                         }
                     }
                 }
@@ -241,7 +241,7 @@ namespace Zalvazo.ViewData
             {
                 if (!m_usedCommands.ContainsKey(_band.Command))
                 {
-                    m_usedCommands.Add(_band.Command, m_int++);
+                    m_usedCommands.Add(_band.Command, m_nextUsedIndex++);
                 }
             }
 

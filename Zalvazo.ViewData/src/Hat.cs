@@ -108,14 +108,14 @@ namespace Zalvazo.ViewData
 
                 PersistRole.EnumRoleType roleType = CellControl.RoleType;
 
-                ControlProgrammable assignmentControl = CellControl.RoleProgramming as ControlProgrammable;
+                ControlProgrammable assignmentControl = CellControl.RoleProgramming;
 
                 // Assignment string, always
                 //
                 PaintHatAssignment(graphics, rectangle, assignmentControl);
 
                 // Slider whenever role is mouse
-                ControlProgrammable mouseSensitivityControl = CellControl.RoleProgramming as ControlProgrammable;
+                ControlProgrammable mouseSensitivityControl = CellControl.RoleProgramming;
                 if ((null != mouseSensitivityControl) && (PersistRole.EnumRoleType.Mouse == mouseSensitivityControl.RoleType))
                 {
                     PaintMouseSensitivitySlider(graphics, AssignmentDataRectangle(rectangle), mouseSensitivityControl, hot);
@@ -222,11 +222,11 @@ namespace Zalvazo.ViewData
                 Parent = parent;
 
                 // Adjust for the menu so mouse is directly over menu title
-                x += -10;
-                y += 0;
+                x += MenuXAdjust;
+                y += MenuYAdjust;
 
                 bool unprogrammed = (PersistRole.EnumRoleType.Unprogrammed == m_hat.RoleType);
-                bool axis = (PersistRole.EnumRoleType.Fallback == m_hat.RoleType);
+                bool fallback = (PersistRole.EnumRoleType.Fallback == m_hat.RoleType);
                 bool buttons = (PersistRole.EnumRoleType.Programmed == m_hat.RoleType);
 
                 ColouredMenuStrip contextMenu = new ColouredMenuStrip();
@@ -238,14 +238,14 @@ namespace Zalvazo.ViewData
                 else
                     unprogrammedMenuItem.Click += new EventHandler(this.OnMenuItemUnprogrammedClick);
 
-                ToolStripMenuItem axisMenuItem = new ToolStripMenuItem();
-                axisMenuItem.Text = Pr0fileEditorForms.Localize.Fallback;
-                if (axis)
-                    axisMenuItem.CheckState = CheckState.Checked;
+                ToolStripMenuItem fallbackMenuItem = new ToolStripMenuItem();
+                fallbackMenuItem.Text = Pr0fileEditorForms.Localize.Fallback;
+                if (fallback)
+                    fallbackMenuItem.CheckState = CheckState.Checked;
                 else if (RoleFallbackWouldClashWithMiceAxis(CellControl))
-                    axisMenuItem.Enabled = false;
+                    fallbackMenuItem.Enabled = false;
                 else
-                    axisMenuItem.Click += new EventHandler(this.OnMenuItemFallbackClick);
+                    fallbackMenuItem.Click += new EventHandler(this.OnMenuItemFallbackClick);
 
                 ToolStripMenuItem buttonMenuItem = new ToolStripMenuItem();
                 buttonMenuItem.Text = Pr0fileEditorForms.Localize.Buttons;
@@ -279,7 +279,7 @@ namespace Zalvazo.ViewData
                 else
                     mouseMenuItem.Click += m_Mouse;
 
-                contextMenu.Items.AddRange(new ToolStripItem[] { way8MenuItem, way4MenuItem, new ToolStripSeparator(), unprogrammedMenuItem, axisMenuItem, buttonMenuItem, mouseMenuItem });
+                contextMenu.Items.AddRange(new ToolStripItem[] { way8MenuItem, way4MenuItem, new ToolStripSeparator(), unprogrammedMenuItem, fallbackMenuItem, buttonMenuItem, mouseMenuItem });
                 contextMenu.Show(parent, x, y);
             }
 

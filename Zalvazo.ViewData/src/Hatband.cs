@@ -83,18 +83,17 @@ namespace Zalvazo.ViewData
       {
         assignment = AssignedCommand(BandData.Value);
       }
-      // For a Grid control look for the fall through band
+      // For a fallback control look for the fall through band
       else if (CellControl.RoleType == PersistRole.EnumRoleType.Fallback)
       {
         // Find the fallback band, if any
         band = GetFallbackBand();
-        var fallBackBand = band;
-        if ( fallBackBand == null )
+        if ( band == null )
         {
           return;
         }
 
-        var command = AssignedGuid(fallBackBand.Value);
+        var command = AssignedGuid(band.Value);
         if (command != Guid.Empty)
         {
           assignment = ProfileOperations.FindCommand(command);
@@ -132,11 +131,11 @@ namespace Zalvazo.ViewData
 
       if (CellControl.RoleType == PersistRole.EnumRoleType.Fallback)
       {
-        var grid = CellControl.RoleProgramming;
-        if (null != grid)
+        var fallbackControl = CellControl.RoleProgramming;
+        if (null != fallbackControl)
         {
           // Find the fallback band, if any
-          var bands = grid.FindChild(Bands.StaticTag) as Bands;
+          var bands = fallbackControl.FindChild(Bands.StaticTag) as Bands;
           foreach (Band band in bands)
           {
             if (band.Value == BandData.Value)
@@ -209,8 +208,8 @@ namespace Zalvazo.ViewData
 
       if (contextMenuStrip != null)
       {
-        x += -10;
-        y += 0;
+        x += MenuXAdjust;
+        y += MenuYAdjust;
         contextMenuStrip.Show(parent, x, y);
         contextMenuStrip.Focus();
         contextMenuStrip.AutoClose = true;

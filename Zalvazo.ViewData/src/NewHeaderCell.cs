@@ -126,9 +126,9 @@ namespace Zalvazo.ViewData
 		private static Rectangle CreateShiftstateButtonRectangle(Rectangle rectangle)
 		{
 			Size size = TextRenderer.MeasureText(Localize.ShiftstateCreate, SystemFonts.DefaultFont);
-			size = new Size(size.Width + CellBase.EditHeight + 2 + 2, CellBase.EditHeight + 2 + 2);
+			size = new Size(size.Width + CellBase.EditHeight + CellBase.Gap + CellBase.Gap, CellBase.EditHeight + CellBase.Gap + CellBase.Gap);
 			rectangle = new Rectangle(
-				new Point(rectangle.X + rectangle.Width - size.Width - 2, rectangle.Y + rectangle.Height - size.Height - 2), size);
+				new Point(rectangle.X + rectangle.Width - size.Width - CellBase.Gap, rectangle.Y + rectangle.Height - size.Height - CellBase.Gap), size);
 			return rectangle;
 		}
 
