@@ -390,7 +390,7 @@ namespace BmpView
 					else
 					{
 						ChangeViewButton button = new ChangeViewButton();
-						button.Tag = (string)_id.Value;
+						button.Tag = _id.Value;
 						button.imageDefault = new Bitmap(resources.OpenStream(_default.Value));
 
 						if( _over != null )
@@ -556,18 +556,18 @@ namespace BmpView
 			{
 				if (highlight.Hid == args.Id)
 				{
-					bool ret = highlight.Active;
+					bool wasActive = highlight.Active;
 					highlight.Value = args.Value;
 					if (m_newControlSelected == args.Id)
 					{
-						if (ret)
+						if (wasActive)
 						{
 							m_cellDataControl.SetCellControl(args.Id, args.Sender, 0);
 							m_cellDataControl.SelectControl(args.Id, 0);
 							m_newControlSelected = 0;
 						}
 					}
-					if (ret != highlight.Active)
+					if (wasActive != highlight.Active)
 					{
 						m_bmpPanel.Invalidate(highlight.UpdatePosition);
 						if( highlight.Active && args.Sender != null )
@@ -745,17 +745,17 @@ namespace BmpView
 				{
 					// We have clicked on a grouped control.
 					// Get the parent control (referenced to) and use its hid.
-					SD.NodeControl n2Control = null;
+					SD.NodeControl parentControl = null;
 					if (null == m_controlList)
 					{
 						return;
 					}
 
-					n2Control = nodeControl.Parent as SD.NodeControl;
-					while (null != n2Control)
+					parentControl = nodeControl.Parent as SD.NodeControl;
+					while (null != parentControl)
 					{
 						nodeControl = nodeControl.Parent as SD.NodeControl;
-						n2Control = nodeControl.Parent as SD.NodeControl;
+						parentControl = nodeControl.Parent as SD.NodeControl;
 					}
 					foreach (ActiveHighlight highlight in m_activeHighlightGroupedControlsList)
 					{

@@ -82,7 +82,7 @@ namespace SaiEdit
 		/// <summary>Start in the name box (a new command) rather than in the key box.</summary>
 		public bool NameFocus
 		{
-			set { ActiveControl = value ? (Control) m_name : m_keys; }
+			set { ActiveControl = value ? m_name : m_keys; }
 		}
 
 		private void FillBlocks()

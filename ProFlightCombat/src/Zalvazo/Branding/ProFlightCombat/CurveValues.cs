@@ -150,7 +150,7 @@ namespace Zalvazo.Branding.ProFlightCombat
             // curve type enum.
             Curve = (AxisResponseCurve.CurveType)data[pos];
 
-            HidId = (uint)data.ToUInt(index, false);
+            HidId = data.ToUInt(index, false);
         }
 
         /// <summary>

@@ -52,7 +52,6 @@ namespace Zalvazo.Branding.ProFlightCombat
 
         private void SetToolTips()
         {
-            Int32 curLang = CultureInfo.CurrentUICulture.LCID;
             foreach (FrameworkElement child in w_flagPanel.Children)
             {
                 Int32 LCID;
@@ -64,7 +63,7 @@ namespace Zalvazo.Branding.ProFlightCombat
                     ImageRadioButton imageRadioButton = child as ImageRadioButton;
                     if (imageRadioButton != null)
                     {
-                        (imageRadioButton as FrameworkElement).ToolTip = ci.NativeName.ToUpper();
+                        imageRadioButton.ToolTip = ci.NativeName.ToUpper();
                     }
                 }
             }
@@ -97,9 +96,9 @@ namespace Zalvazo.Branding.ProFlightCombat
 
         private void Event_Language_Click(object sender, RoutedEventArgs e)
         {
-            FrameworkElement tag = sender as FrameworkElement;
+            FrameworkElement flag = sender as FrameworkElement;
             Int32 LCID;
-            if (Int32.TryParse(tag.Tag as string, out LCID))
+            if (Int32.TryParse(flag.Tag as string, out LCID))
             {
                 SetLanguage(LCID);
             }

@@ -205,7 +205,7 @@ namespace Zalvazo.Branding.ProFlightCombat
             // If the key is missing or the resource is not a Style, the as cast yields null and
             // the tab keeps its default look.
             newTab.Style = Resources["TabItemStyle1"] as Style;
-            return (TabItem)newTab;
+            return newTab;
         }
 
         /// <summary>
