@@ -19,7 +19,7 @@ namespace Zalvazo.Tests
 	}
 
 	/// <summary>
-	/// The X-55 Rhino Profiler's jobs (issue 11) as its window sets them up, driven through the device stand-in's file.
+	/// The X-55 Rhino Profiler's jobs as its window sets them up, driven through the device stand-in's file.
 	/// The device file is named by the process-wide environment, hence the collection.
 	/// </summary>
 	[Collection("DeviceFile")]
@@ -147,7 +147,7 @@ namespace Zalvazo.Tests
 
 namespace Zalvazo.Tests
 {
-	/// <summary>MainWindow's single-controller start (issue 9): the lone controller DLL installs its own definition.</summary>
+	/// <summary>MainWindow's single-controller start: the lone controller DLL installs its own definition.</summary>
 	public class SingleControllerTests
 	{
 		[Fact]

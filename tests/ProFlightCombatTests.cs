@@ -9,7 +9,7 @@ namespace Zalvazo.Tests
 	/// The ProFlightCombat skin's pure logic: the curve values it stores for the device and the
 	/// response table the curve editor makes from them (through the non-WPF curve class).
 	/// </summary>
-	public class Wpf003Tests
+	public class ProFlightCombatTests
 	{
 		private static CurveValues Values(ushort n)
 		{
