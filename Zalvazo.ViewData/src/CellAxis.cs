@@ -236,7 +236,7 @@ namespace Zalvazo.ViewData
 
 					Schema.ControlAxis axisControl = uiControl as Schema.ControlAxis;
 
-					int token			= 11;
+					int token			= (int) CellRegion.Data;
 					
 					if(CellControl.RoleType == Schema.PersistRole.EnumRoleType.Fallback)
 					{
@@ -260,7 +260,7 @@ namespace Zalvazo.ViewData
 
 						if(m_lastHitTestBand != BandData)
 						{
-							token			= 2;
+							token			= (int) CellRegion.Name;
 						}
 
 						m_lastHitTestBand	= BandData;
@@ -480,8 +480,7 @@ namespace Zalvazo.ViewData
 					}
 					case CellRegion.EditBandsButton:
 					{
-						ToolStripMenuItem item		= new ToolStripMenuItem();
-						m_editBandsClicked(item, new EventArgs());
+						m_editBandsClicked(new ToolStripMenuItem(), new EventArgs());
 						break;
 					}
                     case CellRegion.BandMenuButton:
@@ -512,9 +511,7 @@ namespace Zalvazo.ViewData
 
                         Rectangle editRectangle = GetEditRectangleForBand(hitRectangle, workingBand, workingBands);
 
-                        CellBase.EditFlags flags = CellBase.EditFlags.None;
-
-                        flags = CellBase.EditFlags.Command;
+                        CellBase.EditFlags flags = CellBase.EditFlags.Command;
 
                         if ((null != action) && e.Y < editRectangle.Y + EditHeight)
                         {
@@ -653,7 +650,7 @@ namespace Zalvazo.ViewData
 
 			rectangle					= AssignmentDataRectangle(rectangle);
 
-			size						= new Size(size.Width + EditHeight + 2 + 2, EditHeight + 2 + 2);
+			size						= new Size(size.Width + EditHeight + Gap + Gap, EditHeight + Gap + Gap);
 			rectangle					= new Rectangle(new Point(rectangle.X + (rectangle.Width - size.Width) / 2, rectangle.Y + (rectangle.Height - size.Height) / 2), size);
 
 			return rectangle;
@@ -665,7 +662,7 @@ namespace Zalvazo.ViewData
 
 			rectangle.Y					+= fullCellHeight + 1;
 			rectangle.Height			= fullCellHeight;
-			rectangle.Width				-= 6;
+			rectangle.Width				-= SideGap;
 			return rectangle;
 		}
 
@@ -676,7 +673,7 @@ namespace Zalvazo.ViewData
 
 			rectangle.Y					+= fullCellHeight + 1 + extraHeight + 1;
 			rectangle.Height			= fullCellHeight;
-			rectangle.Width				-= 6;
+			rectangle.Width				-= SideGap;
 			return rectangle;
 		}
 
@@ -691,7 +688,7 @@ namespace Zalvazo.ViewData
 
 		private void DrawHeader(Graphics graphics, Rectangle rectangle, int token, bool hot)
 		{
-			CellRegion binding			= (CellRegion) token;
+			CellRegion region			= (CellRegion) token;
 			graphics.FillRectangle(CellBackground, rectangle);
 
 			Schema.ControlProgrammable uiControl = CellControl.RoleProgramming;
@@ -707,11 +704,11 @@ namespace Zalvazo.ViewData
 			{
 				case Schema.PersistRole.EnumRoleType.MouseX:
 				case Schema.PersistRole.EnumRoleType.MouseY:
-					PaintMouseAxisSensitivitySlider(graphics, AssignmentDataRectangle(rectangle), uiControl, CellRegion.Name == binding && hot);
+					PaintMouseAxisSensitivitySlider(graphics, AssignmentDataRectangle(rectangle), uiControl, CellRegion.Name == region && hot);
 					break;
 
 				case Schema.PersistRole.EnumRoleType.Directional:
-					PaintDirectionalSensitivitySlider(graphics, AssignmentDataRectangle(rectangle), uiControl, CellRegion.Name == binding && hot);
+					PaintDirectionalSensitivitySlider(graphics, AssignmentDataRectangle(rectangle), uiControl, CellRegion.Name == region && hot);
 					break;
 			}
 		}
@@ -804,7 +801,7 @@ namespace Zalvazo.ViewData
 			{
 				graphics.SetClip(rectangle);	
 				
-				rectangle.Width			-= 6;
+				rectangle.Width			-= SideGap;
 				int position			= 0;
 				Schema.Band foundBand	= null;
 
@@ -846,7 +843,7 @@ namespace Zalvazo.ViewData
 
 					if(Highlighted && !JustBands)
 					{
-                        HighlightRectangle(graphics, new Rectangle(rectangle.Left, rectangle.Top, rectangle.Width + 6, CellHeight));
+                        HighlightRectangle(graphics, new Rectangle(rectangle.Left, rectangle.Top, rectangle.Width + SideGap, CellHeight));
 					}
 				}
 
@@ -854,7 +851,7 @@ namespace Zalvazo.ViewData
 
 				// now the icon part, no hot tracking
 				rectangle.X				+= rectangle.Width;
-				rectangle.Width			= 6;
+				rectangle.Width			= SideGap;
                 rectangle.Y             += CellHeight;
                 rectangle.Height        -= CellHeight;
 
@@ -900,7 +897,7 @@ namespace Zalvazo.ViewData
 						}
 
 						upRectangle.X					+= upRectangle.Width;
-						upRectangle.Width				= 6;
+						upRectangle.Width				= SideGap;
 						upRectangle.Height				+= 1;
 						upRectangle.Y					-= 1;
 
@@ -921,7 +918,7 @@ namespace Zalvazo.ViewData
 						}
 
 						downRectangle.X					+= downRectangle.Width;
-						downRectangle.Width				= 6;
+						downRectangle.Width				= SideGap;
 						downRectangle.Height			+= 1;
 						downRectangle.Y					-= 1;
 
@@ -1037,9 +1034,9 @@ namespace Zalvazo.ViewData
 		{
 			Parent				= parent;
 			
-			positionX			= positionX - 10; // 10 pixels so that the menu opens up slightly over the menu handle
+			positionX			= positionX + MenuXAdjust; // 10 pixels so that the menu opens up slightly over the menu handle
 			
-			positionY			= positionY;
+			positionY			= positionY + MenuYAdjust;
 
 			bool isFallback		= 
 				(Schema.PersistRole.EnumRoleType.Fallback == CellControl.RoleType)
@@ -1182,8 +1179,6 @@ namespace Zalvazo.ViewData
 
 		private Rectangle GetEditRectangleForBand(Rectangle hitRectangle, Schema.Band workingBand, Schema.Bands workingBands)
 		{
-			Schema.ControlProgrammable uiControl	= CellControl;
-
 			Rectangle rect					= GetRectangleForBand(hitRectangle, workingBand, workingBands);
 			rect.Height						= CellHeight;
 			// increment y by 2
@@ -1222,7 +1217,7 @@ namespace Zalvazo.ViewData
 					}
 				}
 
-				rectangle.Width			-= 6;
+				rectangle.Width			-= SideGap;
 				rectangle.Height		= (int) ((float) Math.Ceiling((double) ((fullHeight * (topBand - bottomBand)) / 100F)));
 				
 				if(controlAxis.Orientation == Schema.ControlAxis.EnumAxisOrientation.Reverse)
@@ -1272,17 +1267,17 @@ namespace Zalvazo.ViewData
             }
 
 			Guid guid		= (null == BandData) ? Guid.Empty : BandData.Command;
-			bool isFallback = (Schema.PersistRole.EnumRoleType.Programmed == CellControl.RoleType) && (Guid.Empty == guid);
+			bool doingNothing = (Schema.PersistRole.EnumRoleType.Programmed == CellControl.RoleType) && (Guid.Empty == guid);
 
             MenuItemEventArgs meargs = (fallbackBands == null) ? new MenuItemEventArgs(BandData, cellRectangle) : new MenuItemEventArgs(fallbackBands, fallbackBand, cellRectangle);
 
 			if (fallbackBands == null)
 			{
-				menustrip = GetStandardMenu(menustrip, guid, meargs, isFallback, BandData);
+				menustrip = GetStandardMenu(menustrip, guid, meargs, doingNothing, BandData);
 			}
 			else
 			{
-                menustrip = GetStandardMenu(menustrip, guid, meargs, isFallback, fallbackBand, fallbackBands);
+                menustrip = GetStandardMenu(menustrip, guid, meargs, doingNothing, fallbackBand, fallbackBands);
 			}
             
 			if(menustrip != null)
@@ -1313,17 +1308,17 @@ namespace Zalvazo.ViewData
 			}
 
 			Guid guid											= increment ? directional.Up : directional.Down;
-			bool allowFallback									= Guid.Empty == guid;
+			bool doingNothing									= Guid.Empty == guid;
 			MenuItemEventArgs meargs							= new MenuItemEventArgs(directional, direction, cellRectangle);
 			ColouredMenuStrip menustrip							= null;
 
 			if(increment)
 			{
-				menustrip										= GetStandardMenu(menustrip, guid, meargs, allowFallback, directional, Direction.Up);;
+				menustrip										= GetStandardMenu(menustrip, guid, meargs, doingNothing, directional, Direction.Up);
 			}
 			else
 			{
-				menustrip										= GetStandardMenu(menustrip, guid, meargs, allowFallback, directional, Direction.Down);;					
+				menustrip										= GetStandardMenu(menustrip, guid, meargs, doingNothing, directional, Direction.Down);					
 			}
 	
 			if(menustrip != null)

@@ -26,7 +26,7 @@ public class CellBase : ICell
 				Brush brush = new LinearGradientBrush(rectangle, UIColors.ButtonDark, UIColors.ButtonLight, 270, false);
 
 				rectangle.Inflate(-1, -1);
-				Rectangle rectangle2 = rectangle;
+				Rectangle buttonRectangle = rectangle;
 
 				graphics.FillRectangle(brush, rectangle);
 				brush.Dispose();
@@ -36,9 +36,9 @@ public class CellBase : ICell
 				rectangle.Y += (rectangle.Height - size.Height)/2;
 				DrawString(graphics, rectangle, text);
 				if (hot)
-						graphics.DrawRectangle(UIColors.ButtonBorder, rectangle2);
+						graphics.DrawRectangle(UIColors.ButtonBorder, buttonRectangle);
 				else
-						graphics.FillRectangle(UIColors.ButtonHighlight, rectangle2);
+						graphics.FillRectangle(UIColors.ButtonHighlight, buttonRectangle);
 		}
 
 		public void DrawButton(Graphics graphics, Rectangle rectangle, Icon icon, Boolean hot)
@@ -52,22 +52,22 @@ public class CellBase : ICell
 				Brush brush = new LinearGradientBrush(rectangle, UIColors.ButtonDark, UIColors.ButtonLight, 270, false);
 
 				rectangle.Inflate(-1, -1);
-				Rectangle rectangle2 = new Rectangle(rectangle.X, rectangle.Y, rectangle.Width+1, rectangle.Height+1);
-				Rectangle rectangle3 = new Rectangle(
+				Rectangle faceRectangle = new Rectangle(rectangle.X, rectangle.Y, rectangle.Width+1, rectangle.Height+1);
+				Rectangle iconRectangle = new Rectangle(
 						rectangle.X + rectangle.Width - (rectangle.Width + icon.Width)/2,
 						rectangle.Y + rectangle.Height - (rectangle.Height + icon.Height)/2,
 						icon.Width,
 						icon.Height);
 
-				graphics.FillRectangle(brush, rectangle2);
+				graphics.FillRectangle(brush, faceRectangle);
 				brush.Dispose();
-				graphics.DrawIconUnstretched(icon, rectangle3);
+				graphics.DrawIconUnstretched(icon, iconRectangle);
 
 				if (hot)
 						graphics.DrawRectangle(UIColors.ButtonBorder, rectangle);
 				else
 				{
-						graphics.FillRectangle(UIColors.ButtonHighlight, rectangle2);
+						graphics.FillRectangle(UIColors.ButtonHighlight, faceRectangle);
 						graphics.DrawRectangle(background, rectangle);
 				}
 		}
@@ -87,10 +87,7 @@ public class CellBase : ICell
 				All = 0,
 				MenuButton,
 				Name,
-				CommandData,
-				// the whole cell, as CellButton and Hat name it
-				None = All,
-				CommandDescription = All
+				CommandData
 		};
 
 		#region Icons
@@ -1667,14 +1664,14 @@ public class CellBase : ICell
 						if (seedCommandList != null && seedCommandList.Count > 0)
 						{
 								seedCommandList.Sort((ToolStripMenuItem lhs, ToolStripMenuItem rhs) => { return String.Compare(lhs.Text, rhs.Text, false, System.Threading.Thread.CurrentThread.CurrentUICulture); });
-								ToolStripMenuItem menu2 = new ToolStripMenuItem();
+								ToolStripMenuItem defaultCommandsItem = new ToolStripMenuItem();
 								ColouredMenuStrip subMenu = new ColouredMenuStrip();
-								menu2.Text = "Default Commands";
-								menu2.DropDown = subMenu;
+								defaultCommandsItem.Text = "Default Commands";
+								defaultCommandsItem.DropDown = subMenu;
 								foreach (ToolStripMenuItem toolStripMenuItem in seedCommandList)
 										subMenu.Items.Add(toolStripMenuItem);
 								seedCommandList.Clear();
-								menu.Items.Add(menu2);
+								menu.Items.Add(defaultCommandsItem);
 						}
 						if (commandList != null)
 						{

@@ -79,7 +79,7 @@ namespace Zalvazo.ViewData
 				if( PersistRole.EnumRoleType.Unprogrammed == this.CellControl.RoleType ||
 					this.AssignedCommand(1) == null )
 				{
-					if( hitTestCells.HitTestRectangle(rectangle, this, rectangle, (int)CellBase.CellRegion.None, Cursors.Hand) == true )
+					if( hitTestCells.HitTestRectangle(rectangle, this, rectangle, (int)CellBase.CellRegion.All, Cursors.Hand) == true )
 						return true;
 				}
 				if (hitTestCells.HitTestRectangle(AssignmentDescriptionRectangle(rectangle), 
@@ -91,7 +91,7 @@ namespace Zalvazo.ViewData
 					return true;
 			}
 
-			return hitTestCells.HitTestRectangle(rectangle, this, rectangle, (int)CellBase.CellRegion.None, Cursors.Arrow);
+			return hitTestCells.HitTestRectangle(rectangle, this, rectangle, (int)CellBase.CellRegion.All, Cursors.Arrow);
 		}
 
 		/// <summary>
@@ -151,7 +151,7 @@ namespace Zalvazo.ViewData
 			}
 
 			if (region == CellRegion.CommandData 
-				|| region == CellRegion.None)
+				|| region == CellRegion.All)
 			{
 				editCommand = true;
 			}
@@ -241,8 +241,8 @@ namespace Zalvazo.ViewData
 			this.Parent = parent;
 			ColouredMenuStrip menu = new ColouredMenuStrip();
 
-			bool passthrough = CellControl.RoleType == PersistRole.EnumRoleType.Unprogrammed;
-			bool button = CellControl.RoleType == PersistRole.EnumRoleType.Programmed;
+			bool unprogrammed = CellControl.RoleType == PersistRole.EnumRoleType.Unprogrammed;
+			bool programmed = CellControl.RoleType == PersistRole.EnumRoleType.Programmed;
 			bool fallback = CellControl.RoleType == PersistRole.EnumRoleType.Fallback;
 			Guid guid = AssignedGuid(1);
 			bool isNone = CellControl.RoleType == PersistRole.EnumRoleType.Programmed && Guid.Empty == guid;
@@ -271,9 +271,9 @@ namespace Zalvazo.ViewData
 			{
 				/* SHIFT buttons have fixed commands */
 				ToolStripMenuItem itemUnprogrammed, itemFallback, itemButton;
-				itemUnprogrammed = itemUnprogrammed = new ToolStripMenuItem();
+				itemUnprogrammed = new ToolStripMenuItem();
 				itemUnprogrammed.Text = Localize.Unprogrammed;
-				if( true == passthrough )
+				if( true == unprogrammed )
 				{
 					itemUnprogrammed.CheckState = System.Windows.Forms.CheckState.Checked;
 				}
@@ -306,7 +306,7 @@ namespace Zalvazo.ViewData
 						itemButton.Text += " = " + name;
 					}
 				}
-				if( true == button )
+				if( true == programmed )
 				{
 					itemButton.CheckState = System.Windows.Forms.CheckState.Checked;
 				}
@@ -332,7 +332,7 @@ namespace Zalvazo.ViewData
 
 			if (menu != null)
 			{
-				x -= 10;
+				x += MenuXAdjust;
 
 				menu.Show(parent, x, y);
 				menu.Focus();

@@ -337,7 +337,7 @@ namespace Zalvazo.ViewData
                         return true;
                 }
 
-                return hitTestCells.HitTestRectangle(rectangle, this, rectangle, (int)CellRegion.CommandDescription, Cursors.Arrow);
+                return hitTestCells.HitTestRectangle(rectangle, this, rectangle, (int)CellRegion.All, Cursors.Arrow);
             }
 
             public override void Clicked(int x, int y, Rectangle rect, Rectangle hitRectangle, Control parent, MouseEventArgs e, int token)
