@@ -13,7 +13,7 @@ namespace Zalvazo.ViewData
     public class Column
     {
         private List<ICell> m_cells = new List<ICell>();
-        private ICell[] lOrderedCells;
+        private ICell[] m_orderedCells;
 
         /// <summary>
         /// Gets the cells in the order they were added.
@@ -30,7 +30,7 @@ namespace Zalvazo.ViewData
         /// <value>The cells in a row.</value>
         public ReadOnlyCollection<ICell> OrderedCells
         {
-            get { return new ReadOnlyCollection<ICell>(lOrderedCells); }
+            get { return new ReadOnlyCollection<ICell>(m_orderedCells); }
         }
 
         /// <summary>
@@ -49,15 +49,15 @@ namespace Zalvazo.ViewData
         /// <value>The shift state.</value>
         public Shift ShiftState
         {
-            get { return sShiftState; }
+            get { return m_shiftState; }
             set 
             { 
-                sShiftState = value;
-                lOrderedCells = new ICell[sShiftState.Controls.Count];
+                m_shiftState = value;
+                m_orderedCells = new ICell[m_shiftState.Controls.Count];
             }
         }
         private int m_width;
-        private SaiNode.Schema.SD.Shift sShiftState;
+        private SaiNode.Schema.SD.Shift m_shiftState;
 
         /// <summary>
         /// The number of cells.
@@ -76,7 +76,7 @@ namespace Zalvazo.ViewData
         {
             m_cells.Add(cell);
 
-            if ((lOrderedCells != null) && (cell.Index < sShiftState.Controls.Count))
+            if ((m_orderedCells != null) && (cell.Index < m_shiftState.Controls.Count))
             {
                 AddCells(cell);
             }
@@ -85,9 +85,9 @@ namespace Zalvazo.ViewData
         private void AddCells(ICell cell)
         {
             // If you have multiple indexes on a control, the ordered list will become longer than the amount of controls
-            if (cell.Index < lOrderedCells.Length && lOrderedCells[cell.Index] == null)
+            if (cell.Index < m_orderedCells.Length && m_orderedCells[cell.Index] == null)
             {
-                lOrderedCells[cell.Index] = cell;
+                m_orderedCells[cell.Index] = cell;
 
                 // If the cell contains children like CellMinistick, the GetNextAvailableIndex function
                 // will present duplicates on arbitrary indices. For example, a Knob using Led_Fan will

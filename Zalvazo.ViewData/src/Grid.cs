@@ -48,10 +48,10 @@ namespace Zalvazo.ViewData
 
                     foreach (var c in Columns)
                     { 
-                        HeaderCell cellBase = c.Header as HeaderCell;
-                        if (cellBase != null)
+                        HeaderCell headerCell = c.Header as HeaderCell;
+                        if (headerCell != null)
                         {
-                            cellBase.AllowDelete = value;
+                            headerCell.AllowDelete = value;
                         }
                     }
 
@@ -68,7 +68,7 @@ namespace Zalvazo.ViewData
             if (Columns != null)
             {
                 CellAxis ca;
-                Hat ca2;
+                Hat cellHat;
                 foreach (Column c in Columns)
                 {
                     if (c.OrderedCells.Count > index)
@@ -80,10 +80,10 @@ namespace Zalvazo.ViewData
                         }
                         else
                         {
-                            ca2 = c.OrderedCells[index] as Hat;
-                            if (ca2 != null)
+                            cellHat = c.OrderedCells[index] as Hat;
+                            if (cellHat != null)
                             {
-                                tempY = ca2.NCellUnitsHigh2;
+                                tempY = cellHat.NCellUnitsHigh2;
                             }                            
                         }
 

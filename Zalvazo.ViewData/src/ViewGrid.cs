@@ -41,7 +41,7 @@ namespace Zalvazo.ViewData
         /// WM_MOUSEWHEEL into vertical scroll steps.
         /// </summary>
         private const int WM_GETDLGCODE = 0x0087;
-        private const int WM_SETCURSOR = 0x0020;
+        internal const int WM_SETCURSOR = 0x0020;
         private const int WM_MOUSEWHEEL = 0x020A;
         private const int DLGC_WANTALLKEYS = 0x0004;
 
@@ -458,10 +458,10 @@ namespace Zalvazo.ViewData
 
                                 PInvoke.ScrollApi.SCROLLINFO si = new PInvoke.ScrollApi.SCROLLINFO(this.Handle, ScrollOrientation.HorizontalScroll);
                                 si.nPos = left;
-                                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, 0, ref si, 1);
+                                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si, 1);
                                 // Reads the position back after Windows clamps it to the range, so
                                 // the header is moved by the value actually applied.
-                                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 0, ref si);
+                                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si);
 
                                 // Placing the header child at minus the scroll position keeps its
                                 // columns in line with the horizontally scrolled body.
@@ -481,8 +481,8 @@ namespace Zalvazo.ViewData
                             {
                                 PInvoke.ScrollApi.SCROLLINFO si = new PInvoke.ScrollApi.SCROLLINFO(this.Handle, ScrollOrientation.HorizontalScroll);
                                 si.nPos = left;
-                                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, 0, ref si, 1);
-                                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 0, ref si);
+                                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si, 1);
+                                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si);
 
                                 SafeNativeMethods.SetWindowPos(GridHeader.Handle,
                                     (IntPtr)0, -si.nPos, // x
@@ -512,10 +512,10 @@ namespace Zalvazo.ViewData
             args.ToString();
 
             // for mouse entercell leavecell to make sure
-            EventHandler<MouseCellEventArgs> handler1 = m_mouseLeaveCell;
-            if (null != handler1)
+            EventHandler<MouseCellEventArgs> handler = m_mouseLeaveCell;
+            if (null != handler)
             {
-                handler1(this,
+                handler(this,
                     new MouseCellEventArgs(
                     null, // not default
                     Rectangle.Empty));
@@ -557,8 +557,8 @@ namespace Zalvazo.ViewData
 
                 foreach (SaiNode.Base entry in shiftList)
                 {
-                    SaiNode.Schema.SD.Shift shift2 = entry as SaiNode.Schema.SD.Shift;
-                    DataGrid.AddShiftColumn(shift2, profile, commands, controlList, shiftList, this.Notifications);
+                    SaiNode.Schema.SD.Shift shift = entry as SaiNode.Schema.SD.Shift;
+                    DataGrid.AddShiftColumn(shift, profile, commands, controlList, shiftList, this.Notifications);
                 }
 
                 UpdateGrid(profile, commands, controlList, shiftList);
@@ -638,12 +638,12 @@ namespace Zalvazo.ViewData
         protected void DelShift(ShiftStateDeletedArgs args)
         {
             {
-                Guid name = args.ShiftState;
+                Guid shiftGuid = args.ShiftState;
                 Column columnToDelete = null;
                 foreach (Column column in DataGrid.Columns)
                 {
                     HeaderCell header = column.Header as HeaderCell;
-                    if (null != header && name == header.Shift.Guid)
+                    if (null != header && shiftGuid == header.Shift.Guid)
                     {
                         columnToDelete = column;
                         break;
@@ -859,20 +859,19 @@ namespace Zalvazo.ViewData
                 OnScroll(se);
             }
 
-            // Bar 1 is the vertical bar and bar 0 is the horizontal bar, as in the Win32 scroll
-            // API. The positions read after scrolling turn content coordinates into client
+            // The positions read after scrolling turn content coordinates into client
             // coordinates.
-            SCROLLINFO hScroll = new SCROLLINFO(Handle, 0, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
-            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 1, ref hScroll);
-            int hs = hScroll.nPos;
-            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 0, ref hScroll);
-            int hd = hScroll.nPos;
+            SCROLLINFO si = new SCROLLINFO(Handle, ScrollApiClass.SB_HORZ, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
+            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_VERT, ref si);
+            int vScrollPos = si.nPos;
+            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si);
+            int hScrollPos = si.nPos;
             SelectedCell = cell;
             // The vertical position adds the header height because body content starts below the
             // header. A child cell gets a rectangle six pixels narrower than its column.
             SelectedRectangle = new Rectangle(
-                left - hd, 
-                DataGrid.MaxHeaderCellHeight + (top - hs), 
+                left - hScrollPos, 
+                DataGrid.MaxHeaderCellHeight + (top - vScrollPos), 
                 DataGrid.Columns[column].Width - (childCell ? 6 : 0), 
                 cellHeight);
             CellBase cb = cell as CellBase;
@@ -891,14 +890,13 @@ namespace Zalvazo.ViewData
         /// </summary>
         private int GetNewScrollPosition(IntPtr handle, int startPos, int controlSize, ScrollOrientation orientation)
         {
-            SCROLLINFO si = new SCROLLINFO(handle, 0, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
-            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(handle, ((int)orientation == (int)ScrollOrientation.HorizontalScroll) ? 0 : 1, ref si);
+            SCROLLINFO si = new SCROLLINFO(handle, ScrollApiClass.SB_HORZ, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
+            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(handle, (orientation == ScrollOrientation.HorizontalScroll) ? ScrollApiClass.SB_HORZ : ScrollApiClass.SB_VERT, ref si);
 
             int szPage;
-            if ((int)orientation == (int)ScrollOrientation.VerticalScroll)
+            if (orientation == ScrollOrientation.VerticalScroll)
             {
-                System.Drawing.Size clientSize = ClientSize;
-                szPage = clientSize.Height -
+                szPage = ClientSize.Height -
                     this.Grid.MaxHeaderCellHeight;
             }
             else
@@ -906,15 +904,14 @@ namespace Zalvazo.ViewData
                 szPage = this.ClientSize.Width;
             }
 
-            int m = szPage; // get an unscrolled page size
             int x = startPos;
             int y = startPos + controlSize;
             int scrollPos = si.nPos;
-            int maxScroll = si.nPos + m;
+            int maxScroll = si.nPos + szPage;
             int newScrollPos = -1;
 
             // An item at least a page long is aligned to its start, because it cannot fit.
-            if (controlSize >= m)
+            if (controlSize >= szPage)
             {
                 // control is big.. scroll to the top left corner
                 newScrollPos = x;
@@ -1115,7 +1112,7 @@ namespace Zalvazo.ViewData
                 return;
             }
 
-            SCROLLINFO si = new SCROLLINFO(this.Handle, 0, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
+            SCROLLINFO si = new SCROLLINFO(this.Handle, ScrollApiClass.SB_HORZ, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
 
             // Set the metrics
             si.nMin = 0;
@@ -1125,8 +1122,8 @@ namespace Zalvazo.ViewData
             // The position before the update, compared with the clamped value Windows returns.
             int scrollPos = si.nPos;
 
-            PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, 0, ref si, 1);
-            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 0, ref si);
+            PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si, 1);
+            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si);
 
             if (scrollPos > si.nPos) // if right edge is caught up with - what if pos is ok but too small for max-min?
             {
@@ -1154,11 +1151,11 @@ namespace Zalvazo.ViewData
         private void UpdateVerticalScrollbar(int clientHeight, int dataHeight)
         {
             // we need info to have current nPos
-            SCROLLINFO si = new SCROLLINFO(Handle, 1, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
+            SCROLLINFO si = new SCROLLINFO(Handle, ScrollApiClass.SB_VERT, (UInt32)(ScrollMask.SIF_RANGE | ScrollMask.SIF_PAGE | ScrollMask.SIF_POS));
 
             // Set Vertical metrics
             int cellHeight = Grid.CellHeight + 1;
-            int jackedPageSize = (int)((int)(clientHeight / cellHeight)) * cellHeight;
+            int jackedPageSize = (clientHeight / cellHeight) * cellHeight;
             if (jackedPageSize > cellHeight)
             {
                 jackedPageSize -= cellHeight;
@@ -1173,8 +1170,8 @@ namespace Zalvazo.ViewData
 
             int scrollPos = si.nPos;
 
-            PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, 1, ref si, 1);
-            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 1, ref si);
+            PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, ScrollApiClass.SB_VERT, ref si, 1);
+            PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_VERT, ref si);
 
             // A clamped-down position means content moved under the view, so the grid repaints.
             // The header has no vertical offset to move.
@@ -1189,8 +1186,7 @@ namespace Zalvazo.ViewData
             // DataHeight depends on scrollbars
             // DataWidth doesn't
             Size clientRectangleSizeScrolled;
-            Rectangle rect = this.ClientRectangle;
-            clientRectangleSizeScrolled = new Size(rect.Width, this.ClientRectangle.Height - this.DataGrid.MaxHeaderCellHeight - 1); // header isn't added to size we get
+            clientRectangleSizeScrolled = new Size(this.ClientRectangle.Width, this.ClientRectangle.Height - this.DataGrid.MaxHeaderCellHeight - 1); // header isn't added to size we get
 
             // If the hscrollbar is visible then because it will take up space it will
             // eliminate a row of cells so that it will no longer fit and so we
@@ -1294,10 +1290,10 @@ namespace Zalvazo.ViewData
                 // UpdateHorizontalScrollbar stay unchanged.
                 si.fMask = (uint)ScrollMask.SIF_POS;
 
-                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, 0, ref si, 1);
+                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si, 1);
                 // Reading back gives the clamped position, so a step past the end moves only as
                 // far as the range allows.
-                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 0, ref si);
+                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_HORZ, ref si);
 
                 // The shift is the old minus the new position; SW_INVALIDATE leaves the uncovered
                 // strip to be painted.
@@ -1390,8 +1386,8 @@ namespace Zalvazo.ViewData
             if (si.nPos != curpos)
             {
                 si.fMask = (uint)ScrollMask.SIF_POS;
-                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, 1, ref si, 1);
-                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, 1, ref si);
+                PInvoke.ScrollApi.ScrollApiClass.SetScrollInfo(this.Handle, ScrollApiClass.SB_VERT, ref si, 1);
+                PInvoke.ScrollApi.ScrollApiClass.GetScrollInfo(this.Handle, ScrollApiClass.SB_VERT, ref si);
 
                 PInvoke.ScrollApi.ScrollApiClass.ScrollWindowEx(this.Handle, 0, curpos - si.nPos, null, null, (IntPtr)0, null,
                                                             6 /* SW_INVALIDATE 0x0002 + SW_ERASE 0x0004 */
@@ -1435,7 +1431,7 @@ namespace Zalvazo.ViewData
                 SelectedCell = null;
             }
 
-            if ((int)ScrollOrientation.HorizontalScroll == (int)se.ScrollOrientation)
+            if (ScrollOrientation.HorizontalScroll == se.ScrollOrientation)
             {
                 OnHScroll(se);
             }
@@ -1881,7 +1877,7 @@ namespace Zalvazo.ViewData
                     return; //out of range on the Header
                 }
 
-                int left1 = -xScroll;
+                int left = -xScroll;
 
                 // hit test on the columns
                 Column hitColumn = null;
@@ -1892,7 +1888,7 @@ namespace Zalvazo.ViewData
                     for (int columnIndex = 0; columnIndex < this.Grid.Columns.Count; columnIndex++)
                     {
                         hitColumn = this.Grid.Columns[columnIndex];
-                        if (HitTestColumn(hitRecord, pt, hitColumn, ref left1, headerHeight, hitTestBottom, xScroll, yScroll))
+                        if (HitTestColumn(hitRecord, pt, hitColumn, ref left, headerHeight, hitTestBottom, xScroll, yScroll))
                         {
                             OverColumnIndex = columnIndex;
                             return;
@@ -1903,7 +1899,7 @@ namespace Zalvazo.ViewData
                 // hit test on the new column
                 if (null != DataGrid.NewShiftColumn)
                 {
-                    HitTestColumn(hitRecord, pt, DataGrid.NewShiftColumn, ref left1, headerHeight, hitTestBottom, xScroll, yScroll);
+                    HitTestColumn(hitRecord, pt, DataGrid.NewShiftColumn, ref left, headerHeight, hitTestBottom, xScroll, yScroll);
                 }
             }
         }
@@ -3060,9 +3056,9 @@ namespace Zalvazo.ViewData
                 m_dragPosNext = m_gridControl.PointToClient(System.Windows.Forms.Cursor.Position).X - m_dragOffset;
 
                 // safety limit for lower bound of drag size
-                if (m_dragPosNext < m_dragPosStart - Col.Width + 160)
+                if (m_dragPosNext < m_dragPosStart - Col.Width + Grid.InitialColumnWidth)
                 {
-                    m_dragPosNext = m_dragPosStart - Col.Width + 160;
+                    m_dragPosNext = m_dragPosStart - Col.Width + Grid.InitialColumnWidth;
                 }
 
                 if (draw)

@@ -211,9 +211,8 @@ namespace Zalvazo.ViewData
         {
             // Returning without calling base skips the default cursor handling, so the cursor the
             // dragger sets is not replaced; with no dragger the message is still not passed on.
-            if (m.Msg == 32)
+            if (m.Msg == ViewGrid.WM_SETCURSOR)
             {
-                // WM_SETCURSOR
                 if (m_columnDragger != null)
                 {
                     m_columnDragger.SetCursor();
