@@ -872,7 +872,7 @@ namespace Zalvazo.ViewData
             SelectedRectangle = new Rectangle(
                 left - hScrollPos, 
                 DataGrid.MaxHeaderCellHeight + (top - vScrollPos), 
-                DataGrid.Columns[column].Width - (childCell ? 6 : 0), 
+                DataGrid.Columns[column].Width - (childCell ? CellBase.SideGap : 0), 
                 cellHeight);
             CellBase cb = cell as CellBase;
             if (null != cb)
